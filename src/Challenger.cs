@@ -1,0 +1,13 @@
+using ObmeBex.MonoBehFSM;
+using UnityEngine;
+
+
+/// <summary>
+/// Ship variant with no behaviour beyond the shared PlayerSubShip fields.
+/// </summary>
+public class Challenger : PlayerSubShip
+{ 
+    void Start()
+    {
+    }
+}

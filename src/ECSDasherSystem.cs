@@ -1,0 +1,213 @@
+using Unity.Burst;
+using Unity.Burst.Intrinsics;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Physics;
+using Unity.Physics.Systems;
+using Unity.Transforms;
+using static Unity.Entities.SystemAPI;
+using RaycastHit = Unity.Physics.RaycastHit;
+
+[RequireMatchingQueriesForUpdate]
+[UpdateInGroup(typeof(BeforePhysicsSystemGroup))]
+[BurstCompile]
+public partial class ECSDasherSystem : ECSInterpolationSystemBase
+{
+	private FixedStepSimulationSystemGroup FixedStepSimulation;
+
+	[UnityEngine.Scripting.Preserve]
+	protected override void OnCreate()
+	{
+		base.OnCreate();
+		FixedStepSimulation = World.GetExistingSystemManaged<FixedStepSimulationSystemGroup>();
+	}
+
+	[UnityEngine.Scripting.Preserve]
+	protected override void OnUpdate()
+	{
+		var commandBuffer = new EntityCommandBuffer(Allocator.TempJob);
+		var cursedSpeedMultiplier = SessionManager.Instance.CursedSpeed;
+		var playerPosition = (float3)PlayerShip.Instance.transform.position;
+		// Timers advance by the fixed physics step, not the frame delta, because this system runs
+		// in the fixed-step physics group.
+		var timeDelta = FixedStepSimulation.Timestep;
+		var elapsedTime = (float)CheckedStateRef.WorldUnmanaged.Time.ElapsedTime;
+		var random = Helpers.CreateRandomECS();
+		Entities
+			.WithAll<ECSEnemyShip_ComponentData>()
+			.ForEach((ref ECSDasher_ComponentData follower, ref PhysicsVelocity velocity, ref LocalTransform localToWorld,
+				in ECSEnemyShip_ComponentData enemyShip, Entity entity) =>
+			{
+				// Each entity picks its base speed once, in [MinMovementSpeed, MaxMovementSpeed),
+				// and keeps it for every later drift and dash.
+				if (!follower.Initialized)
+				{
+					follower.Initialized = true;
+					follower.MovementSpeed = random.NextFloat(follower.MinMovementSpeed, follower.MaxMovementSpeed);
+				}
+
+				// Ships that aren't Ready return here with their velocity left as it was.
+				if (enemyShip.State != ECSEnemyShip_ComponentData.ShipStateId.Ready)
+					return;
+
+				var directionToPlayer = playerPosition - localToWorld.Position;
+				directionToPlayer = math.normalize(directionToPlayer);
+
+				var isPlayerWithinRange = math.distance(playerPosition, localToWorld.Position) <= follower.ActivationRange;
+
+				// Reset timer, if we're multi-dashing anyway.
+				// This is to ensure that if we dash, we always dash for the same amount of time.
+				if(follower.IsMultiDashing)
+					follower.TimePassed = 0.0f;
+				else
+					follower.TimePassed += timeDelta;
+
+				// If enough time has passed, start multi dash
+				if (isPlayerWithinRange && follower.TimePassed >= follower.MainCooldown && !follower.IsMultiDashing)
+				{
+					follower.DashTimer = 0;
+					follower.IsMultiDashing = true;
+					follower.State = ECSDasher_ComponentData.DashState.BeginShake;
+					follower.DashCounter = 0; // We reset this to zero each multi-dash time
+
+					follower.TimeDashShakeStarted = elapsedTime;
+					follower.PositionAtStartShake = localToWorld.Position;
+				}
+
+				// Normal Movement Behavior
+				if (!follower.IsMultiDashing)
+				{
+					velocity.Linear = directionToPlayer * follower.MovementSpeed * cursedSpeedMultiplier;
+					return;
+				}
+
+				// Deal with Multi Dashing
+				switch (follower.State)
+				{
+					case ECSDasher_ComponentData.DashState.BeginShake:
+						// Shake Effect
+						velocity.Linear = float3.zero;
+						var shakeDeltaTime = (elapsedTime - follower.TimeDashShakeStarted) / follower.ShakeDuration;
+						shakeDeltaTime = math.clamp(shakeDeltaTime, 0f, 1f);
+
+						// Shake progress runs from 0 to 1 over ShakeDuration with a sine ease-in,
+						// so the sway slices go by faster towards the end.
+						shakeDeltaTime = GetValue(0,1,InterpolationTypeId.SineEaseIn,
+							follower.TimeDashShakeStarted, follower.ShakeDuration, elapsedTime);
+
+						var X = 1.55e+1f;
+						var X1 = -X;
+						// If progress matches no slice (for example when it equals 1), t stays 1
+						// and x ends at X1, which is -15.5.
+						var normalizedTime = 1f;
+
+						// The shake is split into 9 equal slices. The first ramps the sideways
+						// velocity from 0 to 15.5, and each later slice sweeps between ±15.5 in
+						// alternating directions. For example, progress 0.3 falls in slice 2
+						// (0.222–0.333), giving t≈0.7 and x = lerp(15.5, -15.5, 0.7) ≈ -6.2.
+						var amountOfIntervals = 9;
+
+						var intervalSize = 1.0f / amountOfIntervals;
+
+						var indexValue = 0f;
+
+						for (int i = 0; i < amountOfIntervals; i++)
+						{
+							if (shakeDeltaTime >= indexValue && shakeDeltaTime < indexValue + intervalSize)
+							{
+								normalizedTime = shakeDeltaTime - indexValue;
+								normalizedTime /= intervalSize;
+								X = -X;
+								X1 = -X;
+								if (i % 2 == 0)
+								{
+									X = -X;
+									X1 = -X;
+								}
+
+								if(i == 0)
+								{
+									X = 0.0f;
+									X1 = 1.55e+1f;
+								}
+
+								break;
+							}
+							indexValue += intervalSize;
+						}
+
+						var x = math.lerp(X, X1, normalizedTime);
+						velocity.Linear = new float3(x, 0.0f, 0.0f);
+
+						// The shake ends when the fixed-step DashTimer reaches ShakeDuration, not
+						// from the eased elapsed-time value above.
+						follower.DashTimer += timeDelta;
+						if (follower.DashTimer >= follower.ShakeDuration)
+						{
+							follower.DashTimer = 0.0f;
+							follower.State = ECSDasher_ComponentData.DashState.Dash;
+
+							// Destination Determination, here...
+							follower.DashToPosition = playerPosition;
+							// The direction is captured once, so the dash is a straight line even
+							// if the player moves.
+							follower.DirectionToDashPosition = directionToPlayer;
+
+							// Reset Movement
+							velocity.Linear = float3.zero;
+						}
+						break;
+					case ECSDasher_ComponentData.DashState.Dash:
+							// Dash Movement
+							velocity.Linear = follower.DirectionToDashPosition * follower.MovementSpeed * follower.DashingSpeedMultiplie * cursedSpeedMultiplier;
+							follower.DashTimer += timeDelta;
+							if (follower.DashTimer >= follower.DashingDuration)
+							{
+								follower.DashTimer = 0.0f;
+
+								// Change State
+								follower.State = ECSDasher_ComponentData.DashState.Idle;
+							}
+						break;
+					case ECSDasher_ComponentData.DashState.Idle:
+						
+							follower.DashTimer += timeDelta;
+							if(follower.DashTimer < follower.BetweenDashesCooldown)
+							{
+								// For now, we will not move at all.
+								velocity.Linear = float3.zero;
+							}
+							else // In between dash pause is over
+							{
+								// The counter rises only after each pause. With NumberOfDashes 3
+								// the enemy dashes three times, and values of 1 or less still give
+								// one dash.
+								follower.DashCounter++;
+								// We're step one step closer to looping over!
+								if (follower.DashCounter >= follower.NumberOfDashes)
+								{
+									// We're done!
+									follower.IsMultiDashing = false;
+									// TimePassed was held at 0 during the dashes, so MainCooldown
+									// is counted from here.
+									follower.State = ECSDasher_ComponentData.DashState.None;
+								}
+								else
+								{
+									// Here we want to perform another dash
+									follower.DashTimer = 0.0f;
+									// The next dash shakes again first, with its easing restarted
+									// from the current time.
+									follower.TimeDashShakeStarted = elapsedTime;
+									follower.PositionAtStartShake = localToWorld.Position;
+									follower.State = ECSDasher_ComponentData.DashState.BeginShake;
+								}
+							}
+						break;
+				}
+			}).Run();
+		commandBuffer.Playback(World.EntityManager);
+		commandBuffer.Dispose();
+	}
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Selects which font a text element uses.
+/// </summary>
+public enum FontType
+{
+    Primary,
+    Secondary,
+    Header,
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using SpringUtils;
+using DG.Tweening;
+
+/// <summary>
+/// Has no members of its own.
+/// </summary>
+public class GameplayGUIHelper : MonoBehaviour
+{
+}

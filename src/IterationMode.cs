@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a sequence stops after one pass or loops.
+/// </summary>
+public enum IterationMode
+{
+    runOnlyOnce,
+    repeating,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Game phase used to report player presence.
+/// </summary>
+public enum PresenceId
+{
+    Menu,
+    Loading,
+    Surviving,
+    Statistics,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Two-state setting where Off is the zero default.
+/// </summary>
+public enum ToggleOption
+{
+    Off,
+    On
+}
