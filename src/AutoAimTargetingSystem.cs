@@ -125,7 +125,7 @@ public class AutoAimTargetingSystem : MonoBehaviour
     /// <summary>
     /// Returns null when nothing is in range or every candidate is targeted or no longer exists.
     /// </summary>
-    public Target GetAvailableTarget(bool searchForClosest = true)
+    public Target GetAvailableTarget(bool searchForClosest = true, bool targetEnemiesOnly = false)
     {
         if (PossibleTargets.Count == 0)
         {

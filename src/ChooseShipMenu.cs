@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.SimpleLocalization.Scripts;
 using DG.Tweening;
-using KawaseBlur;
+using static KawaseBlur;
 using NaughtyAttributes;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using CustomEvent.Runtime;
 using System;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;

@@ -1,7 +1,5 @@
 using AOT;
-using Frankenstein.Steamworks.Example;
 using NaughtyAttributes;
-using TextParticlePoolV1;
 using UnityEngine;
 using DG.Tweening;
 using Unity.Entities;

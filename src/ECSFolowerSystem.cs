@@ -1,4 +1,3 @@
-using Helper;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;
 using Unity.Collections;

@@ -21,6 +21,12 @@ public partial class ECSFragmentDebrisSystem : SystemBase
         this.EndSimulationEntityCommandBufferSystemRef = World.GetExistingSystemManaged<EndSimulationEntityCommandBufferSystem>();
     }
 
+    protected override void OnUpdate()
+    {
+        FadeFragments(EndSimulationEntityCommandBufferSystemRef.CreateCommandBuffer().AsParallelWriter(), SystemAPI.Time.DeltaTime);
+        EndSimulationEntityCommandBufferSystemRef.AddJobHandleForProducer(Dependency);
+    }
+
   
     /// <summary>
     /// Each fragment shrinks after TimeBeginFadeAt and is destroyed once it reaches 5% of its

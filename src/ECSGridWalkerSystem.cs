@@ -6,7 +6,6 @@ using Random = Unity.Mathematics.Random;
 using Unity.Jobs;
 using Unity.Burst;
 using Unity.Collections;
-using tortaRia;
 using Unity.Physics;
 using Unity.Physics.Systems;
 using Unity.Physics.Authoring;

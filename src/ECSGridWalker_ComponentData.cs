@@ -42,6 +42,6 @@ public struct ECSGridWalker_ComponentData : IComponentData
     /// <summary>
     /// Unity's serializer skips value tuples, so this field is neither saved nor shown.
     /// </summary>
-    public (Direction, Vector3) CurrentDirection;
+    public (Direction direction, Vector3 target) CurrentDirection;
     public float3 PreviousPos;
 }

@@ -14,7 +14,6 @@ using Unity.Rendering;
 using Unity.Burst.Intrinsics;
 using System;
 using DG.Tweening;
-using RayFire;
 
 [BurstCompile]
 public partial class ECSManagerSystem : SystemBase

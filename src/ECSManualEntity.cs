@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Steamworks;
 using Unity.Mathematics;
 using UnityEngine;
 

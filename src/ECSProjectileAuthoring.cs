@@ -7,7 +7,6 @@ using Unity.Transforms;
 using Unity.Rendering;
 using Unity.Collections;
 using DG.Tweening;
-using ECS_ComponentData;
 
 using Unity.Physics;
 using Unity.Physics.Systems;

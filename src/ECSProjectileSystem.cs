@@ -8,6 +8,7 @@ using UnityEngine;
 using Unity.Physics;
 using Unity.Physics.Extensions;
 using Random = UnityEngine.Random;
+using PoolingId = PoolingManager.PoolId;
 
 [BurstCompile, RequireMatchingQueriesForUpdate, UpdateBefore(typeof(TransformSystemGroup))]
 public partial class ECSProjectileSystem : SystemBase

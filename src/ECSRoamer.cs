@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using Random = Unity.Mathematics.Random;
 using Unity.Jobs;
-using tortaRia;
 using Unity.Physics;
 using Unity.Physics.Systems;
 using Unity.Physics.Authoring;

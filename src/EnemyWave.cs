@@ -122,7 +122,7 @@ public abstract class EnemyWave : MonoBehaviour
     {
         GameObject[] enemyPrefabs = CreateEnemiesToSpawnArray(operation);
         Coroutine coroutine;
-        if (operation.OpIterationMode == IterationMode.once)
+        if (operation.OpIterationMode == IterationMode.runOnlyOnce)
         {
             coroutine = StartCoroutine(SpawningOnlyOnce(enemyPrefabs, operation));
         }

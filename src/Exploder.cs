@@ -32,7 +32,7 @@ public class Exploder : SpecialProperty
 
         float shakeAmnt = 0.5f;
 
-        if (_vfxPoolId != PoolingManager.PoolId.NONE)
+        if (_vfxPoolId != PoolingManager.PoolId.None)
         {
             // The effect is scaled by the diameter so it covers the damage radius.
             PoolingManager.Instance.Play(_vfxPoolId, transform.position, Quaternion.identity, Vector3.one * _radius * 2);

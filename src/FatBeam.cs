@@ -383,7 +383,7 @@ public class FatBeam : ShipUpgrades
         Vector3 halfExtents = new Vector3(_scaler.localScale.x, _scaler.localScale.y, 
             _scaler.localScale.z * 1.2f) * 0.5f;
         
-        List<Entity> enemyShipEntitiesInBox = ECSManagerRef.GetAllEnemyShipsInBox(_scaler.GetChild(0).position, rot, halfExtents);
+        List<Entity> enemyShipEntitiesInBox = ECSManagerRef.GetAllEnemyShipsInBox(_scaler.GetChild(0).position, rot, halfExtents, float3.zero);
 
         for (int i = 0; i < enemyShipEntitiesInBox.Count; i++)
         {

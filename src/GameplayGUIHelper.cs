@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using SpringUtils;
+using static SpringUtils;
 using DG.Tweening;
 
 /// <summary>

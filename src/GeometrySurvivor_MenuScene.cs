@@ -1,4 +1,4 @@
-using KawaseBlur;
+using static KawaseBlur;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using UnityEngine.Video;
 using TMPro;
 using DG.Tweening;
-using SpringUtils;
+using static SpringUtils;
 
 /// <summary>
 /// Main menu scene: sets up the camera and profile, animates the buttons in, loops the background
@@ -228,7 +228,7 @@ public class GeometrySurvivor_MenuScene : SingletonMonoBehaviour<GeometrySurvivo
 
         tDampedSpringMotionParams SpringParams = new tDampedSpringMotionParams();
 
-        SpringUtils.SpringUtils.CalcDampedSpringMotionParams(ref SpringParams, Time.deltaTime, ButtonsAnimationFrequency, ButtonsAnimationDamping);
+        SpringUtils.CalcDampedSpringMotionParams(ref SpringParams, Time.deltaTime, ButtonsAnimationFrequency, ButtonsAnimationDamping);
 
         for (int i = 0; i < panel.transform.childCount; i++)
         {
@@ -269,7 +269,7 @@ public class GeometrySurvivor_MenuScene : SingletonMonoBehaviour<GeometrySurvivo
 
         // The spring coefficients are computed once from the deltaTime of this frame, so a later
         // change in frame rate makes the motion faster or slower.
-        SpringUtils.SpringUtils.CalcDampedSpringMotionParams(ref springParams, Time.deltaTime, frequency, damping);
+        SpringUtils.CalcDampedSpringMotionParams(ref springParams, Time.deltaTime, frequency, damping);
 
         float refPosition = fromY;
 
@@ -277,7 +277,7 @@ public class GeometrySurvivor_MenuScene : SingletonMonoBehaviour<GeometrySurvivo
         // and a second boot animation starts competing coroutines on the same buttons.
         while (true)
         {
-            SpringUtils.SpringUtils.UpdateDampedSpringMotion(ref refPosition, ref Velocity, toY, in springParams);
+            SpringUtils.UpdateDampedSpringMotion(ref refPosition, ref Velocity, toY, in springParams);
 
             transformer.anchoredPosition = new Vector2(transformer.anchoredPosition.x, refPosition);
 

@@ -1,5 +1,5 @@
 using DG.Tweening;
-using KawaseBlur;
+using static KawaseBlur;
 using System;
 using System.Collections;
 using System.Collections.Generic;

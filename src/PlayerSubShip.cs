@@ -1,4 +1,3 @@
-using ObmeBex.MonoBehFSM;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObmeBex.MonoBehFSM;
 using Assets.SimpleLocalization.Scripts;
 using DG.Tweening;
 using TMPro;
@@ -95,8 +94,8 @@ public class Randomizer : PlayerSubShip
 
         yield return _showingDuration;
         
-        Helpers.FadeUIImages(_popupRef.GetComponentsInChildren<Image>(), 0, POPUP_DISAPPEARING_DURATION);
-        Helpers.FadeUITexts(_popupRef.GetComponentsInChildren<TMP_Text>(), 0, POPUP_DISAPPEARING_DURATION);
+        Helpers.FadeUIImages(_popupRef.GetComponentsInChildren<Image>(), 0, POPUP_DISAPPEARING_DURATION, 1f);
+        Helpers.FadeUITexts(_popupRef.GetComponentsInChildren<TMP_Text>(), 0, POPUP_DISAPPEARING_DURATION, 1f);
         yield return _disappearingDuration;
 
         ResetPopup();

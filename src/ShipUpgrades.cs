@@ -30,10 +30,10 @@ public abstract class ShipUpgrades : MonoBehaviour
     {
         IsCreated = true;
 
-        if (ID == IdUpgrade.None)
+        if (ID == IdUpgrade.none)
             Debug.LogWarning("you should add ID to this " + gameObject.name + " upgrade");
 
-        if (UpgType == TypeUpgrade.None)
+        if (UpgType == TypeUpgrade.none)
             Debug.LogError("you must add TYPE to this " + gameObject.name + " upgrade");
 
         // Every upgrade except LootMagnet can evolve; the AutoAim branch yields the same result as

@@ -31,5 +31,9 @@ public enum ShopUpgradeType
     LootMagnetExtraRange,
     BoostSpeedOnDamage,
     ExtraCredits,
-    Trophy
+    Trophy,
+    LuckUp,
+    PlayerMaxHealthModifier,
+    PlayerHealthRegenFlat,
+    DamageModifier
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Random = UnityEngine.Random;
 using DG.Tweening;
 using Unity.Mathematics;
 using Unity.Entities;

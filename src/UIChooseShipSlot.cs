@@ -73,7 +73,7 @@ public class UIChooseShipSlot : MonoBehaviour
 
     /// <summary>
     /// Creates the profile entry on first sight so the IsLocked getter and setter have a record to
-    /// work on. Only A_Type starts unlocked.
+    /// work on. Only Default starts unlocked.
     /// </summary>
     private void OnEnable()
     {
@@ -82,7 +82,7 @@ public class UIChooseShipSlot : MonoBehaviour
         {
             Debug.Log("New shop upgrade created " + ShipId.ToString());
             PlayerProfile.SubShipData newInstanceSubShipData = new PlayerProfile.SubShipData();
-            if (ShipId == SubShipType.A_Type) //By default make this slot available
+            if (ShipId == SubShipType.Default) //By default make this slot available
             {
                 newInstanceSubShipData.IsLocked = false;
             }

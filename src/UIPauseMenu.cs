@@ -1,4 +1,4 @@
-using KawaseBlur;
+using static KawaseBlur;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using System.Collections.Generic;

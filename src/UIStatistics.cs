@@ -5,10 +5,10 @@ using DG.Tweening;
 using TMPro;
 using System.Collections;
 using Assets.SimpleLocalization.Scripts;
-using static HotkeyData;
+using static GameSettings.HotkeyData;
 using Unity.Mathematics;
 using Cinemachine;
-using KawaseBlur;
+using static KawaseBlur;
 
 /// <summary>
 /// Singleton results screen. One view shows animated totals and returns to the menu on confirm. The

@@ -1,6 +1,6 @@
 using Assets.SimpleLocalization.Scripts;
 using DG.Tweening;
-using KawaseBlur;
+using static KawaseBlur;
 using System;
 using System.Collections;
 using System.Collections.Generic;

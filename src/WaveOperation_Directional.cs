@@ -5,6 +5,7 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// A wave that also spawns ECS walker ships in a rectangular formation at a set distance from the

@@ -3,7 +3,6 @@ using Unity.Entities;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using RayFire;
 using DG.Tweening;
 using Random = UnityEngine.Random;
 using NaughtyAttributes;
