@@ -16,18 +16,13 @@ namespace Unity.Entities
         public EntityCommandBuffer(Allocator allocator) : this(allocator, PlaybackPolicy.SinglePlayback) { }
         public EntityCommandBuffer(Allocator allocator, PlaybackPolicy playbackPolicy) { m_Commands = new Commands(); }
 
-        public bool IsCreated => m_Commands != null;
-        public bool IsEmpty => m_Commands.List.Count == 0;
-
         void Add(Action<EntityManager> command) => m_Commands.List.Add(command);
 
         public void DestroyEntity(Entity e) => Add(em => em.DestroyEntity(e));
         public void AddComponent<T>(Entity e, T component) where T : struct => Add(em => { if (em.Exists(e)) em.AddComponentData(e, component); });
-        public void AddComponent<T>(Entity e) where T : struct => Add(em => { if (em.Exists(e)) em.AddComponent<T>(e); });
         public void SetComponent<T>(Entity e, T component) where T : struct => Add(em => { if (em.Exists(e)) em.SetComponentData(e, component); });
         public void RemoveComponent<T>(Entity e) => Add(em => em.RemoveComponent<T>(e));
         public void AddSharedComponent<T>(Entity e, T component) where T : struct => Add(em => { if (em.Exists(e)) em.AddSharedComponent(e, component); });
-        public void SetSharedComponent<T>(Entity e, T component) where T : struct => AddSharedComponent(e, component);
 
         /// <summary>Applies the commands in recording order.</summary>
         public void Playback(EntityManager entityManager)
@@ -49,7 +44,6 @@ namespace Unity.Entities
             public void AddComponent<T>(int sortKey, Entity e, T component) where T : struct => m_Buffer.AddComponent(e, component);
             public void SetComponent<T>(int sortKey, Entity e, T component) where T : struct => m_Buffer.SetComponent(e, component);
             public void RemoveComponent<T>(int sortKey, Entity e) => m_Buffer.RemoveComponent<T>(e);
-            public void AddSharedComponent<T>(int sortKey, Entity e, T component) where T : struct => m_Buffer.AddSharedComponent(e, component);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Unity.Entities
 {
     /// <summary>An entity id: Index plus Version, so a stale handle never aliases a recycled index.</summary>
     [Serializable]
-    public struct Entity : IEquatable<Entity>, IComparable<Entity>
+    public struct Entity : IEquatable<Entity>
     {
         public int Index;
         public int Version;
@@ -16,7 +16,6 @@ namespace Unity.Entities
         public bool Equals(Entity other) => this == other;
         public override bool Equals(object obj) => obj is Entity e && this == e;
         public override int GetHashCode() => Index * 397 ^ Version;
-        public int CompareTo(Entity other) => Index != other.Index ? Index.CompareTo(other.Index) : Version.CompareTo(other.Version);
         public override string ToString() => this == Null ? "Entity.Null" : $"Entity({Index}:{Version})";
     }
 
@@ -30,11 +29,9 @@ namespace Unity.Entities
     public struct Disabled : IComponentData { }
 
     /// <summary>The entities instantiated and destroyed together with the root (element 0).</summary>
-    [InternalBufferCapacity(1)]
     public struct LinkedEntityGroup : IBufferElementData
     {
         public Entity Value;
-        public static implicit operator LinkedEntityGroup(Entity e) => new LinkedEntityGroup { Value = e };
     }
 
     [Flags]
@@ -76,12 +73,6 @@ namespace Unity.Entities
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Assembly)]
     public sealed class DisableAutoCreationAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Struct)]
-    public sealed class InternalBufferCapacityAttribute : Attribute
-    {
-        public InternalBufferCapacityAttribute(int capacity) { }
-    }
 }
 
 // Namespaces the game imports without using a member of them.

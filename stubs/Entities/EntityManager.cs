@@ -25,7 +25,6 @@ namespace Unity.Entities
         // ---- components
 
         public bool HasComponent<T>(Entity entity) => D.Has(TypeId<T>.Value, entity);
-        public bool HasComponent(Entity entity, ComponentType type) => D.Has(type.TypeIndex, entity);
         public bool HasBuffer<T>(Entity entity) where T : struct => D.Has(TypeId<T>.Value, entity);
 
         public T GetComponentData<T>(Entity entity) where T : struct
@@ -62,18 +61,8 @@ namespace Unity.Entities
             return added;
         }
 
-        public bool AddComponent(Entity entity, ComponentType type)
-        {
-            CheckExists(entity);
-            var s = D.Store(type.TypeIndex);
-            bool added = !s.Has(entity.Index);
-            s.AddDefault(entity.Index);
-            return added;
-        }
-
         /// <summary>Shared components are stored like ordinary ones (PhysicsWorldIndex).</summary>
         public void AddSharedComponent<T>(Entity entity, T componentData) where T : struct => AddComponentData(entity, componentData);
-        public void SetSharedComponent<T>(Entity entity, T componentData) where T : struct => AddComponentData(entity, componentData);
 
         public bool RemoveComponent<T>(Entity entity)
         {
@@ -132,13 +121,6 @@ namespace Unity.Entities
             for (int i = 0; i < outputEntities.Length; i++) outputEntities[i] = m_World.InstantiateGroup(srcEntity);
         }
 
-        public NativeArray<Entity> Instantiate(Entity srcEntity, int instanceCount, Allocator allocator)
-        {
-            var result = new NativeArray<Entity>(instanceCount, allocator);
-            Instantiate(srcEntity, result);
-            return result;
-        }
-
         /// <summary>Destroys the entity and the members of its LinkedEntityGroup; dead entities are ignored.</summary>
         public void DestroyEntity(Entity entity) => m_World.DestroyGroup(entity);
 
@@ -158,10 +140,7 @@ namespace Unity.Entities
 
         public EntityQuery CreateEntityQuery(params ComponentType[] requiredComponents)
         {
-            var all = new List<int>();
-            var none = new List<int>();
-            foreach (var c in requiredComponents) (c.AccessModeType == ComponentType.AccessMode.Exclude ? none : all).Add(c.TypeIndex);
-            return m_World.GetQuery(all, null, none, EntityQueryOptions.Default);
+            return m_World.GetQuery(Ids(requiredComponents), null, null, EntityQueryOptions.Default);
         }
 
         /// <summary>Cached per description, so calling it every frame is cheap.</summary>

@@ -19,7 +19,6 @@ namespace Unity.Entities
     {
         readonly SystemBase m_System;
         readonly List<int> m_All = new List<int>(), m_Any = new List<int>(), m_None = new List<int>();
-        EntityQueryOptions m_Options;
         Delegate m_Lambda;
         readonly Dictionary<MethodInfo, ForEachPlan> m_Plans = new Dictionary<MethodInfo, ForEachPlan>();
 
@@ -28,7 +27,7 @@ namespace Unity.Entities
         internal ForEachLambdaJobDescription Reset()
         {
             m_All.Clear(); m_Any.Clear(); m_None.Clear();
-            m_Options = default; m_Lambda = null;
+            m_Lambda = null;
             return this;
         }
 
@@ -39,18 +38,13 @@ namespace Unity.Entities
         public ForEachLambdaJobDescription WithAll<T1, T2, T3, T4>() => Add(m_All, TypeId<T1>.Value, TypeId<T2>.Value, TypeId<T3>.Value, TypeId<T4>.Value);
         public ForEachLambdaJobDescription WithAny<T1>() => Add(m_Any, TypeId<T1>.Value);
         public ForEachLambdaJobDescription WithAny<T1, T2>() => Add(m_Any, TypeId<T1>.Value, TypeId<T2>.Value);
-        public ForEachLambdaJobDescription WithAny<T1, T2, T3>() => Add(m_Any, TypeId<T1>.Value, TypeId<T2>.Value, TypeId<T3>.Value);
         public ForEachLambdaJobDescription WithNone<T1>() => Add(m_None, TypeId<T1>.Value);
         public ForEachLambdaJobDescription WithNone<T1, T2>() => Add(m_None, TypeId<T1>.Value, TypeId<T2>.Value);
-        public ForEachLambdaJobDescription WithNone<T1, T2, T3>() => Add(m_None, TypeId<T1>.Value, TypeId<T2>.Value, TypeId<T3>.Value);
-        public ForEachLambdaJobDescription WithEntityQueryOptions(EntityQueryOptions options) { m_Options = options; return this; }
-        public ForEachLambdaJobDescription WithChangeFilter<T1>() => this;
         public ForEachLambdaJobDescription WithBurst() => this;
         public ForEachLambdaJobDescription WithoutBurst() => this;
         public ForEachLambdaJobDescription WithName(string name) => this;
         public ForEachLambdaJobDescription WithStructuralChanges() => this;
         public ForEachLambdaJobDescription WithReadOnly<T>(T capturedVariable) => this;
-        public ForEachLambdaJobDescription WithDisposeOnCompletion<T>(T capturedVariable) => this;
         public ForEachLambdaJobDescription ForEach(Delegate lambda) { m_Lambda = lambda; return this; }
 
         public void Run() => Execute();
@@ -63,9 +57,9 @@ namespace Unity.Entities
         {
             var lambda = m_Lambda ?? throw new InvalidOperationException("Entities.ForEach: no lambda given.");
             var world = m_System.World;
-            if (!m_Plans.TryGetValue(lambda.Method, out var plan) || !plan.Same(m_All, m_Any, m_None, m_Options))
+            if (!m_Plans.TryGetValue(lambda.Method, out var plan) || !plan.Same(m_All, m_Any, m_None))
             {
-                m_Plans[lambda.Method] = plan = new ForEachPlan(world, lambda.GetType(), m_All, m_Any, m_None, m_Options);
+                m_Plans[lambda.Method] = plan = new ForEachPlan(world, lambda.GetType(), m_All, m_Any, m_None);
                 m_System.m_State.Data.LambdaQueries[lambda.Method] = plan.Query;
             }
             Reset();
@@ -80,23 +74,22 @@ namespace Unity.Entities
     {
         static readonly ConcurrentDictionary<Type, ForEachInvoker> s_Invokers = new ConcurrentDictionary<Type, ForEachInvoker>();
         readonly int[] m_All, m_Any, m_None, m_ParamTypes;
-        readonly EntityQueryOptions m_Options;
         readonly ForEachInvoker m_Invoker;
         internal readonly QueryData Query;
         readonly ComponentStore[] m_Stores;
 
-        internal ForEachPlan(World world, Type delegateType, List<int> all, List<int> any, List<int> none, EntityQueryOptions options)
+        internal ForEachPlan(World world, Type delegateType, List<int> all, List<int> any, List<int> none)
         {
-            m_All = all.ToArray(); m_Any = any.ToArray(); m_None = none.ToArray(); m_Options = options;
+            m_All = all.ToArray(); m_Any = any.ToArray(); m_None = none.ToArray();
             m_ParamTypes = delegateType.GetMethod("Invoke").GetParameters().Select(p => ForEachReflection.ComponentTypeOf(p.ParameterType)).ToArray();
             if (m_ParamTypes.Any(id => id < 0)) throw new NotSupportedException($"Entities.ForEach: unsupported lambda parameter in {delegateType}.");
-            Query = world.GetQuery(m_All.Concat(m_ParamTypes.Where(id => id > 0)), m_Any, m_None, options).m_Data;
+            Query = world.GetQuery(m_All.Concat(m_ParamTypes.Where(id => id > 0)), m_Any, m_None, EntityQueryOptions.Default).m_Data;
             m_Invoker = s_Invokers.GetOrAdd(delegateType, Compile);
             m_Stores = new ComponentStore[m_ParamTypes.Length];
         }
 
-        internal bool Same(List<int> all, List<int> any, List<int> none, EntityQueryOptions options)
-            => options == m_Options && all.SequenceEqual(m_All) && any.SequenceEqual(m_Any) && none.SequenceEqual(m_None);
+        internal bool Same(List<int> all, List<int> any, List<int> none)
+            => all.SequenceEqual(m_All) && any.SequenceEqual(m_Any) && none.SequenceEqual(m_None);
 
         internal void Execute(World world, Delegate lambda)
         {

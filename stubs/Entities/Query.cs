@@ -12,15 +12,13 @@ namespace Unity.Entities
 
     public struct ComponentType : IEquatable<ComponentType>
     {
-        public enum AccessMode { ReadWrite, ReadOnly, Exclude }
+        public enum AccessMode { ReadWrite, ReadOnly }
         public int TypeIndex;
         public AccessMode AccessModeType;
         public ComponentType(Type type, AccessMode accessMode = AccessMode.ReadWrite) { TypeIndex = TypeRegistry.Id(type); AccessModeType = accessMode; }
         public static implicit operator ComponentType(Type type) => new ComponentType(type);
         public static ComponentType ReadOnly<T>() => new ComponentType(typeof(T), AccessMode.ReadOnly);
         public static ComponentType ReadWrite<T>() => new ComponentType(typeof(T));
-        public static ComponentType ReadOnly(Type type) => new ComponentType(type, AccessMode.ReadOnly);
-        public static ComponentType Exclude<T>() => new ComponentType(typeof(T), AccessMode.Exclude);
         public Type GetManagedType() => TypeRegistry.TypeOf(TypeIndex);
         public bool Equals(ComponentType other) => TypeIndex == other.TypeIndex && AccessModeType == other.AccessModeType;
         public override bool Equals(object obj) => obj is ComponentType c && Equals(c);
@@ -207,8 +205,7 @@ namespace Unity.Entities
             return result;
         }
 
-        public T GetSingleton<T>() where T : struct => m_Data.World.EntityManager.GetComponentData<T>(GetSingletonEntity());
-        public Entity GetSingletonEntity()
+        internal Entity GetSingletonEntity()
         {
             Entity[] buf = null;
             int n = m_Data.Collect(ref buf);
@@ -217,7 +214,6 @@ namespace Unity.Entities
             if (n != 1) throw new InvalidOperationException($"GetSingletonEntity() requires exactly one entity to match the query, but there are {n}.");
             return e;
         }
-        public bool Matches(Entity e) => m_Data.Matches(e);
 
         public bool Equals(EntityQuery other) => m_Data == other.m_Data;
         public override bool Equals(object obj) => obj is EntityQuery q && Equals(q);
@@ -235,11 +231,8 @@ namespace Unity.Entities
         EntityQueryBuilder Add(List<int> l, int id) { l.Add(id); return this; }
         public EntityQueryBuilder WithAll<T1>() => Add(m_All, TypeId<T1>.Value);
         public EntityQueryBuilder WithAll<T1, T2>() => WithAll<T1>().WithAll<T2>();
-        public EntityQueryBuilder WithAll<T1, T2, T3>() => WithAll<T1, T2>().WithAll<T3>();
         public EntityQueryBuilder WithAny<T1>() => Add(m_Any, TypeId<T1>.Value);
-        public EntityQueryBuilder WithAny<T1, T2>() => WithAny<T1>().WithAny<T2>();
         public EntityQueryBuilder WithNone<T1>() => Add(m_None, TypeId<T1>.Value);
-        public EntityQueryBuilder WithNone<T1, T2>() => WithNone<T1>().WithNone<T2>();
         public EntityQueryBuilder WithOptions(EntityQueryOptions options) { m_Options = options; return this; }
 
         public EntityQuery Build(ref SystemState state)
@@ -248,8 +241,6 @@ namespace Unity.Entities
             state.Data.AddQuery(q.m_Data);
             return q;
         }
-        public EntityQuery Build(SystemBase system) => Build(ref system.CheckedStateRef);
         public EntityQuery Build(EntityManager entityManager) => entityManager.World.GetQuery(m_All, m_Any, m_None, m_Options);
-        public void Dispose() { }
     }
 }

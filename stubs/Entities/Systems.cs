@@ -44,19 +44,10 @@ namespace Unity.Entities
         public WorldUnmanaged WorldUnmanaged => new WorldUnmanaged(m_World);
         public EntityManager EntityManager => m_World.EntityManager;
         public JobHandle Dependency { get => Data.Dependency; set => Data.Dependency = value; }
-        public bool Enabled { get => m_Owner.Enabled; set => m_Owner.Enabled = value; }
 
         public void RequireForUpdate(EntityQuery query) { if (!Data.Required.Contains(query.m_Data)) Data.Required.Add(query.m_Data); }
-        public void RequireForUpdate<T>() => RequireForUpdate(m_World.GetQuery(TypeId<T>.Value));
-        public EntityQuery GetEntityQuery(params ComponentType[] componentTypes)
-        {
-            var q = m_World.EntityManager.CreateEntityQuery(componentTypes);
-            Data.AddQuery(q.m_Data);
-            return q;
-        }
         public ComponentLookup<T> GetComponentLookup<T>(bool isReadOnly = false) where T : struct => new ComponentLookup<T>(m_World);
         public BufferLookup<T> GetBufferLookup<T>(bool isReadOnly = false) where T : struct => new BufferLookup<T>(m_World);
-        public void CompleteDependency() { }
     }
 
     public abstract class ComponentSystemBase
@@ -85,10 +76,6 @@ namespace Unity.Entities
         protected virtual void OnStopRunning() { }
         protected virtual void OnDestroy() { }
         internal abstract void OnUpdateInternal();
-
-        public EntityQuery GetEntityQuery(params ComponentType[] componentTypes) => m_State.GetEntityQuery(componentTypes);
-        public void RequireForUpdate(EntityQuery query) => m_State.RequireForUpdate(query);
-        public void RequireForUpdate<T>() => m_State.RequireForUpdate<T>();
 
         internal virtual void CallOnCreate()
         {
@@ -166,7 +153,6 @@ namespace Unity.Entities
             m_Members.Add(system);
             m_Sorted = false;
         }
-        public void RemoveSystemFromUpdateList(ComponentSystemBase system) { m_Members.Remove(system); }
         internal IReadOnlyList<ComponentSystemBase> Members { get { SortSystems(); return m_Members; } }
 
         protected override void OnUpdate() => UpdateAllSystems();

@@ -15,15 +15,12 @@ namespace Unity.Transforms
 
         public static readonly LocalTransform Identity = new LocalTransform { Rotation = quaternion.identity, Scale = 1f };
         public static LocalTransform FromPosition(float3 position) => new LocalTransform { Position = position, Rotation = quaternion.identity, Scale = 1f };
-        public static LocalTransform FromRotation(quaternion rotation) => new LocalTransform { Rotation = rotation, Scale = 1f };
-        public static LocalTransform FromScale(float scale) => new LocalTransform { Rotation = quaternion.identity, Scale = scale };
         public static LocalTransform FromPositionRotation(float3 position, quaternion rotation) => new LocalTransform { Position = position, Rotation = rotation, Scale = 1f };
         public static LocalTransform FromPositionRotationScale(float3 position, quaternion rotation, float scale) => new LocalTransform { Position = position, Rotation = rotation, Scale = scale };
 
         public float3 Forward() => math.mul(Rotation, new float3(0f, 0f, 1f));
         public float3 Right() => math.mul(Rotation, new float3(1f, 0f, 0f));
         public float3 Up() => math.mul(Rotation, new float3(0f, 1f, 0f));
-        public float3 TransformPoint(float3 point) => Position + math.mul(Rotation, point * Scale);
         public float4x4 ToMatrix() => float4x4.TRS(Position, Rotation, new float3(Scale, Scale, Scale));
         public override string ToString() => $"LocalTransform(Position={Position}, Rotation={Rotation}, Scale={Scale})";
     }

@@ -25,18 +25,16 @@ namespace Unity.Entities
         readonly Stack<TimeData> m_TimeStack = new Stack<TimeData>();
         TimeData m_Time;
         double m_Elapsed;
-        internal int UpdateCount;
         internal BakingSession Baking;
 
         internal World(string name) { Name = name; }
 
         public TimeData Time => m_Time;
-        public void SetTime(TimeData time) => m_Time = time;
-        public void PushTime(TimeData time) { m_TimeStack.Push(m_Time); m_Time = time; }
-        public void PopTime() => m_Time = m_TimeStack.Pop();
+        internal void PushTime(TimeData time) { m_TimeStack.Push(m_Time); m_Time = time; }
+        internal void PopTime() => m_Time = m_TimeStack.Pop();
 
         public T GetExistingSystemManaged<T>() where T : ComponentSystemBase => (T)GetExistingSystemManaged(typeof(T));
-        public ComponentSystemBase GetExistingSystemManaged(Type type)
+        internal ComponentSystemBase GetExistingSystemManaged(Type type)
         {
             if (m_ByType.TryGetValue(type, out var s)) return s;
             foreach (var sys in m_Systems) if (type.IsInstanceOfType(sys)) return sys;
@@ -55,7 +53,6 @@ namespace Unity.Entities
                 float dt = UnityEngine.Time.deltaTime;
                 m_Elapsed += dt;
                 m_Time = new TimeData(m_Elapsed, dt);
-                UpdateCount++;
                 foreach (var root in new ComponentSystemBase[] { GetExistingSystemManaged<InitializationSystemGroup>(), GetExistingSystemManaged<SimulationSystemGroup>(), GetExistingSystemManaged<PresentationSystemGroup>() })
                     if (root != null) RunSystem(root);
             }
@@ -75,7 +72,7 @@ namespace Unity.Entities
         internal void LogException(string where, Exception ex)
         {
             while (ex is TargetInvocationException tie && tie.InnerException != null) ex = tie.InnerException;
-            string key = where + "|" + ex.GetType().Name + "|" + ex.Message + "|" + ex.StackTrace;
+            string key = where + "|" + ex.GetType().Name + "|" + ex.Message;
             m_ErrorCounts.TryGetValue(key, out int n);
             m_ErrorCounts[key] = ++n;
             if (n <= 3) StandIn.Engine.Report(ex);
@@ -214,8 +211,6 @@ namespace Unity.Entities
         readonly World m_World;
         internal WorldUnmanaged(World world) { m_World = world; }
         public TimeData Time => m_World.Time;
-        public EntityManager EntityManager => m_World.EntityManager;
-        public bool IsCreated => m_World != null && m_World.IsCreated;
     }
 
     /// <summary>Static access for system and MonoBehaviour code, resolved against the updating world (else the default world).</summary>
@@ -225,8 +220,6 @@ namespace Unity.Entities
 
         public static T GetSingleton<T>() where T : struct => World.Current.EntityManager.GetComponentData<T>(Q<T>().GetSingletonEntity());
         public static Entity GetSingletonEntity<T>() => Q<T>().GetSingletonEntity();
-        public static void SetSingleton<T>(T value) where T : struct => World.Current.EntityManager.SetComponentData(Q<T>().GetSingletonEntity(), value);
-        public static bool HasSingleton<T>() => Q<T>().CalculateEntityCount() == 1;
 
         public static bool TryGetSingleton<T>(out T value) where T : struct
         {

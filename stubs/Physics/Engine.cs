@@ -30,7 +30,7 @@ namespace Unity.Physics
     {
         const float ContactTolerance = 0.01f;   // touching within this counts as a contact (collision events)
         const int MaxGridCells = 64;             // bodies covering more cells go to the "large" list
-        const int SolverIterations = 4;
+        const int SolverIterations = 8;
 
         struct Contact { public int A, B; public float3 N; public float Depth, WA, WB, Restitution; }
         Contact[] contacts = new Contact[256];
@@ -108,6 +108,7 @@ namespace Unity.Physics
                 b.Lin *= PMath.Clamp01(1f - b.LinDamp * dt);
                 b.Ang *= PMath.Clamp01(1f - b.AngDamp * dt);
             }
+            if (b.Lin.x == 0 && b.Lin.y == 0 && b.Lin.z == 0 && b.Ang.x == 0 && b.Ang.y == 0 && b.Ang.z == 0) return;
             // Move the centre of mass linearly and turn the body about it.
             float3 com = b.MassXf.pos * b.Scale;
             float3 comWorld = b.Pos + PMath.Rotate(b.Rot, com) + b.Lin * dt;
@@ -225,26 +226,28 @@ namespace Unity.Physics
         /// <summary>Push-out: a few Gauss-Seidel passes of positional correction (split by inverse mass) and removal of approaching velocity.</summary>
         void Solve()
         {
+            // Scalar arithmetic: this loop is the hot spot of crowded steps, also in unoptimised builds.
             for (int it = 0; it < SolverIterations; it++)
                 for (int k = 0; k < ContactCount; k++)
                 {
                     ref Contact c = ref contacts[k];
                     ref Body a = ref Bodies[c.A];
                     ref Body b = ref Bodies[c.B];
-                    float w = c.WA + c.WB;
-                    float depth = c.Depth - PMath.Dot(b.Pos - b.Start - (a.Pos - a.Start), c.N);
+                    float nx = c.N.x, ny = c.N.y, nz = c.N.z, w = c.WA + c.WB;
+                    float depth = c.Depth - ((b.Pos.x - b.Start.x - a.Pos.x + a.Start.x) * nx + (b.Pos.y - b.Start.y - a.Pos.y + a.Start.y) * ny
+                        + (b.Pos.z - b.Start.z - a.Pos.z + a.Start.z) * nz);
                     if (depth > 0f)
                     {
-                        float3 corr = c.N * (depth / w);
-                        a.Pos -= corr * c.WA;
-                        b.Pos += corr * c.WB;
+                        float fa = depth / w * c.WA, fb = depth / w * c.WB;
+                        a.Pos.x -= nx * fa; a.Pos.y -= ny * fa; a.Pos.z -= nz * fa;
+                        b.Pos.x += nx * fb; b.Pos.y += ny * fb; b.Pos.z += nz * fb;
                     }
-                    float vn = PMath.Dot(b.Lin - a.Lin, c.N);
+                    float vn = (b.Lin.x - a.Lin.x) * nx + (b.Lin.y - a.Lin.y) * ny + (b.Lin.z - a.Lin.z) * nz;
                     if (vn < 0f)
                     {
-                        float jn = -(1f + c.Restitution) * vn / w;
-                        a.Lin -= c.N * (jn * c.WA);
-                        b.Lin += c.N * (jn * c.WB);
+                        float jn = -(1f + c.Restitution) * vn / w, ja = jn * c.WA, jb = jn * c.WB;
+                        a.Lin.x -= nx * ja; a.Lin.y -= ny * ja; a.Lin.z -= nz * ja;
+                        b.Lin.x += nx * jb; b.Lin.y += ny * jb; b.Lin.z += nz * jb;
                     }
                 }
         }

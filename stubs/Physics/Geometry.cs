@@ -88,13 +88,17 @@ namespace Unity.Physics
                 default:
                 {
                     var g = ((BoxCollider*)c)->m_Geometry;
-                    return MakeBox(pos + PMath.Rotate(rot, g.Center * scale), PMath.Mul(rot, PMath.Valid(g.Orientation)), PMath.Abs(g.Size) * (0.5f * scale), out s);
+                    MakeBox(pos + PMath.Rotate(rot, g.Center * scale), PMath.Mul(rot, PMath.Valid(g.Orientation)), PMath.Abs(g.Size) * (0.5f * scale), out s);
+                    break;
                 }
             }
-            float3 r = new float3(s.R);
-            s.Min = PMath.Min(s.P0, s.P1) - r;
-            s.Max = PMath.Max(s.P0, s.P1) + r;
-            return s.R >= 0f;
+            if (!s.IsBox)
+            {
+                s.Min = PMath.Min(s.P0, s.P1) - s.R;
+                s.Max = PMath.Max(s.P0, s.P1) + s.R;
+            }
+            // A NaN or infinite pose (e.g. a NaN velocity) makes the body non-colliding instead of poisoning the grid.
+            return s.R >= 0f && float.IsFinite(s.Min.x + s.Min.y + s.Min.z + s.Max.x + s.Max.y + s.Max.z);
         }
 
         public static bool MakeBox(float3 centre, quaternion orientation, float3 halfExtents, out WShape s)
