@@ -13,13 +13,6 @@ using UnityEngine.UI;
 
 public static class BootScene
 {
-    /// <summary>Physics category bit per kind of body (ECSManager's filters; the ECS content and the Game scene
-    /// author their shapes with the same bits). Enemies collide with the player, projectiles, sensors and walls;
-    /// the player with enemies and walls (phased: walls only); loot is collected by distance, not by physics.</summary>
-    public const uint Enemy = 1u << 0, Player = 1u << 1, Projectile = 1u << 2, Loot = 1u << 3, Sensor = 1u << 4,
-        Wall = 1u << 5, Fragment = 1u << 6;
-    public const uint EnemyCollidesWith = Player | Projectile | Sensor | Wall;
-
     /// <summary>Placeholder clip lengths in seconds, one per clip field of AudioFiles.</summary>
     static readonly (string field, float seconds)[] Clips =
     {
@@ -62,12 +55,14 @@ public static class BootScene
         stats.StatsText.gameObject.SetActive(false); // F11 shows it
 
         var ecs = Comp<ECSManager>("ECSManager");
-        ecs.PlayerShip_BelongsTo = Tags(Player);
-        ecs.PlayerShip_CollidesWith = Tags(Enemy | Wall);
-        ecs.PlayerShipPhased_BelongsTo = Tags(Player);
-        ecs.PlayerShipPhased_CollidesWith = Tags(Wall);
-        ecs.AllEnemyShipsCollision_BelongsTo = Tags(Sensor); // the area queries act as a sensor
-        ecs.AllEnemyShipsCollision_CollidesWith = Tags(Enemy);
+        // The filters come from the categories the baked content uses (host/Categories.cs); the area-damage
+        // queries act as a weapon.
+        ecs.PlayerShip_BelongsTo = Categories.Tags(Categories.Player);
+        ecs.PlayerShip_CollidesWith = Categories.Tags(Categories.PlayerCollidesWith);
+        ecs.PlayerShipPhased_BelongsTo = Categories.Tags(Categories.PlayerPhased);
+        ecs.PlayerShipPhased_CollidesWith = Categories.Tags(Categories.PlayerPhasedCollidesWith);
+        ecs.AllEnemyShipsCollision_BelongsTo = Categories.Tags(Categories.Weapon);
+        ecs.AllEnemyShipsCollision_CollidesWith = Categories.Tags(Categories.Enemy);
 
         // Persistent too: ECSFragmentManagerSystem reads it every frame once ECSManager has started (menu included).
         var fragments = Comp<FragmentSpawnManager>("FragmentSpawnManager");
@@ -79,8 +74,6 @@ public static class BootScene
     }
 
     static T Comp<T>(string name, Transform parent = null) where T : Component => global::Build.Go(name, parent).Add<T>();
-
-    static PhysicsCategoryTags Tags(uint bits) => new PhysicsCategoryTags { Value = bits };
 
     static Transform NewCanvas(string name, int order)
     {

@@ -6,8 +6,7 @@ public static class Ships
 {
     static GameObject[] _prefabs;
 
-    /// <summary>Per-ship extra set-up, run once when the prefab is made (the weapons issue adds Destroyer's missile
-    /// prefab here). Numbers are invented tuning values.</summary>
+    /// <summary>Per-ship extra set-up, run once when the prefab is made. Numbers are invented tuning values.</summary>
     static void Configure(PlayerSubShip ship)
     {
         switch (ship)
@@ -15,6 +14,8 @@ public static class Ships
             case Sandbox s: s.RegeneratingHealthDuration = 30f; break;  // seconds per regenerated hit point
             case TimeCrawler t: t.TimescaleModifier = 1.25f; break;     // the run goes 25 % faster
             case Greedy g: g.Set("_extraCreditsPercentage", 1f); break; // doubles the credits collected
+            // The main gun's homing missile; its kills count for the main gun (AutoAim) in the results.
+            case Destroyer d: d.Set("_autoaimMissilePrefab", UpgradePrefabs.Missile("DestroyerMissile", WeaponId.AutoAim, new Color(1f, 0.4f, 0.2f))); break;
             case Drifter d:
                 d.Set("_driftRotSpeed", 0.6f).Set("_acceleration", 3f).Set("_speed", 22f)
                  .Set("_orientationSpeed", 3f).Set("_maxOrientation_Z", 35f).Set("_maxOrientation_X", 25f);

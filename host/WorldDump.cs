@@ -1,8 +1,10 @@
-// The `world` command: entity counts by kind and the player's position.
+// The `world` command: entity counts by kind, loot and pickups, kills per weapon, the player's position and state,
+// and the enemy nearest to the player.
 using System;
 using System.Globalization;
 using System.Text;
 using Unity.Entities;
+using Unity.Transforms;
 using UnityEngine;
 
 public static class WorldDump
@@ -36,14 +38,46 @@ public static class WorldDump
             sb.AppendLine($"loot {loot}");
             sb.AppendLine($"fragments {Count(em, typeof(ECSECSFragmentComponentData))}");
         }
+        sb.Append("pickups");
+        foreach (var pickup in StandIn.Engine.Live<Activateable>())
+            sb.Append(string.Create(CultureInfo.InvariantCulture, $" {pickup.GetType().Name}({pickup.transform.position.x:0.0},{pickup.transform.position.z:0.0})"));
+        sb.AppendLine();
+        var session = SingletonMonoBehaviour<PlayerProfile>.Instance?.ActiveProfile?.Session;
+        if (session != null)
+        {
+            sb.Append("kills");
+            foreach (var weapon in session.StatsPerWeapon) sb.Append($" {weapon.Key}={weapon.Value.Damage}");
+            sb.AppendLine();
+        }
         var ship = SingletonMonoBehaviour<PlayerShip>.Instance;
         if (ship != null)
         {
             var p = ship.transform.position;
-            sb.AppendLine(string.Create(CultureInfo.InvariantCulture, $"player {p.x:0.00} {p.y:0.00} {p.z:0.00}"));
+            var health = ship.GetComponent<PlayerHealth>();
+            var upgrades = ship.GetComponent<PlayerUpgradesHandler>();
+            sb.AppendLine(string.Create(CultureInfo.InvariantCulture,
+                $"player {p.x:0.00} {p.y:0.00} {p.z:0.00} health {health.CurrentHealth}/{health.MaxHealth} level {upgrades.CurrentLevel} xp {upgrades.CurrentXP} credits {session?.CreditsCollected}"));
+            if (world != null && world.IsCreated)
+                foreach (var (what, type) in new[] { ("enemy", typeof(ECSEnemyShip_ComponentData)), ("loot", typeof(ECSLootComponentData)) })
+                    if (Nearest(world.EntityManager, type, p) is Vector3 n)
+                        sb.AppendLine(string.Create(CultureInfo.InvariantCulture, $"nearest {what} {n.x:0.00} {n.y:0.00} {n.z:0.00}"));
         }
+        var spawner = SingletonMonoBehaviour<WaveSpawner>.Instance;
+        if (spawner != null) sb.AppendLine($"wave {spawner.GetCurrentWaveIndex() + 1}/{spawner.Waves.Length}");
         sb.AppendLine("== end ==");
         return sb.ToString();
+    }
+
+    static Vector3? Nearest(EntityManager em, Type type, Vector3 from)
+    {
+        var query = em.CreateEntityQuery(type, typeof(LocalToWorld));
+        Vector3? best = null;
+        foreach (var e in query.ToEntityArray(Unity.Collections.Allocator.Temp))
+        {
+            Vector3 at = em.GetComponentData<LocalToWorld>(e).Position;
+            if (best == null || (at - from).sqrMagnitude < (best.Value - from).sqrMagnitude) best = at;
+        }
+        return best;
     }
 
     static int Count(EntityManager em, params Type[] all)

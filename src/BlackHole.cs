@@ -90,7 +90,8 @@ public class BlackHole : MonoBehaviour
             }
 
             float3 force = distance < radius ? toCenter / distance * Specs.PullForce : float3.zero;
-            ecsManager.EntityManager.SetComponentData(ship, new ECSBlackholeShipComponentData { Force = force });
+            // Added rather than set: an overlapping hole that let the ship go has removed the component.
+            ecsManager.EntityManager.AddComponentData(ship, new ECSBlackholeShipComponentData { Force = force });
         }
     }
 
@@ -123,7 +124,8 @@ public class BlackHole : MonoBehaviour
 
     public void Die()
     {
-        DOTween.Kill("BlackholeScaling");
+        // Only this hole's growth: the id is shared by every hole the spawner dropped.
+        transform.DOKill();
         transform.DOScale(0f, Specs.GrowDuration).SetEase(Ease.InBack);
         Destroy(gameObject, Specs.GrowDuration);
         ReleaseAll();

@@ -1,0 +1,173 @@
+// The main menu's jobs (issues 5-8) played through the real scenes by the player program.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+public class MenuTests
+{
+    const string Boot = "wait 5"; // fade, video and button springs are over
+
+    /// <summary>The label of the highlighted row (main menu buttons).</summary>
+    static string Highlighted(string screen) =>
+        Regex.Match(screen, "image Highlight: MenuButtonSelected\\s+text Label: \"([^\"]*)\"").Groups[1].Value;
+
+    static string Text(string screen, string name) => Regex.Match(screen, $"text {name}: \"([^\"]*)\"").Groups[1].Value;
+
+    /// <summary>Checks name/value pairs of the rows the pattern finds (groups: name, then the value in group 2 or 3).</summary>
+    static void AssertRows(string screen, string pattern, params string[] nameValue)
+    {
+        var rows = Regex.Matches(screen, pattern).ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value + m.Groups[3].Value);
+        for (int i = 0; i < nameValue.Length; i += 2) Assert.Equal(nameValue[i + 1], rows[nameValue[i]]);
+    }
+
+    /// <summary>Writes profile slot 0 through the game's own classes, as a previous run would have.</summary>
+    static void Profile(PlayerSession player, Action<PlayerProfile.ProfileData> fill)
+    {
+        var data = new PlayerProfile.ProfileData();
+        fill(data);
+        new AbstractStorage(data).Save(Path.Combine(player.DataDir, "profile_0.bin"));
+    }
+
+    static PlayerProfile.ProfileData SavedProfile(PlayerSession player) =>
+        (PlayerProfile.ProfileData)AbstractStorage.Load(File.ReadAllBytes(Path.Combine(player.DataDir, "profile_0.bin")));
+
+    [Fact]
+    public void BootShowsLocalizedMenuAndArrowsMoveTheHighlight()
+    {
+        using var player = new PlayerSession();
+        string output = player.Run(Boot, "screen", "press downArrow", "screen", "press upArrow", "press upArrow", "screen");
+        var s = PlayerSession.Blocks(output);
+        Assert.DoesNotContain("Exception", output);
+        Assert.DoesNotContain("image FadeScreen", s[0]);
+        Assert.Contains("audio MainMenuTrack", s[0]);
+        Assert.Equal(new[] { "Play", "Shop", "Statistics", "Options", "Quit" },
+            Regex.Matches(s[0], "text Label: \"([^\"]*)\"").Select(m => m.Groups[1].Value));
+        Assert.Equal(new[] { "Play", "Shop", "Play" }, s.Select(Highlighted));
+    }
+
+    [Fact]
+    public void QuitEndsTheProgram()
+    {
+        using var player = new PlayerSession();
+        string output = player.Run(Boot, "press downArrow", "press downArrow", "press downArrow", "press downArrow", "press space", "wait 1", "screen");
+        Assert.Contains("== application quit ==", output);
+        Assert.Empty(PlayerSession.Blocks(output));
+    }
+
+    [Fact]
+    public void F11TogglesTheFrameRateOverlay()
+    {
+        using var player = new PlayerSession();
+        var s = PlayerSession.Blocks(player.Run(Boot, "press f11", "screen", "press f11", "screen"));
+        Assert.Matches("text StatsText: \"\\d+ fps [\\d.]+ ms\"", s[0]);
+        Assert.DoesNotContain("StatsText", s[1]);
+    }
+
+    [Fact]
+    public void AVirtualPadDrivesTheMenu()
+    {
+        using var player = new PlayerSession();
+        var s = PlayerSession.Blocks(player.Run(Boot, "pad connect", "pad press down", "pad press down", "pad press a", "wait 1", "screen",
+            "pad press b", "wait 1", "pad press up", "screen"));
+        Assert.Equal("Statistics", Text(s[0], "Header"));
+        Assert.Equal("<sprite=5/> Back", Text(s[0], "ConsoleButtons")); // a pad shows button images, not keys
+        Assert.DoesNotContain("Header", s[1]);
+        Assert.Equal("Shop", Highlighted(s[1]));
+    }
+
+    [Fact]
+    public void ChoosingAShipLoadsTheGameAndClosesTheMenu()
+    {
+        using var player = new PlayerSession();
+        string output = player.Run(Boot, "press space", "wait 1", "screen", "press space", "wait 3", "screen");
+        var s = PlayerSession.Blocks(output);
+        Assert.Equal("Standard", Text(s[0], "Title"));
+        Assert.Contains("loading : Game", output);
+        Assert.Matches("scenes: [^\n]*Game", s[1]);
+        Assert.DoesNotMatch("scenes: [^\n]*Menu", s[1]);
+        Assert.False(SavedProfile(player).GetSubShipData(SubShipType.Default).IsLocked);
+    }
+
+    [Fact]
+    public void HoldingSpaceUnlocksAnAffordableShip()
+    {
+        using var player = new PlayerSession();
+        Profile(player, p => p.MetaCurrency = 130);
+        string output = player.Run(Boot, "press space", "wait 1", "press rightArrow", "hold space 0.5", "screen", "wait 1", "screen",
+            "hold space 1.2", "wait 0.5", "screen", "press space", "wait 3");
+        var s = PlayerSession.Blocks(output);
+        Assert.Matches("Selected: ShipSlotSelected\\s+image Lock: Lock\\s+image HoldProgress: HoldProgress fill=0.[45]", s[0]);
+        Assert.Matches("Selected: ShipSlotSelected\\s+image Lock: Lock\\s+image HoldProgress: HoldProgress fill=0.00", s[1]);
+        Assert.Equal("130", Text(s[1], "Coins"));
+        Assert.Matches("Selected: ShipSlotSelected\\s+image Icon: ShipIcon_Randomizer\\s+image Unselected", s[2]);
+        Assert.Equal("30", Text(s[2], "Coins"));
+        var saved = SavedProfile(player);
+        Assert.Equal(30, saved.MetaCurrency);
+        Assert.False(saved.GetSubShipData(SubShipType.Randomizer).IsLocked);
+        Assert.Equal(SubShipType.Randomizer, saved.CurrentPlayerShipID);
+    }
+
+    [Fact]
+    public void ShopBuysRefusesAndRefunds()
+    {
+        using var player = new PlayerSession();
+        Profile(player, p => p.MetaCurrency = 100);
+        string[] openShop = { Boot, "press downArrow", "press space", "wait 1" };
+        var s = PlayerSession.Blocks(player.Run(openShop.Concat(new[] { "press space", "press rightArrow", "press rightArrow", "press space", "screen",
+            "press rightArrow", "press rightArrow", "press space", "screen", "press escape", "wait 1" }).ToArray()));
+        Assert.Equal("20", Text(s[0], "Coins"));             // 50 (health) + 30 (speed)
+        Assert.Equal("Ship speed <color=#F2B13E>+10%</color>.", Text(s[0], "Description"));
+        Assert.Matches("ShopIcon_PlayerSpeedModifier\\s+image Empty: DotEmpty\\s+image Filled: DotFilled", s[0]);
+        Assert.Equal("20", Text(s[1], "Coins"));             // 50 for a reroll is too much
+        Assert.Contains("audio UIErrorClip", s[1]);
+
+        s = PlayerSession.Blocks(player.Run(openShop.Concat(new[] { "screen", "press y", "screen" }).ToArray()));
+        Assert.Equal("20", Text(s[0], "Coins"));
+        Assert.Matches("ShopIcon_ExtraHealth\\s+image Empty: DotEmpty\\s+image Filled: DotFilled", s[0]);
+        Assert.Equal("100", Text(s[1], "Coins"));
+        Assert.DoesNotContain("DotFilled", s[1]);
+    }
+
+    [Fact]
+    public void StatisticsShowTheProfile()
+    {
+        using var player = new PlayerSession();
+        Profile(player, p =>
+        {
+            (p.TotalTimeSurvived, p.TotalEnemiesKilled, p.CompletedRuns, p.Wins) = (3725f, 42f, 4, 1);
+            (p.TotalCreditsCollected, p.TotalPlayerDistanceTraveled, p.TotalTimeSpentOnUpgradeScreen) = (321, 1234.4f, 75f);
+        });
+        var s = PlayerSession.Blocks(player.Run(Boot, "press downArrow", "press downArrow", "press space", "wait 1", "press downArrow", "press downArrow", "screen"));
+        AssertRows(s[0], "text Name: \"([^\"]*)\"\\s+text Value: \"([^\"]*)\"()", "Favourite weapon", "None",
+            "Total time survived", "01:02:05", "Enemies destroyed", "42", "Win rate", "25%", "Completed runs", "4", "Wins", "1",
+            "Credits collected", "321", "Distance travelled", "1234", "Time on upgrade screen", "01:15", "Average time survived", "15:31");
+        Assert.Matches("image Selected: StatSelected\\s+text Name: \"Total time survived\"", s[0]); // moved down twice
+    }
+
+    [Fact]
+    public void OptionsAreAppliedSavedAndRestored()
+    {
+        using var player = new PlayerSession();
+        string[] openOptions = { Boot, "press downArrow", "press downArrow", "press downArrow", "press space", "wait 1" };
+        var s = PlayerSession.Blocks(player.Run(openOptions.Concat(new[] {
+            "press rightArrow", "press rightArrow", "press space",             // language: French, applied with A
+            "press downArrow", "press leftArrow", "press leftArrow",          // music 10 -> 8 (auto-confirm)
+            "press downArrow", "press downArrow", "press downArrow", "press downArrow", "press downArrow",
+            "press leftArrow", "press space",                                 // v-sync off
+            "press downArrow", "press rightArrow", "press space",             // anti-aliasing FXAA
+            "press downArrow", "press leftArrow",                             // bloom off
+            "press downArrow", "press downArrow", "press downArrow", "press rightArrow", // camera zoom Normal
+            "wait 0.5", "screen", "press escape", "wait 1" }).ToArray()));
+        Assert.Contains("text Label: \"Langue\"", s[0]); // every text switched at once
+        Assert.Contains("audio MainMenuTrack volume=0.80", s[0]);
+
+        string restarted = player.Run(openOptions.Concat(new[] { "screen" }).ToArray());
+        var o = PlayerSession.Blocks(restarted)[0];
+        Assert.Contains("text Label: \"Jouer\"", o);
+        Assert.Contains("audio MainMenuTrack volume=0.80", o);
+        AssertRows(o, "text Label: \"([^\"]*)\"\\s+(?:text Value: \"([^\"]*)\"|slider Slider: (\\d+))", "Langue", "Français",
+            "Musique", "8", "V-Sync", "Non", "Anticrénelage", "FXAA", "Flou lumineux", "Non", "Zoom de la caméra", "Normal");
+    }
+}
