@@ -181,7 +181,7 @@ public static class EcsContent
 
     /// <summary>An enemy kind: its hit points, colour, body radius and movement authoring (with its options).</summary>
     sealed record EnemyKind(Kind Id, int Health, Color Color, float Radius, Action<GameObject> Movement,
-        bool FacesPlayer = true, bool Spins = false, Action<GameObject, Transform> Extra = null);
+        bool FacesPlayer = true, bool Spins = false, Action<GameObject, Transform, GameObject> Extra = null);
 
     static readonly Dictionary<Kind, GameObject> Enemies = new Dictionary<Kind, GameObject>();
 
@@ -192,15 +192,15 @@ public static class EcsContent
         new(Kind.FollowerShip, 1, new Color(1f, 0.25f, 0.25f), 0.6f, go => Follower(go, 3.5f, 4.5f)),
         new(Kind.FastFollowerShip, 1, new Color(1f, 0.55f, 0.1f), 0.5f, go => Follower(go, 6f, 7f)),
         new(Kind.AcceleratorShip, 2, new Color(1f, 0.9f, 0.2f), 0.6f, go => Accelerator(go)),
-        new(Kind.SplitterAcceleratorShip, 3, new Color(0.9f, 0.7f, 0.1f), 0.9f, go => Accelerator(go), Extra: (go, orientation) =>
+        new(Kind.SplitterAcceleratorShip, 3, new Color(0.9f, 0.7f, 0.1f), 0.9f, go => Accelerator(go), Extra: (go, orientation, _) =>
         {
             var splitter = go.Add<ECSSplitter>();
             splitter.Data = new ECSSplitterComponentData { ExplosionForceMin = 150f, ExplosionForceMax = 250f, ExplosionRadius = 4f, ReadyTimer = 0.6f };
             splitter.Spawn = Enemies[Kind.AcceleratorShip];
             splitter.TransformArray = new[] { Build.Go("PadLeft", orientation, new Vector3(-0.8f, 0f, -0.3f)), Build.Go("PadRight", orientation, new Vector3(0.8f, 0f, -0.3f)) };
         }),
-        new(Kind.ExploderLargeShip, 3, new Color(1f, 0.2f, 0.8f), 1f, go => Follower(go, 2.5f, 3f), Spins: true, Extra: (go, _) => Exploder(go, 4f, 0.8f)),
-        new(Kind.ExploderShip, 1, new Color(0.9f, 0.3f, 1f), 0.6f, go => Follower(go, 3.5f, 4f), Spins: true, Extra: (go, _) => Exploder(go, 2.5f, 0.6f)),
+        new(Kind.ExploderLargeShip, 3, new Color(1f, 0.2f, 0.8f), 1f, go => Follower(go, 2.5f, 3f), Spins: true, Extra: (go, _, spin) => Exploder(go, spin, 4f, 0.8f)),
+        new(Kind.ExploderShip, 1, new Color(0.9f, 0.3f, 1f), 0.6f, go => Follower(go, 3.5f, 4f), Spins: true, Extra: (go, _, spin) => Exploder(go, spin, 2.5f, 0.6f)),
         new(Kind.DasherShip, 2, new Color(0.2f, 0.9f, 1f), 0.6f, go => Dasher(go, 2.5f, 3f, 4f, 10f, 2.5f, 1)),
         new(Kind.MultiDasherShip, 3, new Color(0.2f, 0.6f, 1f), 0.7f, go => Dasher(go, 2.5f, 3f, 3.5f, 12f, 3f, 3)),
         new(Kind.RoamerPurpleStarShip, 1, new Color(0.6f, 0.2f, 1f), 0.6f, go => go.Add<ECSRoamer>().Data = new ECSRoamer_ComponentData
@@ -218,7 +218,7 @@ public static class EcsContent
         {
             MinMovementSpeed = 6f, MaxMovementSpeed = 7f, Direction = Vector3.forward, // the wave sets the direction
         }, FacesPlayer: false),
-        new(Kind.GeneratorShip, 6, new Color(0.1f, 0.9f, 0.8f), 1.1f, go => Follower(go, 1.5f, 2f), Extra: (go, _) =>
+        new(Kind.GeneratorShip, 6, new Color(0.1f, 0.9f, 0.8f), 1.1f, go => Follower(go, 1.5f, 2f), Extra: (go, _, _) =>
         {
             var generator = go.Add<ECSGenerator>();
             generator.Data = new ECSGeneratorComponentData
@@ -264,8 +264,7 @@ public static class EcsContent
         ship.CenterRoot = center;
         root.Add<ECSGridColorEffect>().Data = new GridColorEffect { Radius = 3f, MinRadius = 0.5f, Color = kind.Color, Intensity = 0.6f };
         kind.Movement(root);
-        kind.Extra?.Invoke(root, orientation.transform);
-        if (kind.Spins && root.GetComponent<ECSExploder>() is ECSExploder exploder) exploder.RotationCenter = center;
+        kind.Extra?.Invoke(root, orientation.transform, center);
         Enemies[kind.Id] = root;
         return root;
     }
@@ -291,6 +290,11 @@ public static class EcsContent
         DistanceToStartRotatingTowardsNewDirection = leg * 0.8f, DistanceTravelledToStartRotation = leg * 0.8f, RotationalSpeed = 10f,
     };
 
-    static void Exploder(GameObject go, float radius, float shake) =>
-        go.Add<ECSExploder>().Data = new ECSExploderComponentData { Radius = radius, ShakeDuration = shake };
+    /// <summary>The spinning child stops (loses its rotation) while the exploder shakes.</summary>
+    static void Exploder(GameObject go, GameObject spin, float radius, float shake)
+    {
+        var exploder = go.Add<ECSExploder>();
+        exploder.Data = new ECSExploderComponentData { Radius = radius, ShakeDuration = shake };
+        exploder.RotationCenter = spin;
+    }
 }

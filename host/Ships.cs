@@ -11,7 +11,7 @@ public static class Ships
     {
         switch (ship)
         {
-            case Sandbox s: s.RegeneratingHealthDuration = 30f; break;  // seconds per regenerated hit point
+            case Sandbox s: s.RegeneratingHealthDuration = 15f; break;  // seconds per regenerated hit point
             case TimeCrawler t: t.TimescaleModifier = 1.25f; break;     // the run goes 25 % faster
             case Greedy g: g.Set("_extraCreditsPercentage", 1f); break; // doubles the credits collected
             // The main gun's homing missile; its kills count for the main gun (AutoAim) in the results.

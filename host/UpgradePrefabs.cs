@@ -283,7 +283,7 @@ public static partial class UpgradePrefabs
         // Every 5 s (8 % sooner per level) a hole grows to radius 4.5 (7 evolved) and pulls enemies in for 5 s (8 s
         // mutated), destroying those that reach its core.
         return w.Set("_baseCooldown", 5f).Set("_evoRadius", 7f).Set("_mutationLifespan", 8f).Set("_trailPrefab", hole)
-            .Set("_specs", new BlackHole.Data { MaxRadius_GravityField = 4.5f, PullForce = 1.5f, CoreRadius = 1f, GrowDuration = 0.6f, Lifespan = 5f })
+            .Set("_specs", new BlackHole.Data { MaxRadius_GravityField = 4.5f, PullForce = 2.5f, CoreRadius = 1.5f, GrowDuration = 0.6f, Lifespan = 5f })
             .Set("_decreasePercentage_Cooldown", 0.08f).Set("_blackHoleDropped", Clip("BlackHoleDropped"));
     }
 

@@ -128,7 +128,8 @@ public sealed class LiveRun : IDisposable
     public string SteerTo(Func<string, (float x, float z)?> target, Func<string, bool> done, int steps = 150)
     {
         string world = Send("wait 0.1");
-        for (int i = 0; i < steps && !done(world); i++)
+        bool reached;
+        for (int i = 0; !(reached = done(world)) && i < steps; i++)
         {
             var to = target(world);
             if (to == null) { world = Send("press space", "wait 0.3"); continue; }
@@ -138,7 +139,7 @@ public sealed class LiveRun : IDisposable
             float seconds = Math.Clamp(Math.Max(Math.Abs(dx), Math.Abs(dz)) / 10f, 0.05f, 0.4f);
             world = Send("press space", string.Create(CultureInfo.InvariantCulture, $"hold {key} {seconds:0.00}"));
         }
-        Assert.True(done(world), "not reached:\n" + world);
+        Assert.True(reached, "not reached:\n" + world);
         return world;
     }
 
