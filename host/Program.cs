@@ -19,6 +19,7 @@ public static class Program
                 case "--data": options.DataPath = args[++i]; break;
                 case "--seed": options.Seed = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
                 case "--input": input = new StreamReader(args[++i]); break;
+                case "--waves": Waves.Loaded = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
                 default: Console.Error.WriteLine($"unknown option {args[i]}"); return 2;
             }
         }

@@ -7,8 +7,9 @@ using Pool = PoolingManager.PoolId;
 
 public static partial class UpgradePrefabs
 {
-    /// <summary>Levels of every weapon here: four, then the evolution (the card shows "lvl x/4", then "Evolution").</summary>
-    const int Levels = 5;
+    /// <summary>Levels of every weapon here: two, then the evolution (the cards show "New", "lvl 1/2", then "Evolution"),
+    /// so that a run's level-ups can max out six weapons and reach the credits and bomb cards.</summary>
+    const int Levels = 3;
 
     static readonly Color Mutated = new Color(0.3f, 1f, 0.3f);
 
@@ -122,8 +123,8 @@ public static partial class UpgradePrefabs
         bomb.Add<GridColorEffectManager>().Data = new GridColorEffect { Color = new Color(1f, 0.4f, 0.2f), Intensity = 0.8f };
         bomb.Add<TimerBomb>().Set("_radiusVFX", Fx(bomb.transform, "Radius")).Set("_center", center)
             .Set("_model", Mesh(center, "TimerBomb", new Color(1f, 0.4f, 0.2f), 0.8f));
-        // A bomb every 2.5 s (8 % sooner per level) blows up 1.5 s later in radius 4; the evolution's radius is 6.
-        return w.Set("_baseCooldown", 2.5f).Set("_evoExplosionRadius", 6f).Set("_trailPrefab", bomb).Set("_explosionRadius", 4f)
+        // A bomb every 2.5 s (8 % sooner per level) blows up 1.5 s later in radius 5; the evolution's radius is 7.5.
+        return w.Set("_baseCooldown", 2.5f).Set("_evoExplosionRadius", 7.5f).Set("_trailPrefab", bomb).Set("_explosionRadius", 5f)
             .Set("_timeUntilDetonation", 1.5f).Set("_decreasePercentage_Cooldown", 0.08f)
             .Set("Explosion", Sfx("BombExplosion")).Set("BombDropped", Sfx("BombDropped"));
     }

@@ -11,6 +11,9 @@ public static class Waves
     /// <summary>Seconds per wave (the HUD's countdown is Waves.Length times this).</summary>
     public const float Interval = 60f;
 
+    /// <summary>Test aid (`--waves N`): only the first N waves are loaded, so a run lasts N minutes; 0 loads all.</summary>
+    public static int Loaded;
+
     const SpawnPattern Disc = randomDiscAroundPlayer, Away = randomAwayFromPlayer, Ring = circular, Polygon = polygonial, Rect = filledRectangle;
 
     /// <summary>A wave: the arena's minimum (refilled by the emergency operation) and maximum, and its operations;
@@ -84,6 +87,7 @@ public static class Waves
     public static EnemyWave[] Build(Transform spawner)
     {
         var table = Table();
+        if (Loaded > 0 && Loaded < table.Length) table = table[..Loaded];
         var waves = new EnemyWave[table.Length];
         for (int i = 0; i < table.Length; i++)
         {

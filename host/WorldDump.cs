@@ -46,7 +46,9 @@ public static class WorldDump
         if (session != null)
         {
             sb.Append("kills");
-            foreach (var weapon in session.StatsPerWeapon) sb.Append($" {weapon.Key}={weapon.Value.Damage}");
+            var owned = SingletonMonoBehaviour<PlayerShip>.Instance?.GetComponent<PlayerUpgradesHandler>();
+            foreach (var weapon in session.StatsPerWeapon) // a mutated weapon is marked with *
+                sb.Append($" {weapon.Key}{(Enum.TryParse(weapon.Key.ToString(), out IdUpgrade id) && owned?.GetExistingUpgradeRef(id)?.IsMutated == true ? "*" : "")}={weapon.Value.Damage}");
             sb.AppendLine();
         }
         var ship = SingletonMonoBehaviour<PlayerShip>.Instance;

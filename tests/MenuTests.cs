@@ -4,23 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static PlayerSession;
 
 public class MenuTests
 {
     const string Boot = "wait 5"; // fade, video and button springs are over
-
-    /// <summary>The label of the highlighted row (main menu buttons).</summary>
-    static string Highlighted(string screen) =>
-        Regex.Match(screen, "image Highlight: MenuButtonSelected\\s+text Label: \"([^\"]*)\"").Groups[1].Value;
-
-    static string Text(string screen, string name) => Regex.Match(screen, $"text {name}: \"([^\"]*)\"").Groups[1].Value;
-
-    /// <summary>Checks name/value pairs of the rows the pattern finds (groups: name, then the value in group 2 or 3).</summary>
-    static void AssertRows(string screen, string pattern, params string[] nameValue)
-    {
-        var rows = Regex.Matches(screen, pattern).ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value + m.Groups[3].Value);
-        for (int i = 0; i < nameValue.Length; i += 2) Assert.Equal(nameValue[i + 1], rows[nameValue[i]]);
-    }
 
     /// <summary>Writes profile slot 0 through the game's own classes, as a previous run would have.</summary>
     static void Profile(PlayerSession player, Action<PlayerProfile.ProfileData> fill)
@@ -29,9 +17,6 @@ public class MenuTests
         fill(data);
         new AbstractStorage(data).Save(Path.Combine(player.DataDir, "profile_0.bin"));
     }
-
-    static PlayerProfile.ProfileData SavedProfile(PlayerSession player) =>
-        (PlayerProfile.ProfileData)AbstractStorage.Load(File.ReadAllBytes(Path.Combine(player.DataDir, "profile_0.bin")));
 
     [Fact]
     public void BootShowsLocalizedMenuAndArrowsMoveTheHighlight()

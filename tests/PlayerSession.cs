@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
 
 public sealed class PlayerSession : IDisposable
 {
@@ -49,6 +51,25 @@ public sealed class PlayerSession : IDisposable
         }
         return blocks;
     }
+
+    /// <summary>Boot, SPACE on "play", SPACE on the first ship: the Game scene is up once the fade is gone.</summary>
+    public static readonly string[] StartRun = { "wait 5", "press space", "wait 1", "press space", "wait 2.5" };
+
+    /// <summary>The label of the highlighted row (main menu buttons).</summary>
+    public static string Highlighted(string screen) =>
+        Regex.Match(screen, "image Highlight: MenuButtonSelected\\s+text Label: \"([^\"]*)\"").Groups[1].Value;
+
+    public static string Text(string screen, string name) => Regex.Match(screen, $"text {name}: \"([^\"]*)\"").Groups[1].Value;
+
+    /// <summary>Checks name/value pairs of the rows the pattern finds (groups: name, then the value in group 2 or 3).</summary>
+    public static void AssertRows(string screen, string pattern, params string[] nameValue)
+    {
+        var rows = Regex.Matches(screen, pattern).ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value + m.Groups[3].Value);
+        for (int i = 0; i < nameValue.Length; i += 2) Assert.Equal(nameValue[i + 1], rows[nameValue[i]]);
+    }
+
+    public static PlayerProfile.ProfileData SavedProfile(PlayerSession player) =>
+        (PlayerProfile.ProfileData)AbstractStorage.Load(File.ReadAllBytes(Path.Combine(player.DataDir, "profile_0.bin")));
 
     public void Dispose()
     {

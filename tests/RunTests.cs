@@ -7,12 +7,10 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static PlayerSession;
 
 public class RunTests
 {
-    /// <summary>Boot, SPACE on "play", SPACE on the first ship: the Game scene is up once the fade is gone.</summary>
-    static readonly string[] StartRun = { "wait 5", "press space", "wait 1", "press space", "wait 2.5" };
-
     [Fact]
     public void ARunStartsTheShipFollowsKeysAndPadAndEnemiesCome()
     {
@@ -95,11 +93,14 @@ public sealed class LiveRun : IDisposable
 
     public string Output => _output.ToString();
 
-    public LiveRun()
+    /// <summary>`prepare` gets the data folder before the player starts (e.g. to write a profile there); `args` are more
+    /// options for the player (e.g. the test aid `--waves N`).</summary>
+    public LiveRun(Action<string> prepare = null, string args = "")
     {
         Directory.CreateDirectory(_data);
+        prepare?.Invoke(_data);
         string host = typeof(Player).Assembly.Location;
-        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{_data}\"")
+        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{_data}\" {args}")
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(host),
         });
