@@ -79,12 +79,12 @@ public static partial class UpgradePrefabs
     {
         var w = Weapon<SlingshotGun>(IdUpgrade.Slingshot, "Size");
         // The GameObject fields only tell the mutation apart (the shots are the library's entities).
-        // A shot forms for 1.2 s where the ship was, grows with the distance flown, then flies back through 6 enemies.
+        // A shot forms for 1.2 s where the ship was, grows with the distance flown, then flies back through 10 enemies.
         return w.Set("_baseMaxProjectileSize", 2.5f).Set("_increasePercetage_ProjectileSize", 0.1f).Set("_evoCooldown", 0.3f)
             .Set("_mutationProjectilePrefab", Build.Prefab("SlingshotShotMutation")).Set("_mutationHoldingGradient", Tint(Mutated))
-            .Set("_aimingDuration", 1.2f).Set("_holdingDuration", 0.5f).Set("_cooldown", 1.5f).Set("_minimumProjectileSize", 1f)
+            .Set("_aimingDuration", 1.2f).Set("_holdingDuration", 0.4f).Set("_cooldown", 1.5f).Set("_minimumProjectileSize", 1f)
             .Set("_penetratingProjectilePrefab", Build.Prefab("SlingshotShot")).Set("_projectileDistanceTravelledLimit", 80f)
-            .Set("_projectileLifeSpan", 4f).Set("_numberOfPenetratingEnemies", 6).Set("_lineRenderer", w.gameObject.Add<LineRenderer>())
+            .Set("_projectileLifeSpan", 4f).Set("_numberOfPenetratingEnemies", 10).Set("_lineRenderer", w.gameObject.Add<LineRenderer>())
             .Set("_projectileSpeed", 25f).Set("_holdingGradient", Tint(Color.yellow))
             .Set("_forming2", Sfx("SlingshotForming")).Set("_locked2", Sfx("SlingshotLocked")).Set("_shoot2", Sfx("SlingshotShoot"));
     }
@@ -152,7 +152,7 @@ public static partial class UpgradePrefabs
         return w.Set("_baseCooldown", 3f).Set("_spawnPositionOffset", 2f).Set("_projectileSpeed", 10f).Set("_evoNumberOfProjectiles", 24)
             .Set("_evoCooldown", 1.5f).Set("_evoFirerate", 0.02f).Set("_mutationProjectile", Build.Prefab("ClockgunShotMutation"))
             .Set("_projectilePrefab", Build.Prefab("ClockgunShot")).Set("_firerate", 0.05f).Set("_numberOfProjectiles", 12)
-            .Set("TrailRendererPrefab", trail).Set("_trailLifespan", 0.3f).Set("_decreasePercentage_Cooldown", 0.08f).Set("_shoot", Sfx("ClockgunShoot"));
+            .Set("TrailRendererPrefab", trail).Set("_trailLifespan", 0.3f).Set("_decreasePercentage_Cooldown", 0.08f).Set("_shoot", Sfx("ClockgunShoot", 0.1f));
     }
 
     public static ShipUpgrades AlliedShip()
@@ -273,7 +273,7 @@ public static partial class UpgradePrefabs
         return w.Set("_baseCooldown", 1.5f).Set("_evoNumOfProjectiles", 10).Set("_mutationPrefab", Build.Prefab("ProximityShotMutation"))
             .Set("_detectionRadius", 9f).Set("_numberOfProjectilesToShoot", 5).Set("_projectileSpeed", 22f).Set("_burstAngle", 12f)
             .Set("_launchRadius", 0.8f).Set("_firerate", 0.06f).Set("_projectilePrefab", Build.Prefab("ProximityShot"))
-            .Set("_decreasePercentage_Cooldown", 0.08f).Set("_shoot", Sfx("ProximityShoot"));
+            .Set("_decreasePercentage_Cooldown", 0.08f).Set("_shoot", Sfx("ProximityShoot", 0.1f));
     }
 
     public static ShipUpgrades BlackHoleTrail()
@@ -340,7 +340,9 @@ public static partial class UpgradePrefabs
 
     static AudioClip Clip(string name) => StandIn.Art.Clip(name, 0.5f);
 
-    static SoundFXEngineAudioClipData Sfx(string name) => new SoundFXEngineAudioClipData { Clips = new[] { Clip(name) } };
+    /// <summary>A sound effect; `every` spaces repeats (ClockGun and ProximityBlaster play theirs each frame of a volley).</summary>
+    static SoundFXEngineAudioClipData Sfx(string name, float every = 0f) =>
+        new SoundFXEngineAudioClipData { Clips = new[] { Clip(name) }, MinimumTimeForNextPlay = every };
 
     static SoundFXEngineAudioClipLoopData Loop(string name) =>
         new SoundFXEngineAudioClipLoopData { Clips = new[] { StandIn.Art.Clip(name, 2f) }, FadeInDuration = 0.3f, FadeOutDuration = 0.3f };

@@ -38,7 +38,7 @@ public static class WeaponEntities
         (library.SlingshotProjectile, library.SlingshotProjectileMutation) = Shots("SlingshotProjectile", 0.5f, new ECSProjectile_ComponentData
         {
             AutoDestroyTimer = 4f, MaxDistanceToTravel = 80f, Weapon = WeaponId.Slingshot, CanPassThrough = true,
-            PassThoughMaxEnemiesToKill = 6, DeathVFXPoolId = Pool.Explosion_Pro_Yellow,
+            PassThoughMaxEnemiesToKill = 10, DeathVFXPoolId = Pool.Explosion_Pro_Yellow,
         }, m => m with { ExplodesOnDeath = true, ExplosionRadiusOnDeath = 4f, DeathVFXPoolId = Pool.Explosion_Pro_Green });
         (library.ClockgunProjectile, library.ClockgunProjectileMutation) = Shots("ClockgunProjectile", 0.3f, new ECSProjectile_ComponentData
         {

@@ -1,5 +1,6 @@
 // The pause menu and the end of a run (issues 13, 14 and 16) played through the real scenes: pause, resume, restart,
 // options and quit to menu; defeat and victory with their results, what the profile banks, and the Steam lines.
+using System;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -84,7 +85,10 @@ public class SessionTests
         string kills = Value(results, "Kills"), time = Value(results, "Time"), credits = Value(results, "Credits");
         Assert.Equal(Regex.Matches(results, "text Kills: \"(\\d+)\"").Sum(m => int.Parse(m.Groups[1].Value)), int.Parse(kills));
         Assert.Equal(Regex.Match(world, "credits (\\d+)").Groups[1].Value, credits);
-        string[] rows = { "Completed runs", "1", "Wins", "0", "Enemies destroyed", kills, "Credits collected", credits, "Average time survived", time };
+        // Banked at the session's end: a shot still in flight may add a kill to the results afterwards.
+        string banked = Regex.Match(stats, "text (?:Label|Name): \"Enemies destroyed\"\\s+text Value: \"(\\d+)\"").Groups[1].Value;
+        Assert.InRange(int.Parse(banked), Math.Max(1, int.Parse(kills) - 2), int.Parse(kills));
+        string[] rows = { "Completed runs", "1", "Wins", "0", "Enemies destroyed", banked, "Credits collected", credits, "Average time survived", time };
         Assert.Contains("scenes: Boot, SteamPlatform, Menu*", stats);
         AssertRows(stats, Row, rows);
 

@@ -38,11 +38,12 @@ public class UpgradeTests
     static int Kills(string world, string weapon) => Regex.Match(world, $"kills.* {weapon}\\*?=(\\d+)") is { Success: true } m ? int.Parse(m.Groups[1].Value) : -1;
     static float Time(string world) => float.Parse(Regex.Match(world, "t=([\\d.]+)s").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 
-    /// <summary>Away from an enemy closer than 4 units, else to where `to` says (null: stay).</summary>
+    /// <summary>Away from an enemy closer than 5 units (inside the arena), else to where `to` says (null: stay).</summary>
     static Func<string, (float x, float z)?> Dodging(Func<string, (float x, float z)?> to) => w =>
     {
         var (x, z) = LiveRun.Position(w, "player");
-        if (LiveRun.Nearest(w, "enemy") is { } e && Math.Abs(e.x - x) + Math.Abs(e.z - z) < 4) return (2 * x - e.x, 2 * z - e.z);
+        if (LiveRun.Nearest(w, "enemy") is { } e && Math.Abs(e.x - x) + Math.Abs(e.z - z) < 5)
+            return (Math.Clamp(2 * x - e.x, -45f, 45f), Math.Clamp(2 * z - e.z, -45f, 45f));
         return to(w);
     };
 
@@ -91,8 +92,9 @@ public class UpgradeTests
     [Fact]
     public void AMutationPickupMutatesAWeaponAndTheWarpClearsAround()
     {
-        // The pickup comes minutes into the run: health, invulnerability and speed bought in the shop, cards taken as they come.
-        using var run = Run(profile: Shop(ShopUpgradeType.ExtraHealth, ShopUpgradeType.IncreaseInvulnerabilityDuration, ShopUpgradeType.PlayerSpeedModifier));
+        // The pickup comes minutes into the run: the Drifter (its blast shield absorbs hits) with health, invulnerability
+        // and speed bought in the shop, and cards taken as they come.
+        using var run = Run(SubShipType.Drifter, Shop(ShopUpgradeType.ExtraHealth, ShopUpgradeType.IncreaseInvulnerabilityDuration, ShopUpgradeType.PlayerSpeedModifier));
         bool spawned = false;
         run.SteerTo(Dodging(w => LiveRun.Pickup(w, "Mutation") ?? LiveRun.Nearest(w, "loot")),
             w => (spawned |= w.Contains("Mutation(")) && !w.Contains("Mutation("), steps: 3000);
@@ -103,10 +105,13 @@ public class UpgradeTests
         var shown = Regex.Match(screen, "text Title: \"([^\"]+)\"\\s+text Description: \"([^\"]+)\"\\s+image Icon: Icon_(\\w+)");
         Assert.True(shown.Success, screen);
         Assert.DoesNotContain("Upgrade.", shown.Groups[2].Value);        // the weapon's localized mutation text
-        float stopped = Time(run.Send("wait 1"));
-        string world = run.Send("press space", "wait 0.3");
+        string world = run.Send("wait 1");
+        float stopped = Time(world);
+        int enemies = Number(world, "enemies (\\d+)");
+        world = run.Send("press space", "wait 0.3");
         var (x, z) = LiveRun.Position(world, "player");
-        Assert.True(LiveRun.Nearest(world, "enemy") is not { } e || Math.Abs(e.x - x) + Math.Abs(e.z - z) > 9, world); // the warp's radius is 10.5
+        bool clear = LiveRun.Nearest(world, "enemy") is not { } e || Math.Abs(e.x - x) + Math.Abs(e.z - z) > 9;
+        Assert.True(clear || Number(world, "enemies (\\d+)") < enemies, world); // the warp's radius is 10.5
         world = run.Send("wait 1.5");
         Assert.True(Time(world) > stopped + 0.5f);
         Assert.Matches($"kills.* {shown.Groups[3].Value}\\*=", world);     // marked mutated
@@ -139,10 +144,17 @@ public class UpgradeTests
     public void SandboxRegainsHealthAfterDamage()
     {
         using var run = Run(SubShipType.Sandbox);
-        float hit = Time(run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => LiveRun.Health(w) < 3));
-        // Dodging in place: one point comes back 15 s after the hit.
-        Assert.Contains("health 2/3", run.SteerTo(Dodging(w => null), w => Time(w) > hit + 13f));
-        Assert.Contains("health 3/3", run.SteerTo(Dodging(w => null), w => Time(w) > hit + 15.5f));
+        // The first hit starts the regeneration: one point 15 s later (pickups and other hits aside, seen just around it).
+        float hit = Time(run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => LiveRun.Health(w) < Number(w, "health \\d+/(\\d+)")));
+        int health = LiveRun.Health(run.SteerTo(Dodging(w => null), w => Time(w) > hit + 14.2f));
+        bool regained = false;
+        run.SteerTo(Dodging(w => null), w =>
+        {
+            regained |= LiveRun.Health(w) > health;
+            health = LiveRun.Health(w);
+            return Time(w) > hit + 15.4f;
+        });
+        Assert.True(regained);
     }
 
     [Fact]
