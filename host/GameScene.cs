@@ -43,9 +43,9 @@ public static class GameScene
         loot.Set("_spawnSpecs", LootSpecs(spawner.Waves.Length, loot));
         Go("ECSLootManager").Add<ECSLootManager>();
 
-        // Invented tuning: 3 to 5 mutations between minutes 2 and 18, at least 20 s inside their share of that time.
+        // Invented tuning: 3 to 5 mutations between minutes 1 and 18, at least 20 s inside their share of that time.
         Go("MutationSpawner").Add<MutationSpawner>().Set("_mutationPrefab", MutationPickup())
-            .Set("_startTimestamp", new Vector2Int(2, 0)).Set("_endTimestamp", new Vector2Int(18, 0))
+            .Set("_startTimestamp", new Vector2Int(1, 0)).Set("_endTimestamp", new Vector2Int(18, 0))
             .Set("_minNumberOfMutations", 3).Set("_maxNumberOfMutations", 5).Set("_marginOfEachSpawnSectionInSec", 20f);
 
         var music = Go("AudioSoundtrack").Add<AudioSoundtrack>();

@@ -58,7 +58,7 @@ public static class WorldDump
             var health = ship.GetComponent<PlayerHealth>();
             var upgrades = ship.GetComponent<PlayerUpgradesHandler>();
             sb.AppendLine(string.Create(CultureInfo.InvariantCulture,
-                $"player {p.x:0.00} {p.y:0.00} {p.z:0.00} health {health.CurrentHealth}/{health.MaxHealth} level {upgrades.CurrentLevel} xp {upgrades.CurrentXP} credits {session?.CreditsCollected}"));
+                $"player {p.x:0.00} {p.y:0.00} {p.z:0.00} health {health.CurrentHealth}/{health.MaxHealth} level {upgrades.CurrentLevel} xp {upgrades.CurrentXP}/{upgrades.GetNextLevelExperienceThreshold()} credits {session?.CreditsCollected}"));
             if (world != null && world.IsCreated)
                 foreach (var (what, type) in new[] { ("enemy", typeof(ECSEnemyShip_ComponentData)), ("loot", typeof(ECSLootComponentData)) })
                     if (Nearest(world.EntityManager, type, p) is Vector3 n)

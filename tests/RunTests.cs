@@ -125,20 +125,22 @@ public sealed class LiveRun : IDisposable
         throw new InvalidOperationException("the player ended:\n" + Output);
     }
 
-    /// <summary>Flies toward target (re-read every step; SPACE takes any upgrade card that comes up) until done.</summary>
-    public string SteerTo(Func<string, (float x, float z)?> target, Func<string, bool> done, int steps = 150)
+    /// <summary>Flies toward target (re-read every step) until done. SPACE takes any upgrade card that comes up; with
+    /// takeCards false it is pressed only while the upgrade screen shows (so another screen waiting for A stays up).</summary>
+    public string SteerTo(Func<string, (float x, float z)?> target, Func<string, bool> done, int steps = 150, bool takeCards = true)
     {
         string world = Send("wait 0.1");
         bool reached;
         for (int i = 0; !(reached = done(world)) && i < steps; i++)
         {
+            string space = takeCards || Screen().Contains("text Header: \"Upgrade\"") ? "press space" : "wait 0.02";
             var to = target(world);
-            if (to == null) { world = Send("press space", "wait 0.3"); continue; }
+            if (to == null) { world = Send(space, "wait 0.3"); continue; }
             var (x, z) = Position(world, "player");
             float dx = to.Value.x - x, dz = to.Value.z - z;
             string key = Math.Abs(dx) > Math.Abs(dz) ? (dx > 0 ? "d" : "a") : (dz > 0 ? "w" : "s");
             float seconds = Math.Clamp(Math.Max(Math.Abs(dx), Math.Abs(dz)) / 10f, 0.05f, 0.4f);
-            world = Send("press space", string.Create(CultureInfo.InvariantCulture, $"hold {key} {seconds:0.00}"));
+            world = Send(space, string.Create(CultureInfo.InvariantCulture, $"hold {key} {seconds:0.00}"));
         }
         Assert.True(reached, "not reached:\n" + world);
         return world;

@@ -110,11 +110,21 @@ public class SessionTests
     public void SurvivingEveryWaveWinsAndEachMinuteUnlocksItsAchievement()
     {
         string data = null;
-        using var run = new LiveRun(dir => data = dir, "--waves 1");          // test aid: only the first wave is loaded, a one-minute run
+        using var run = new LiveRun(dir =>
+        {
+            data = dir;                                                   // the shop's extra health keeps the idle ship alive
+            var profile = new PlayerProfile.ProfileData();
+            profile.ShopUpgrades.Add(new PlayerProfile.ShopUpgradeData { ID = ShopUpgradeType.ExtraHealth, CurrentLevel = 3, MaxLevel = 3 });
+            new AbstractStorage(profile).Save(System.IO.Path.Combine(dir, "profile_0.bin"));
+        }, "--waves 1");                                                  // test aid: only the first wave is loaded, a one-minute run
         run.Send(StartRun);
         Assert.Matches("text Time: \"00:5[0-9]\"", run.Screen());
         string world = run.Send("wait 0.1");
-        for (int i = 0; i < 200 && !world.Contains("wave 2/1"); i++) world = run.Send("press space", "wait 1"); // SPACE takes upgrade cards
+        for (int i = 0; i < 200 && !world.Contains("wave 2/1"); i++)
+        {
+            world = run.Send("press space", "wait 1");                    // SPACE takes upgrade cards
+            Assert.NotEqual(0, LiveRun.Health(world));
+        }
         run.Send("wait 4");
         Assert.Equal("VICTORY", Text(run.Screen(), "Header"));
         run.Send("press space", "wait 6");

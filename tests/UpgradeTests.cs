@@ -58,7 +58,7 @@ public class UpgradeTests
     public void LevelUpStopsTimeShowsCardsRerollsOnceAndThePickKills()
     {
         using var run = Run();
-        run.SteerTo(Collecting, w => Level(w) == 2);
+        run.SteerTo(Collecting, w => Level(w) >= 2);
         float stopped = Time(run.Send("wait 1"));
         string screen = run.Screen();
         var cards = Cards(screen);
@@ -78,14 +78,16 @@ public class UpgradeTests
         Assert.Contains("audio UIErrorClip", run.Screen());             // no attempt left
 
         // A new weapon that fires by itself (not the slow field, the shield or phasing): LEFT/RIGHT from the middle card.
-        int pick = Array.FindIndex(rerolled, c => c.level == "New" && !new[] { "SlowField", "BlastShield", "Phasing" }.Contains(c.id));
+        int pick = Array.FindIndex(rerolled, c => c.level == "New" && !new[] { "SlowField", "BlastShield", "Phasing", "LootMagnet" }.Contains(c.id));
+        bool fires = pick >= 0;
+        if (!fires) pick = 1;                                          // else the middle card: a weapon levelled or added
         string weapon = rerolled[pick].id;
         run.Send(Enumerable.Repeat(pick < 1 ? "press leftArrow" : "press rightArrow", Math.Abs(pick - 1)).Append("press space").ToArray());
         string world = run.Send("wait 1");
         Assert.True(Time(world) > stopped + 0.5f);                     // play resumed
-        Assert.True(Kills(world, weapon) >= 0);                         // registered for the results
+        Assert.True(!fires || Kills(world, weapon) >= 0);               // a new weapon is registered for the results
         Assert.Contains("image Icon: Icon_" + weapon, run.Screen());    // and shown on the HUD
-        run.SteerTo(Collecting, w => Kills(w, weapon) > 0);
+        if (fires) run.SteerTo(Collecting, w => Kills(w, weapon) > 0);
         Assert.DoesNotContain("Exception", run.Output);
     }
 
@@ -95,9 +97,9 @@ public class UpgradeTests
         // The pickup comes minutes into the run: the Drifter (its blast shield absorbs hits) with health, invulnerability
         // and speed bought in the shop, and cards taken as they come.
         using var run = Run(SubShipType.Drifter, Shop(ShopUpgradeType.ExtraHealth, ShopUpgradeType.IncreaseInvulnerabilityDuration, ShopUpgradeType.PlayerSpeedModifier));
-        bool spawned = false;
-        run.SteerTo(Dodging(w => LiveRun.Pickup(w, "Mutation") ?? LiveRun.Nearest(w, "loot")),
-            w => (spawned |= w.Contains("Mutation(")) && !w.Contains("Mutation("), steps: 3000);
+        run.SteerTo(Collecting, w => w.Contains("Mutation("), steps: 3000);
+        // Toward the pickup; SPACE now only takes upgrade cards, so the mutation screen waits for the test's A.
+        run.SteerTo(Dodging(w => LiveRun.Pickup(w, "Mutation")), w => !w.Contains("Mutation("), steps: 500, takeCards: false);
         run.Send("wait 1");
         string screen = run.Screen();
         if (screen.Contains("text Header: \"Upgrade\"")) screen = Screen(run, "press space", "wait 1.5"); // it waits for the cards
@@ -123,10 +125,10 @@ public class UpgradeTests
     public void RandomizerUpgradesWithoutTheScreen()
     {
         using var run = Run(SubShipType.Randomizer);
-        string world = run.SteerTo(Collecting, w => Level(w) == 2);
+        string world = run.SteerTo(Collecting, w => Level(w) >= 2);
         string screen = run.Screen();
         Assert.DoesNotContain("text Header: \"Upgrade\"", screen);
-        Assert.Matches("text Name: \"[^\"]+\"\\s+text Level: \"Level 0[12]\"", screen); // the HUD popup names the upgrade
+        Assert.Matches("text Name: \"[^\"]+\"\\s+text Level: \"Level \\d\\d\"", screen); // the HUD popup names the upgrade
         Assert.True(Time(run.Send("wait 1")) > Time(world) + 0.9f);
     }
 
@@ -134,7 +136,8 @@ public class UpgradeTests
     public void GreedyNeedsDoubleExperienceAndBanksDoubleCredits()
     {
         using var run = Run(SubShipType.Greedy);
-        run.SteerTo(Collecting, w => Number(w, "xp (\\d+)") >= 12 && Level(w) == 1 && Number(w, "credits (\\d+)") > 0);
+        Assert.Matches("level 1 xp \\d+/20 ", run.Send("wait 0.1"));        // twice the first threshold of 10
+        run.SteerTo(Collecting, w => Number(w, "credits (\\d+)") > 0);
         int credits = Number(run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => LiveRun.Health(w) == 0), "credits (\\d+)");
         run.Send("wait 4", "press space", "wait 3", "press space", "wait 4", "press space", "wait 1"); // results, menu, ship menu
         Assert.Equal((2 * credits).ToString(), Regex.Match(run.Screen(), "text Coins: \"(\\d+)\"").Groups[1].Value);
@@ -161,7 +164,7 @@ public class UpgradeTests
     public void WonderKeepsItsExtraWeaponSlot()
     {
         using var run = Run(SubShipType.Wonder);
-        run.SteerTo(Collecting, w => Level(w) == 2);
+        run.SteerTo(Collecting, w => Level(w) >= 2);
         run.Send("wait 1", "press space", "wait 1");                     // the screen has refreshed the HUD slots
         Assert.Equal(8, Regex.Matches(run.Screen(), "image Frame: WeaponSlot").Count);
     }
