@@ -43,10 +43,10 @@ public static class GameScene
         loot.Set("_spawnSpecs", LootSpecs(spawner.Waves.Length, loot));
         Go("ECSLootManager").Add<ECSLootManager>();
 
-        // Invented tuning: 3 to 5 mutations between minutes 1 and 18, at least 20 s inside their share of that time.
+        // Invented tuning: 6 to 8 mutations between minutes 1 and 18, at least 10 s inside their share of that time.
         Go("MutationSpawner").Add<MutationSpawner>().Set("_mutationPrefab", MutationPickup())
             .Set("_startTimestamp", new Vector2Int(1, 0)).Set("_endTimestamp", new Vector2Int(18, 0))
-            .Set("_minNumberOfMutations", 3).Set("_maxNumberOfMutations", 5).Set("_marginOfEachSpawnSectionInSec", 20f);
+            .Set("_minNumberOfMutations", 6).Set("_maxNumberOfMutations", 8).Set("_marginOfEachSpawnSectionInSec", 10f);
 
         var music = Go("AudioSoundtrack").Add<AudioSoundtrack>();
         music.FirstTimeTrack = new[] { StandIn.Art.Clip("GameTrackIntro", 150f) };

@@ -76,6 +76,8 @@ public static class WorldDump
         Vector3? best = null;
         foreach (var e in query.ToEntityArray(Unity.Collections.Allocator.Temp))
         {
+            // Enemies still in their spawn animation are out of the physics world: nothing hits them yet.
+            if (type == typeof(ECSEnemyShip_ComponentData) && !em.GetComponentData<ECSEnemyShip_ComponentData>(e).CanBeTargeted) continue;
             Vector3 at = em.GetComponentData<LocalToWorld>(e).Position;
             if (best == null || (at - from).sqrMagnitude < (best.Value - from).sqrMagnitude) best = at;
         }

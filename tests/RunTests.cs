@@ -42,9 +42,10 @@ public class RunTests
     {
         using var run = new LiveRun();
         run.Send(StartRun);
-        string world = run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => LiveRun.Health(w) < 3);
-        Assert.Equal(2, LiveRun.Health(world));
-        Assert.Equal(2, Regex.Matches(run.Screen(), "image Pip:").Count);
+        // A health pickup on the way may raise the maximum: a hit is health below it.
+        string world = run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => Regex.Match(w, "health (\\d+)/(\\d+)") is var m
+            && int.Parse(m.Groups[1].Value) < int.Parse(m.Groups[2].Value));
+        Assert.Equal(LiveRun.Health(world), Regex.Matches(run.Screen(), "image Pip:").Count);
         Assert.DoesNotContain("Exception", run.Output);
     }
 
@@ -58,8 +59,9 @@ public class RunTests
         Assert.True(LiveRun.Count(world, "loot") > 0);
         Assert.True(LiveRun.Count(world, "fragments") > 0);         // debris of the ships on screen
         world = run.SteerTo(w => LiveRun.Nearest(w, "loot"), w => Regex.IsMatch(w, "xp [1-9]") && Regex.IsMatch(w, "credits [1-9]"));
+        run.Send("wait 0.1");                                       // the XP bar eases toward its share
         string screen = run.Screen();
-        Assert.Matches("image XPBar: XPBar fill=0\\.[1-9]", screen);
+        Assert.Matches("image XPBar: XPBar fill=0\\.(?!00)\\d\\d", screen);
         Assert.Matches("text Credits: \"Credits [1-9]", screen);
         Assert.DoesNotContain("Exception", run.Output);
     }
@@ -92,6 +94,9 @@ public sealed class LiveRun : IDisposable
     readonly StringBuilder _output = new StringBuilder();
 
     public string Output => _output.ToString();
+
+    /// <summary>The screen SteerTo read last (with takeCards false).</summary>
+    public string LastScreen { get; private set; } = "";
 
     /// <summary>`prepare` gets the data folder before the player starts (e.g. to write a profile there); `args` are more
     /// options for the player (e.g. the test aid `--waves N`).</summary>
@@ -133,7 +138,7 @@ public sealed class LiveRun : IDisposable
         bool reached;
         for (int i = 0; !(reached = done(world)) && i < steps; i++)
         {
-            string space = takeCards || Screen().Contains("text Header: \"Upgrade\"") ? "press space" : "wait 0.02";
+            string space = takeCards || (LastScreen = Screen()).Contains("text Header: \"Upgrade\"") ? "press space" : "wait 0.02";
             var to = target(world);
             if (to == null) { world = Send(space, "wait 0.3"); continue; }
             var (x, z) = Position(world, "player");

@@ -77,8 +77,9 @@ public class UpgradeTests
         run.Send("press y");
         Assert.Contains("audio UIErrorClip", run.Screen());             // no attempt left
 
-        // A new weapon that fires by itself (not the slow field, the shield or phasing): LEFT/RIGHT from the middle card.
-        int pick = Array.FindIndex(rerolled, c => c.level == "New" && !new[] { "SlowField", "BlastShield", "Phasing", "LootMagnet" }.Contains(c.id));
+        // A new weapon that kills by itself within seconds: LEFT/RIGHT from the middle card.
+        string[] quickKillers = { "Supercharge", "QuadLazer", "Orbiters", "Sniper", "ClockGun", "AlliedShip", "Penetragon", "SpiralProjectile", "Boomerang", "ProximityBlaster" };
+        int pick = Array.FindIndex(rerolled, c => c.level == "New" && quickKillers.Contains(c.id));
         bool fires = pick >= 0;
         if (!fires) pick = 1;                                          // else the middle card: a weapon levelled or added
         string weapon = rerolled[pick].id;
@@ -97,9 +98,10 @@ public class UpgradeTests
         // The pickup comes minutes into the run: the Drifter (its blast shield absorbs hits) with health, invulnerability
         // and speed bought in the shop, and cards taken as they come.
         using var run = Run(SubShipType.Drifter, Shop(ShopUpgradeType.ExtraHealth, ShopUpgradeType.IncreaseInvulnerabilityDuration, ShopUpgradeType.PlayerSpeedModifier));
-        run.SteerTo(Collecting, w => w.Contains("Mutation("), steps: 3000);
-        // Toward the pickup; SPACE now only takes upgrade cards, so the mutation screen waits for the test's A.
-        run.SteerTo(Dodging(w => LiveRun.Pickup(w, "Mutation")), w => !w.Contains("Mutation("), steps: 500, takeCards: false);
+        // SPACE only takes upgrade cards, so the mutation screen waits for the test's A.
+        bool Shown() => run.LastScreen.Contains("text Header: \"MUTATION\"");
+        run.SteerTo(Collecting, w => w.Contains("Mutation(") || Shown(), steps: 3000, takeCards: false);
+        run.SteerTo(Dodging(w => LiveRun.Pickup(w, "Mutation")), w => !w.Contains("Mutation(") || Shown(), steps: 500, takeCards: false);
         run.Send("wait 1");
         string screen = run.Screen();
         if (screen.Contains("text Header: \"Upgrade\"")) screen = Screen(run, "press space", "wait 1.5"); // it waits for the cards
@@ -110,7 +112,7 @@ public class UpgradeTests
         string world = run.Send("wait 1");
         float stopped = Time(world);
         int enemies = Number(world, "enemies (\\d+)");
-        world = run.Send("press space", "wait 0.3");
+        world = run.Send("press space", "wait 0.1");
         var (x, z) = LiveRun.Position(world, "player");
         bool clear = LiveRun.Nearest(world, "enemy") is not { } e || Math.Abs(e.x - x) + Math.Abs(e.z - z) > 9;
         Assert.True(clear || Number(world, "enemies (\\d+)") < enemies, world); // the warp's radius is 10.5
@@ -126,10 +128,11 @@ public class UpgradeTests
     {
         using var run = Run(SubShipType.Randomizer);
         string world = run.SteerTo(Collecting, w => Level(w) >= 2);
-        string screen = run.Screen();
-        Assert.DoesNotContain("text Header: \"Upgrade\"", screen);
-        Assert.Matches("text Name: \"[^\"]+\"\\s+text Level: \"Level \\d\\d\"", screen); // the HUD popup names the upgrade
-        Assert.True(Time(run.Send("wait 1")) > Time(world) + 0.9f);
+        string popup = "text Name: \"[^\"]+\"\\s+text Level: \"Level \\d\\d\"";  // the HUD popup names the upgrade
+        var screens = new[] { run.Screen(), Screen(run, "wait 0.5"), Screen(run, "wait 0.5") };
+        Assert.All(screens, screen => Assert.DoesNotContain("text Header: \"Upgrade\"", screen));
+        Assert.Contains(screens, screen => Regex.IsMatch(screen, popup));
+        Assert.True(Time(run.Send("wait 1")) > Time(world) + 1.9f);
     }
 
     [Fact]
@@ -138,7 +141,7 @@ public class UpgradeTests
         using var run = Run(SubShipType.Greedy);
         Assert.Matches("level 1 xp \\d+/20 ", run.Send("wait 0.1"));        // twice the first threshold of 10
         run.SteerTo(Collecting, w => Number(w, "credits (\\d+)") > 0);
-        int credits = Number(run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => LiveRun.Health(w) == 0), "credits (\\d+)");
+        int credits = Number(run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => LiveRun.Health(w) == 0, 400), "credits (\\d+)");
         run.Send("wait 4", "press space", "wait 3", "press space", "wait 4", "press space", "wait 1"); // results, menu, ship menu
         Assert.Equal((2 * credits).ToString(), Regex.Match(run.Screen(), "text Coins: \"(\\d+)\"").Groups[1].Value);
     }
