@@ -1,4 +1,5 @@
 // The scenes the game loads by name, each built in code by its builder.
+using System.Linq;
 using StandIn;
 using UnityEngine;
 
@@ -7,14 +8,12 @@ public static partial class Scenes
     /// <summary>The boot scene: build index 0, never named by the game's code.</summary>
     public const string Boot = "Boot";
 
-    /// <summary>The monitor's modes that Screen.resolutions reports (a short plain list).</summary>
+    /// <summary>The monitor's modes that Screen.resolutions reports, smallest first: four sizes at 144 and at 60 Hz;
+    /// the last, 2560 x 1440 at 60 Hz, is its current mode.</summary>
     public static readonly Resolution[] Resolutions =
-    {
-        new Resolution { width = 1280, height = 720, refreshRate = 60 },
-        new Resolution { width = 1920, height = 1080, refreshRate = 60 },
-        new Resolution { width = 1920, height = 1080, refreshRate = 144 },
-        new Resolution { width = 2560, height = 1440, refreshRate = 60 },
-    };
+        new[] { (1280, 720), (1600, 900), (1920, 1080), (2560, 1440) }
+            .SelectMany(size => new[] { 144, 60 }.Select(hz => new Resolution { width = size.Item1, height = size.Item2, refreshRate = hz }))
+            .ToArray();
 
     public static void RegisterAll()
     {

@@ -18,6 +18,7 @@ public static class ScreenDump
         var names = Enumerable.Range(0, SceneManager.sceneCount).Select(SceneManager.GetSceneAt)
             .Select(s => s == active ? s.name + "*" : s.name);
         sb.AppendLine("scenes: " + string.Join(", ", names));
+        sb.AppendLine($"display: {Screen.currentResolution} {Screen.fullScreenMode}");
         foreach (var canvas in Engine.Live<Canvas>())
         {
             if (!canvas.isActiveAndEnabled || canvas.GetComponentInParent<Canvas>() != canvas) continue;

@@ -139,8 +139,10 @@ public class MenuTests
         var s = PlayerSession.Blocks(player.Run(openOptions.Concat(new[] {
             "press rightArrow", "press rightArrow", "press space",             // language: French, applied with A
             "press downArrow", "press leftArrow", "press leftArrow",          // music 10 -> 8 (auto-confirm)
-            "press downArrow", "press downArrow", "press downArrow", "press downArrow", "press downArrow",
-            "press leftArrow", "press space",                                 // v-sync off
+            "press downArrow", "press downArrow", "press rightArrow", "press space", // resolution 2560 x 1440 -> 1920 x 1080
+            "press downArrow", "press rightArrow", "press space",             // refresh rate 60 -> 144 Hz
+            "press downArrow", "press rightArrow", "press rightArrow", "press space", // display mode: windowed
+            "press downArrow", "press leftArrow", "press space",              // v-sync off
             "press downArrow", "press rightArrow", "press space",             // anti-aliasing FXAA
             "press downArrow", "press leftArrow",                             // bloom off
             "press downArrow", "press downArrow", "press downArrow", "press rightArrow", // camera zoom Normal
@@ -152,7 +154,9 @@ public class MenuTests
         var o = PlayerSession.Blocks(restarted)[0];
         Assert.Contains("text Label: \"Jouer\"", o);
         Assert.Contains("audio MainMenuTrack volume=0.80", o);
+        Assert.Contains("display: 1920 x 1080 @ 144Hz Windowed", o);      // the player restored the screen mode
         AssertRows(o, "text Label: \"([^\"]*)\"\\s+(?:text Value: \"([^\"]*)\"|slider Slider: (\\d+))", "Langue", "Français",
-            "Musique", "8", "V-Sync", "Non", "Anticrénelage", "FXAA", "Flou lumineux", "Non", "Zoom de la caméra", "Normal");
+            "Musique", "8", "Résolution", "1920 x 1080", "Fréquence", "144 Hz", "Mode d'affichage", "Fenêtré", "V-Sync", "Non",
+            "Anticrénelage", "FXAA", "Flou lumineux", "Non", "Zoom de la caméra", "Normal");
     }
 }

@@ -31,8 +31,15 @@ namespace UnityEngine
             Screen._resolutions = rs != null && rs.Count > 0 ? rs.ToArray()
                 : new[] { new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
             Screen._current = Screen._resolutions[Screen._resolutions.Length - 1];
-            Screen._width = Screen._current.width; Screen._height = Screen._current.height;
             Screen._mode = FullScreenMode.FullScreenWindow;
+            // The player restores the last screen mode set: "width height refreshRate mode" in the data folder.
+            if (File.Exists(Screen.ModeFile))
+            {
+                int[] v = Array.ConvertAll(File.ReadAllText(Screen.ModeFile).Split(' '), int.Parse);
+                Screen._current = new Resolution { width = v[0], height = v[1], refreshRate = v[2] };
+                Screen._mode = (FullScreenMode)v[3];
+            }
+            Screen._width = Screen._current.width; Screen._height = Screen._current.height;
             Application.targetFrameRate = -1;
             Cursor.lockState = CursorLockMode.None; Cursor.visible = true;
             QualitySettings.vSyncCount = 1;
@@ -40,7 +47,7 @@ namespace UnityEngine
     }
 
     /// <summary>The host's display: resolutions from the engine options (the last one is the monitor's mode);
-    /// SetResolution keeps what it is told.</summary>
+    /// SetResolution keeps what it is told, also for the next start (in the data folder).</summary>
     public static class Screen
     {
         internal static Resolution[] _resolutions = new Resolution[0];
@@ -58,7 +65,9 @@ namespace UnityEngine
         {
             _width = width; _height = height; _mode = fullscreenMode;
             _current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : _current.refreshRate };
+            File.WriteAllText(ModeFile, $"{width} {height} {_current.refreshRate} {(int)_mode}");
         }
+        internal static string ModeFile => Path.Combine(Application.persistentDataPath, "screen.txt");
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode) => SetResolution(width, height, fullscreenMode, 0);
         public static void SetResolution(int width, int height, bool fullscreen) =>
             SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed, 0);
