@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Ends a run that survived every wave. It mirrors the defeat path (PlayerHealth.Die and
-/// UI_Manager.ShowDefeat): the player is made safe, the arena cleared, the session ended once, the
-/// weapons disabled, and then the victory screen is shown.
+/// UI_Manager.ShowDefeat): the weapons are stopped and the enemies cleared before anything else, so
+/// no weapon acts on a destroyed enemy; then the session is ended and the victory screen shown.
 /// </summary>
 public class VictoryManager : SingletonMonoBehaviour<VictoryManager>
 {
@@ -13,8 +13,6 @@ public class VictoryManager : SingletonMonoBehaviour<VictoryManager>
     /// </summary>
     public float DisableUpgradeDuration = 1f;
 
-    private bool _sessionHasEnded;
-
     void Start()
     {
         SingletonMonoBehaviour<GeometrySurvivorsEvents>.Instance.OnPlayerHasSurvivedFor20Min.Add(OnPlayerHasSurvived);
@@ -22,24 +20,26 @@ public class VictoryManager : SingletonMonoBehaviour<VictoryManager>
 
     void OnPlayerHasSurvived()
     {
-        if (_sessionHasEnded)
-        {
-            return;
-        }
-
-        _sessionHasEnded = true;
         StartCoroutine(Victory());
     }
 
     IEnumerator Victory()
     {
-        GameObject playerShip = SingletonMonoBehaviour<WaveSpawner>.Instance.PlayerShip;
+        WaveSpawner spawner = SingletonMonoBehaviour<WaveSpawner>.Instance;
+        GameObject playerShip = spawner.PlayerShip;
         playerShip.GetComponent<PlayerHealth>().AddInvulnerability();
-        SingletonMonoBehaviour<WaveSpawner>.Instance.gameObject.SetActive(false);
+        spawner.gameObject.SetActive(false);
+
+        // Disabled while the ship is still active: OnSessionEnded deactivates it below.
+        foreach (ShipUpgrades upgrade in playerShip.GetComponent<PlayerUpgradesHandler>().CurrentShipUpgrades)
+        {
+            upgrade.Disable();
+        }
 
         ECSManagerSystem ecsManager = SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef;
         ecsManager.DestroyAllEnemyShips(true);
-        SingletonMonoBehaviour<WaveSpawner>.Instance.AliveEnemyShips.Clear();
+        spawner.AliveEnemyShips.Clear();
+        spawner.AliveEnemyShipsECS.Clear();
 
         // Same short delay as the defeat path, so the enemy destruction finishes first.
         yield return new WaitForSeconds(0.1f);
@@ -47,10 +47,6 @@ public class VictoryManager : SingletonMonoBehaviour<VictoryManager>
         ecsManager.DestroyProjectiles();
 
         SingletonMonoBehaviour<GeometrySurvivorsEvents>.Instance.Raise_OnSessionEnded();
-        foreach (ShipUpgrades upgrade in playerShip.GetComponent<PlayerUpgradesHandler>().CurrentShipUpgrades)
-        {
-            upgrade.Disable();
-        }
 
         yield return StartCoroutine(SingletonMonoBehaviour<UIGeneralHUD>.Instance.FadingOutHUD());
         yield return new WaitForSeconds(DisableUpgradeDuration);
