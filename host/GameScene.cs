@@ -156,7 +156,7 @@ public static class GameScene
         return prefab;
     });
 
-    /// <summary>The Mutation pickup (the mutations issue may refine it).</summary>
+    /// <summary>The Mutation pickup: its pulse and shake tuning, then the mutation screen on contact.</summary>
     static GameObject MutationPickup() => Cached("MutationPickup", () =>
     {
         var prefab = Pickup<Mutation>("Mutation");

@@ -39,7 +39,7 @@ public static class GameUi
         var manager = global::Build.Ui("UIManager", c).Add<UI_Manager>();
         manager.RootCanvas = canvas;
         manager.SlotIcons = slots;
-        manager.AllUpgrades = Upgrades.All(); // filled by the upgrades issue
+        manager.AllUpgrades = Upgrades.All(); // every upgrade a card may offer
         manager.DemoUpgrades = new ShipUpgrades[0];
         manager.UpgradeScreen = UpgradeScreen(c, manager);
         manager.DefeatScreen = EndScreen(c, "DefeatScreen", "GAME OVER");

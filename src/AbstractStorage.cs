@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -20,8 +19,8 @@ public class AbstractStorageFieldAttribute : Attribute { }
 /// <summary>
 /// In-house binary serializer for data classes. The file is a magic number followed by the root as an
 /// object value: its type name, then each marked member as (name, type tag, value). Supported values:
-/// nested IAbstractStorageDataClass objects, List&lt;T&gt; and arrays of supported values, enums (name and
-/// value), bool, int, long, float, double and string. Load tolerates members added or removed since the
+/// nested IAbstractStorageDataClass objects, List&lt;T&gt; and arrays of supported values, enums (by
+/// name), bool, int, long, float, double and string. Load tolerates members added or removed since the
 /// save: unknown names are skipped, members not in the file keep the value their constructor gave them.
 /// </summary>
 public class AbstractStorage
@@ -29,7 +28,7 @@ public class AbstractStorage
     const int Magic = 0x31534241; // "ABS1"
     enum Tag : byte { Null, Bool, Int, Long, Float, Double, String, Enum, Object, List }
 
-    /// <summary>Returned by ReadValue when a value was consumed but can't go into the target type.</summary>
+    /// <summary>Returned by ReadValue when a value was consumed for no target.</summary>
     static readonly object Skip = new object();
 
     readonly IAbstractStorageDataClass _root;
@@ -54,23 +53,15 @@ public class AbstractStorage
 
     /// <summary>
     /// Rebuilds the saved root (an instance of the saved type, made through its parameterless
-    /// constructor). Null when the data is not an AbstractStorage file or its root can't be read.
+    /// constructor). Null when the data is not an AbstractStorage file.
     /// </summary>
     public static object Load(byte[] data)
     {
         if (data == null) return null;
-        try
+        using (var reader = new BinaryReader(new MemoryStream(data, false)))
         {
-            using (var reader = new BinaryReader(new MemoryStream(data, false)))
-            {
-                if (reader.ReadInt32() != Magic) return null;
-                object root = ReadValue(reader, typeof(IAbstractStorageDataClass));
-                return root == Skip ? null : root;
-            }
-        }
-        catch (Exception e) when (e is IOException || e is FormatException || e is InvalidDataException || e is ArgumentException)
-        {
-            return null; // truncated or corrupt data
+            if (reader.ReadInt32() != Magic) return null;
+            return ReadValue(reader, typeof(IAbstractStorageDataClass));
         }
     }
 
@@ -88,10 +79,9 @@ public class AbstractStorage
             case double d: w.Write((byte)Tag.Double); w.Write(d); break;
             case string s: w.Write((byte)Tag.String); w.Write(s); break;
             case Enum e:
-                // Name for readability across reorders, underlying value as the fallback.
+                // By name, so reordering an enum keeps saved values.
                 w.Write((byte)Tag.Enum);
                 w.Write(e.ToString());
-                w.Write(Convert.ToInt64(e, CultureInfo.InvariantCulture));
                 break;
             case IAbstractStorageDataClass obj:
                 w.Write((byte)Tag.Object);
@@ -117,54 +107,44 @@ public class AbstractStorage
     // ---------- reading
 
     /// <summary>
-    /// Reads one tagged value and converts it to <paramref name="target"/>. A null target only
-    /// consumes the value. Returns Skip when the value does not fit the target.
+    /// Reads one tagged value as <paramref name="target"/>. A null target (a member no longer in the
+    /// class) only consumes the value and returns Skip.
     /// </summary>
     static object ReadValue(BinaryReader r, Type target)
     {
         var tag = (Tag)r.ReadByte();
+        object value;
         switch (tag)
         {
-            case Tag.Null: return target == null || target.IsValueType ? Skip : null;
-            case Tag.Bool: return Coerce(r.ReadBoolean(), target);
-            case Tag.Int: return Coerce(r.ReadInt32(), target);
-            case Tag.Long: return Coerce(r.ReadInt64(), target);
-            case Tag.Float: return Coerce(r.ReadSingle(), target);
-            case Tag.Double: return Coerce(r.ReadDouble(), target);
-            case Tag.String: return Coerce(r.ReadString(), target);
+            case Tag.Null: value = null; break;
+            case Tag.Bool: value = r.ReadBoolean(); break;
+            case Tag.Int: value = r.ReadInt32(); break;
+            case Tag.Long: value = r.ReadInt64(); break;
+            case Tag.Float: value = r.ReadSingle(); break;
+            case Tag.Double: value = r.ReadDouble(); break;
+            case Tag.String: value = r.ReadString(); break;
             case Tag.Enum:
-            {
                 string name = r.ReadString();
-                long number = r.ReadInt64();
-                if (target == null || !target.IsEnum) return Coerce(number, target);
-                if (Enum.TryParse(target, name, false, out object byName)) return byName;
-                object byValue = Enum.ToObject(target, number);
-                return Enum.IsDefined(target, byValue) ? byValue : Skip; // renamed and renumbered: keep default
-            }
+                value = target == null ? null : Enum.Parse(target, name);
+                break;
             case Tag.Object: return ReadObject(r, target);
             case Tag.List: return ReadList(r, target);
             default: throw new InvalidDataException("Unknown tag " + tag);
         }
+        return target == null ? Skip : value;
     }
 
     static object ReadObject(BinaryReader r, Type target)
     {
-        // The saved type if it still exists and fits, else the member's declared type (type renamed).
         Type type = typeof(AbstractStorage).Assembly.GetType(r.ReadString());
-        if (target != null && (type == null || !target.IsAssignableFrom(type))) type = target;
-        object obj = null;
-        if (target != null && typeof(IAbstractStorageDataClass).IsAssignableFrom(type) && !type.IsAbstract)
-        {
-            try { obj = Activator.CreateInstance(type, true); }
-            catch (MissingMethodException) { obj = null; } // no parameterless constructor
-        }
+        object obj = target == null ? null : Activator.CreateInstance(type, true);
 
         var members = new Dictionary<string, MemberInfo>();
         if (obj != null)
         {
             foreach (MemberInfo m in StoredMembers(type)) members.TryAdd(m.Name, m);
         }
-        int count = ReadCount(r);
+        int count = r.ReadInt32();
         for (int i = 0; i < count; i++)
         {
             members.TryGetValue(r.ReadString(), out MemberInfo m);
@@ -173,27 +153,23 @@ public class AbstractStorage
             object value = ReadValue(r, field?.FieldType ?? (setter != null ? ((PropertyInfo)m).PropertyType : null));
             if (value == Skip) continue;
             if (field != null) field.SetValue(obj, value);
-            else setter?.Invoke(obj, new[] { value });
+            else setter.Invoke(obj, new[] { value });
         }
         return obj ?? Skip;
     }
 
     static object ReadList(BinaryReader r, Type target)
     {
-        Type element = target == null ? null
-            : target.IsArray ? target.GetElementType()
-            : IsList(target) ? target.GetGenericArguments()[0]
-            : null;
-        int count = ReadCount(r);
+        Type element = target == null ? null : target.IsArray ? target.GetElementType() : target.GetGenericArguments()[0];
+        int count = r.ReadInt32();
         var items = new List<object>(count);
         for (int i = 0; i < count; i++)
         {
-            object item = ReadValue(r, element);
-            if (item != Skip) items.Add(item); // unreadable elements are dropped
+            items.Add(ReadValue(r, element));
         }
         if (element == null) return Skip;
-        IList result = target.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(target);
-        for (int i = 0; i < items.Count; i++)
+        IList result = target.IsArray ? Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(target);
+        for (int i = 0; i < count; i++)
         {
             if (target.IsArray) result[i] = items[i]; else result.Add(items[i]);
         }
@@ -201,24 +177,6 @@ public class AbstractStorage
     }
 
     // ---------- helpers
-
-    /// <summary>Converts a stored primitive to the target type (e.g. an int field that became a float).</summary>
-    static object Coerce(object value, Type target)
-    {
-        if (target == null) return Skip;
-        if (target.IsInstanceOfType(value)) return value;
-        if (target.IsEnum || !(target.IsPrimitive || target == typeof(string))) return Skip;
-        try { return System.Convert.ChangeType(value, target, CultureInfo.InvariantCulture); }
-        catch (Exception e) when (e is InvalidCastException || e is FormatException || e is OverflowException) { return Skip; }
-    }
-
-    static int ReadCount(BinaryReader r)
-    {
-        int count = r.ReadInt32();
-        // Every entry takes at least one byte, so a larger count means corrupt data.
-        if (count < 0 || count > r.BaseStream.Length - r.BaseStream.Position) throw new InvalidDataException("Bad count " + count);
-        return count;
-    }
 
     static bool IsList(Type t)
     {

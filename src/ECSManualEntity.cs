@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Steamworks;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -254,16 +254,7 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
             return false;
         }
 
-        ProfileData loaded;
-        try
-        {
-            loaded = AbstractStorage.Load(System.IO.File.ReadAllBytes(path)) as ProfileData;
-        }
-        catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException)
-        {
-            Debug.LogWarning("Profile " + slot + " can't be read: " + e.Message);
-            return false;
-        }
+        ProfileData loaded = AbstractStorage.Load(System.IO.File.ReadAllBytes(path)) as ProfileData;
         if (loaded == null)
         {
             return false;
@@ -306,16 +297,6 @@ public class PlayerProfile : SingletonMonoBehaviour<PlayerProfile>
         {
             SaveImmediately();
         }
-    }
-
-    protected override void OnDestroy()
-    {
-        // A change marked in this very frame is not lost when the object goes away (e.g. on quit).
-        if (_hasChanges)
-        {
-            SaveImmediately();
-        }
-        base.OnDestroy();
     }
 
     public static string GetSaveFilePath(int slot)

@@ -5,7 +5,8 @@ using Unity.Collections;
 
 namespace Unity.Entities
 {
-    /// <summary>A value handle on a World's entities. Lenient where the game relies on it (see notes §4.2 #8).</summary>
+    /// <summary>A value handle on a World's entities. Lenient where the game relies on it: RemoveComponent on a dead
+    /// entity or a missing component returns false, and GetComponentObject on a dead entity returns null.</summary>
     public struct EntityManager : IEquatable<EntityManager>
     {
         readonly World m_World;

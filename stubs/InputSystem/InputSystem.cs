@@ -23,7 +23,7 @@ namespace UnityEngine.InputSystem
     {
         public static Keyboard current { get; internal set; } = new Keyboard();
         readonly Dictionary<string, KeyControl> _keys = new Dictionary<string, KeyControl>();
-        internal Keyboard() : base("Keyboard") { anyKey = new AnyKeyControl { name = "anyKey", _device = this }; }
+        internal Keyboard() : base("Keyboard") { }
 
         KeyControl K(string key)
         {
@@ -31,7 +31,6 @@ namespace UnityEngine.InputSystem
             return k;
         }
 
-        public AnyKeyControl anyKey { get; }
         public KeyControl aKey => K("a"); public KeyControl bKey => K("b"); public KeyControl cKey => K("c");
         public KeyControl dKey => K("d"); public KeyControl eKey => K("e"); public KeyControl fKey => K("f");
         public KeyControl gKey => K("g"); public KeyControl hKey => K("h"); public KeyControl iKey => K("i");
@@ -41,22 +40,12 @@ namespace UnityEngine.InputSystem
         public KeyControl sKey => K("s"); public KeyControl tKey => K("t"); public KeyControl uKey => K("u");
         public KeyControl vKey => K("v"); public KeyControl wKey => K("w"); public KeyControl xKey => K("x");
         public KeyControl yKey => K("y"); public KeyControl zKey => K("z");
-        public KeyControl digit0Key => K("0"); public KeyControl digit1Key => K("1"); public KeyControl digit2Key => K("2");
-        public KeyControl digit3Key => K("3"); public KeyControl digit4Key => K("4"); public KeyControl digit5Key => K("5");
-        public KeyControl digit6Key => K("6"); public KeyControl digit7Key => K("7"); public KeyControl digit8Key => K("8");
-        public KeyControl digit9Key => K("9");
         public KeyControl spaceKey => K("space"); public KeyControl enterKey => K("enter"); public KeyControl numpadEnterKey => K("numpadenter");
         public KeyControl escapeKey => K("escape"); public KeyControl tabKey => K("tab"); public KeyControl backspaceKey => K("backspace");
         public KeyControl deleteKey => K("delete");
         public KeyControl upArrowKey => K("uparrow"); public KeyControl downArrowKey => K("downarrow");
         public KeyControl leftArrowKey => K("leftarrow"); public KeyControl rightArrowKey => K("rightarrow");
-        public KeyControl leftShiftKey => K("leftshift"); public KeyControl rightShiftKey => K("rightshift");
-        public KeyControl leftCtrlKey => K("leftctrl"); public KeyControl rightCtrlKey => K("rightctrl");
-        public KeyControl leftAltKey => K("leftalt"); public KeyControl rightAltKey => K("rightalt");
-        public KeyControl f1Key => K("f1"); public KeyControl f2Key => K("f2"); public KeyControl f3Key => K("f3");
-        public KeyControl f4Key => K("f4"); public KeyControl f5Key => K("f5"); public KeyControl f6Key => K("f6");
-        public KeyControl f7Key => K("f7"); public KeyControl f8Key => K("f8"); public KeyControl f9Key => K("f9");
-        public KeyControl f10Key => K("f10"); public KeyControl f11Key => K("f11"); public KeyControl f12Key => K("f12");
+        public KeyControl f11Key => K("f11");
     }
 
     public class Gamepad : InputDevice
@@ -79,10 +68,6 @@ namespace UnityEngine.InputSystem
 
         public ButtonControl buttonSouth { get; } public ButtonControl buttonEast { get; }
         public ButtonControl buttonWest { get; } public ButtonControl buttonNorth { get; }
-        public ButtonControl aButton => buttonSouth; public ButtonControl bButton => buttonEast;
-        public ButtonControl xButton => buttonWest; public ButtonControl yButton => buttonNorth;
-        public ButtonControl crossButton => buttonSouth; public ButtonControl circleButton => buttonEast;
-        public ButtonControl squareButton => buttonWest; public ButtonControl triangleButton => buttonNorth;
         public ButtonControl startButton { get; } public ButtonControl selectButton { get; }
         public ButtonControl leftShoulder { get; } public ButtonControl rightShoulder { get; }
         public ButtonControl leftTrigger { get; } public ButtonControl rightTrigger { get; }
@@ -92,7 +77,6 @@ namespace UnityEngine.InputSystem
 
         /// <summary>Rumble: kept as state only.</summary>
         public virtual void SetMotorSpeeds(float lowFrequency, float highFrequency) { _low = lowFrequency; _high = highFrequency; }
-        public void ResetHaptics() { _low = _high = 0f; }
     }
 
     /// <summary>The host's virtual devices.</summary>
@@ -136,14 +120,6 @@ namespace UnityEngine.InputSystem.Controls
     }
 
     public class KeyControl : ButtonControl { internal KeyControl(Btn b) : base(b) { } }
-
-    public class AnyKeyControl : ButtonControl
-    {
-        internal AnyKeyControl() : base(null) { }
-        public override bool isPressed => InputState.AnyKey(false);
-        public override bool wasPressedThisFrame => InputState.AnyKey(true);
-        public override bool wasReleasedThisFrame => false;
-    }
 
     public class AxisControl : InputControl
     {

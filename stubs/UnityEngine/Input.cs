@@ -23,8 +23,7 @@ namespace UnityEngine
     }
 
     /// <summary>Legacy input. Keys read the host's key state with per-frame edges. Axes: "Horizontal"/"Vertical"
-    /// from WASD and arrows (unsmoothed); the custom "P1_AXIS_k" axes read the virtual pad: 1/2 left stick x/y,
-    /// 3 left trigger, 4/5 right stick x/y, 6/7 dpad x/y, 8 right trigger (y is +1 up). Other names read 0.</summary>
+    /// from WASD and arrows (unsmoothed); other names read 0.</summary>
     public static class Input
     {
         public static bool GetKey(KeyCode key) => InputState.Legacy(key)?.cur ?? false;
@@ -34,23 +33,10 @@ namespace UnityEngine
         public static float GetAxis(string axisName)
         {
             static float K(string a, string b) => InputState.Key(a).cur || InputState.Key(b).cur ? 1f : 0f;
-            static float P(string b) => InputState.PadBtn(b).cur ? 1f : 0f;
             switch (axisName)
             {
                 case "Horizontal": return K("d", "rightarrow") - K("a", "leftarrow");
                 case "Vertical": return K("w", "uparrow") - K("s", "downarrow");
-            }
-            if (axisName == null || !axisName.StartsWith("P1_AXIS_") || !int.TryParse(axisName.Substring(8), out int k)) return 0f;
-            switch (k)
-            {
-                case 1: return InputState.LeftStick.x;
-                case 2: return InputState.LeftStick.y;
-                case 3: return P("lt");
-                case 4: return InputState.RightStick.x;
-                case 5: return InputState.RightStick.y;
-                case 6: return P("right") - P("left");
-                case 7: return P("up") - P("down");
-                case 8: return P("rt");
             }
             return 0f;
         }
@@ -135,12 +121,6 @@ namespace UnityEngine
         {
             if (!Pad.TryGetValue(name, out var b)) Pad[name] = b = new Btn();
             return b;
-        }
-
-        internal static bool AnyKey(bool edge)
-        {
-            foreach (var b in Keys.Values) if (edge ? b.down : b.cur) return true;
-            return false;
         }
 
         static readonly Dictionary<KeyCode, string> LegacyNames = new Dictionary<KeyCode, string>();
