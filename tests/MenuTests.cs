@@ -1,6 +1,5 @@
-// The main menu's jobs (issues 5-8) played through the real scenes by the player program.
-using System;
-using System.IO;
+// The main menu's jobs played through the real scenes by the player program: boot, keyboard and pad navigation,
+// quit, the frame-rate overlay, choosing and unlocking a ship, the shop, the statistics and the options.
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -9,14 +8,6 @@ using static PlayerSession;
 public class MenuTests
 {
     const string Boot = "wait 5"; // fade, video and button springs are over
-
-    /// <summary>Writes profile slot 0 through the game's own classes, as a previous run would have.</summary>
-    static void Profile(PlayerSession player, Action<PlayerProfile.ProfileData> fill)
-    {
-        var data = new PlayerProfile.ProfileData();
-        fill(data);
-        new AbstractStorage(data).Save(Path.Combine(player.DataDir, "profile_0.bin"));
-    }
 
     [Fact]
     public void BootShowsLocalizedMenuAndArrowsMoveTheHighlight()
@@ -72,14 +63,14 @@ public class MenuTests
         Assert.Contains("loading : Game", output);
         Assert.Matches("scenes: [^\n]*Game", s[1]);
         Assert.DoesNotMatch("scenes: [^\n]*Menu", s[1]);
-        Assert.False(SavedProfile(player).GetSubShipData(SubShipType.Default).IsLocked);
+        Assert.False(SavedProfile(player.DataDir).GetSubShipData(SubShipType.Default).IsLocked);
     }
 
     [Fact]
     public void HoldingSpaceUnlocksAnAffordableShip()
     {
         using var player = new PlayerSession();
-        Profile(player, p => p.MetaCurrency = 130);
+        WriteProfile(player.DataDir, p => p.MetaCurrency = 130);
         string output = player.Run(Boot, "press space", "wait 1", "press rightArrow", "hold space 0.5", "screen", "wait 1", "screen",
             "hold space 1.2", "wait 0.5", "screen", "press space", "wait 3");
         var s = PlayerSession.Blocks(output);
@@ -88,7 +79,7 @@ public class MenuTests
         Assert.Equal("130", Text(s[1], "Coins"));
         Assert.Matches("Selected: ShipSlotSelected\\s+image Icon: ShipIcon_Randomizer\\s+image Unselected", s[2]);
         Assert.Equal("30", Text(s[2], "Coins"));
-        var saved = SavedProfile(player);
+        var saved = SavedProfile(player.DataDir);
         Assert.Equal(30, saved.MetaCurrency);
         Assert.False(saved.GetSubShipData(SubShipType.Randomizer).IsLocked);
         Assert.Equal(SubShipType.Randomizer, saved.CurrentPlayerShipID);
@@ -98,7 +89,7 @@ public class MenuTests
     public void ShopBuysRefusesAndRefunds()
     {
         using var player = new PlayerSession();
-        Profile(player, p => p.MetaCurrency = 100);
+        WriteProfile(player.DataDir, p => p.MetaCurrency = 100);
         string[] openShop = { Boot, "press downArrow", "press space", "wait 1" };
         var s = PlayerSession.Blocks(player.Run(openShop.Concat(new[] { "press space", "press rightArrow", "press rightArrow", "press space", "screen",
             "press rightArrow", "press rightArrow", "press space", "screen", "press escape", "wait 1" }).ToArray()));
@@ -119,7 +110,7 @@ public class MenuTests
     public void StatisticsShowTheProfile()
     {
         using var player = new PlayerSession();
-        Profile(player, p =>
+        WriteProfile(player.DataDir, p =>
         {
             (p.TotalTimeSurvived, p.TotalEnemiesKilled, p.CompletedRuns, p.Wins) = (3725f, 42f, 4, 1);
             (p.TotalCreditsCollected, p.TotalPlayerDistanceTraveled, p.TotalTimeSpentOnUpgradeScreen) = (321, 1234.4f, 75f);

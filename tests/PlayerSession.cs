@@ -1,5 +1,5 @@
 // Test helper: starts the player (host) in its own process with a temporary data folder, types the
-// commands and returns what it printed.
+// commands and returns what it printed; writes and reads the saved profile as the game does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,12 +23,8 @@ public sealed class PlayerSession : IDisposable
     /// <summary>Runs the player on the given command lines (a final quit is added) and returns its output.</summary>
     public string Run(params string[] commands)
     {
-        string host = typeof(Player).Assembly.Location;
-        var psi = new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{DataDir}\"")
-        {
-            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
-            UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(host),
-        };
+        var psi = StartInfo(DataDir);
+        psi.RedirectStandardError = true;
         using var process = Process.Start(psi);
         var stderr = process.StandardError.ReadToEndAsync();
         var stdout = process.StandardOutput.ReadToEndAsync();
@@ -36,6 +32,16 @@ public sealed class PlayerSession : IDisposable
         process.StandardInput.Close();
         if (!process.WaitForExit(600_000)) { process.Kill(true); throw new TimeoutException("player did not finish"); }
         return stdout.Result + stderr.Result;
+    }
+
+    /// <summary>The player program on a data folder, its input and output redirected; `args` are more options.</summary>
+    internal static ProcessStartInfo StartInfo(string dataDir, string args = "")
+    {
+        string host = typeof(Player).Assembly.Location;
+        return new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{dataDir}\" {args}")
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(host),
+        };
     }
 
     /// <summary>The blocks that `screen` (or `world`) printed, in order.</summary>
@@ -59,6 +65,9 @@ public sealed class PlayerSession : IDisposable
     public static string Highlighted(string screen) =>
         Regex.Match(screen, "image Highlight: MenuButtonSelected\\s+text Label: \"([^\"]*)\"").Groups[1].Value;
 
+    /// <summary>The value beside a label (a row of the results or statistics screen).</summary>
+    public static string Value(string screen, string label) => Regex.Match(screen, $"text (?:Label|Name): \"{label}\"\\s+text Value: \"([^\"]*)\"").Groups[1].Value;
+
     public static string Text(string screen, string name) => Regex.Match(screen, $"text {name}: \"([^\"]*)\"").Groups[1].Value;
 
     /// <summary>Checks name/value pairs of the rows the pattern finds (groups: name, then the value in group 2 or 3).</summary>
@@ -68,8 +77,20 @@ public sealed class PlayerSession : IDisposable
         for (int i = 0; i < nameValue.Length; i += 2) Assert.Equal(nameValue[i + 1], rows[nameValue[i]]);
     }
 
-    public static PlayerProfile.ProfileData SavedProfile(PlayerSession player) =>
-        (PlayerProfile.ProfileData)AbstractStorage.Load(File.ReadAllBytes(Path.Combine(player.DataDir, "profile_0.bin")));
+    /// <summary>Writes profile slot 0 through the game's own classes, as a previous run would have.</summary>
+    public static void WriteProfile(string dataDir, Action<PlayerProfile.ProfileData> fill)
+    {
+        var data = new PlayerProfile.ProfileData();
+        fill(data);
+        new AbstractStorage(data).Save(Path.Combine(dataDir, "profile_0.bin"));
+    }
+
+    public static PlayerProfile.ProfileData SavedProfile(string dataDir) =>
+        (PlayerProfile.ProfileData)AbstractStorage.Load(File.ReadAllBytes(Path.Combine(dataDir, "profile_0.bin")));
+
+    /// <summary>Shop upgrades bought to their top level (3).</summary>
+    public static Action<PlayerProfile.ProfileData> Shop(params ShopUpgradeType[] items) => p =>
+        p.ShopUpgrades.AddRange(items.Select(id => new PlayerProfile.ShopUpgradeData { ID = id, CurrentLevel = 3, MaxLevel = 3 }));
 
     public void Dispose()
     {

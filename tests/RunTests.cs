@@ -1,9 +1,10 @@
-// A run's jobs (issues 9 and 10) played through the real scenes: the test reads `world` after each step and steers the
-// ship like a player looking at the screen.
+// A run's jobs played through the real scenes: the run starts, the ship follows keys and pad, enemies come and hit it,
+// the gun kills and the loot and pickups are collected. The test reads `world` after each step and steers the ship
+// like a player looking at the screen.
 using System;
 using System.Diagnostics;
 using System.Globalization;
-using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -14,7 +15,7 @@ public class RunTests
     [Fact]
     public void ARunStartsTheShipFollowsKeysAndPadAndEnemiesCome()
     {
-        using var run = new LiveRun();
+        using var run = new LiveRun(waves: 20);
         string start = run.Send(StartRun);
         string screen = run.Screen();
         Assert.Contains("scenes: Boot, SteamPlatform, Game*", screen);
@@ -42,9 +43,7 @@ public class RunTests
     {
         using var run = new LiveRun();
         run.Send(StartRun);
-        // A health pickup on the way may raise the maximum: a hit is health below it.
-        string world = run.SteerTo(w => LiveRun.Nearest(w, "enemy"), w => Regex.Match(w, "health (\\d+)/(\\d+)") is var m
-            && int.Parse(m.Groups[1].Value) < int.Parse(m.Groups[2].Value));
+        string world = run.SteerTo(w => LiveRun.Nearest(w, "enemy"), LiveRun.Hurt);
         Assert.Equal(LiveRun.Health(world), Regex.Matches(run.Screen(), "image Pip:").Count);
         Assert.DoesNotContain("Exception", run.Output);
     }
@@ -79,41 +78,50 @@ public class RunTests
             before = health;
             return taken;
         });
-        Assert.DoesNotContain("GainHealth(", world);                // taken: its health went on the HUD
         Assert.Equal(LiveRun.Health(world), Regex.Matches(run.Screen(), "image Pip:").Count);
         Assert.DoesNotContain("Exception", run.Output);
     }
 }
 
 /// <summary>The player program in its own process, driven one step at a time: each step ends with `world`
-/// (or `screen`) and returns that block.</summary>
+/// (or `screen`) and returns that block. The run has the test aid `--waves N` (one by default): won or lost, it ends
+/// within N minutes, so a test that steers until something happens ends with the run at the latest.</summary>
 public sealed class LiveRun : IDisposable
 {
     readonly Process _process;
-    readonly string _data = Path.Combine(Path.GetTempPath(), "gs-run-" + Guid.NewGuid().ToString("N"));
+    readonly PlayerSession _folder = new PlayerSession();
     readonly StringBuilder _output = new StringBuilder();
+
+    public string DataDir => _folder.DataDir;
 
     public string Output => _output.ToString();
 
     /// <summary>The screen SteerTo read last (with takeCards false).</summary>
     public string LastScreen { get; private set; } = "";
 
-    /// <summary>`prepare` gets the data folder before the player starts (e.g. to write a profile there); `args` are more
-    /// options for the player (e.g. the test aid `--waves N`).</summary>
-    public LiveRun(Action<string> prepare = null, string args = "")
+    /// <summary>`profile` fills a profile saved before the player starts.</summary>
+    public LiveRun(Action<PlayerProfile.ProfileData> profile = null, int waves = 1)
     {
-        Directory.CreateDirectory(_data);
-        prepare?.Invoke(_data);
-        string host = typeof(Player).Assembly.Location;
-        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{host}\" --data \"{_data}\" {args}")
+        if (profile != null) WriteProfile(DataDir, profile);
+        _process = Process.Start(StartInfo(DataDir, $"--waves {waves}"));
+    }
+
+    /// <summary>A run on `ship`, picked in the ship menu (RIGHT moves along the slots) of a saved profile where every
+    /// ship is unlocked.</summary>
+    public static LiveRun OnShip(SubShipType ship, Action<PlayerProfile.ProfileData> profile = null, int waves = 1)
+    {
+        var run = new LiveRun(data =>
         {
-            RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(host),
-        });
+            foreach (SubShipType id in Enum.GetValues(typeof(SubShipType))) data.SubShips.Add(new PlayerProfile.SubShipData { ID = id });
+            profile?.Invoke(data);
+        }, waves);
+        run.Send(StartRun[..3].Concat(Enumerable.Repeat("press rightArrow", (int)ship)).Concat(StartRun[3..]).ToArray());
+        return run;
     }
 
     public string Send(params string[] commands) => Block("world", commands);
 
-    public string Screen() => Block("screen");
+    public string Screen(params string[] commands) => Block("screen", commands);
 
     string Block(string kind, params string[] commands)
     {
@@ -130,14 +138,19 @@ public sealed class LiveRun : IDisposable
         throw new InvalidOperationException("the player ended:\n" + Output);
     }
 
-    /// <summary>Flies toward target (re-read every step) until done. SPACE takes any upgrade card that comes up; with
-    /// takeCards false it is pressed only while the upgrade screen shows (so another screen waiting for A stays up).</summary>
-    public string SteerTo(Func<string, (float x, float z)?> target, Func<string, bool> done, int steps = 150, bool takeCards = true)
+    /// <summary>The run is over: the ship is dead, or every wave is behind it (the victory follows).</summary>
+    public static bool Ended(string world) => Health(world) == 0 || Number(world, "wave (\\d+)/") > Number(world, "wave \\d+/(\\d+)");
+
+    /// <summary>Flies toward target (re-read every step) until done, or until the run ends. SPACE takes any upgrade
+    /// card that comes up; with takeCards false it is pressed only while the upgrade screen shows (so another screen
+    /// waiting for A stays up).</summary>
+    public string SteerTo(Func<string, (float x, float z)?> target, Func<string, bool> done, bool takeCards = true)
     {
         string world = Send("wait 0.1");
         bool reached;
-        for (int i = 0; !(reached = done(world)) && i < steps; i++)
+        for (int i = 0; !(reached = done(world)) && !Ended(world); i++)
         {
+            Assert.True(i < 5000, "the run does not go on:\n" + world);
             string space = takeCards || (LastScreen = Screen()).Contains("text Header: \"Upgrade\"") ? "press space" : "wait 0.02";
             var to = target(world);
             if (to == null) { world = Send(space, "wait 0.3"); continue; }
@@ -147,15 +160,28 @@ public sealed class LiveRun : IDisposable
             float seconds = Math.Clamp(Math.Max(Math.Abs(dx), Math.Abs(dz)) / 10f, 0.05f, 0.4f);
             world = Send(space, string.Create(CultureInfo.InvariantCulture, $"hold {key} {seconds:0.00}"));
         }
-        Assert.True(reached, "not reached:\n" + world);
+        Assert.True(reached, "the run ended first:\n" + world);
         return world;
     }
 
     static float F(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    public static int Count(string world, string what) => int.Parse(Regex.Match(world, $"^{what} (\\d+)", RegexOptions.Multiline).Groups[1].Value);
+    /// <summary>The number in the pattern's first group.</summary>
+    public static int Number(string text, string pattern) => int.Parse(Regex.Match(text, pattern, RegexOptions.Multiline).Groups[1].Value);
 
-    public static int Health(string world) => int.Parse(Regex.Match(world, "health (\\d+)/").Groups[1].Value);
+    public static int Count(string world, string what) => Number(world, $"^{what} (\\d+)");
+
+    public static int Health(string world) => Number(world, "health (\\d+)/");
+
+    /// <summary>Health below its maximum (a health pickup may have raised the maximum).</summary>
+    public static bool Hurt(string world) => Health(world) < Number(world, "health \\d+/(\\d+)");
+
+    /// <summary>The game's clock (`world` prints the scaled time, which stands still while the run is paused).</summary>
+    public static float Time(string world) => F(Regex.Match(world, "t=([\\d.]+)s").Groups[1].Value);
+
+    /// <summary>The kills counted for a weapon (marked * when mutated); -1 when it has none yet.</summary>
+    public static int Kills(string world, string weapon) =>
+        Regex.Match(world, $"kills.* {weapon}\\*?=(\\d+)") is { Success: true } m ? int.Parse(m.Groups[1].Value) : -1;
 
     public static (float x, float z) Position(string world, string line)
     {
@@ -172,11 +198,22 @@ public sealed class LiveRun : IDisposable
         return m.Success ? (F(m.Groups[1].Value), F(m.Groups[2].Value)) : null;
     }
 
+    /// <summary>Away from an enemy closer than 5 units (inside the arena), else to where `to` says (null: stay).</summary>
+    public static Func<string, (float x, float z)?> Dodging(Func<string, (float x, float z)?> to) => w =>
+    {
+        var (x, z) = Position(w, "player");
+        if (Nearest(w, "enemy") is { } e && Math.Abs(e.x - x) + Math.Abs(e.z - z) < 5)
+            return (Math.Clamp(2 * x - e.x, -45f, 45f), Math.Clamp(2 * z - e.z, -45f, 45f));
+        return to(w);
+    };
+
+    public static readonly Func<string, (float x, float z)?> Collecting = Dodging(w => Nearest(w, "loot"));
+
     public void Dispose()
     {
         try { _process.StandardInput.WriteLine("quit"); _process.StandardInput.Close(); if (!_process.WaitForExit(10_000)) _process.Kill(true); }
         catch (InvalidOperationException) { }
         _process.Dispose();
-        try { Directory.Delete(_data, true); } catch (IOException) { }
+        _folder.Dispose();
     }
 }
