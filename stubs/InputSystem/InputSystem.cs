@@ -31,21 +31,11 @@ namespace UnityEngine.InputSystem
             return k;
         }
 
-        public KeyControl aKey => K("a"); public KeyControl bKey => K("b"); public KeyControl cKey => K("c");
-        public KeyControl dKey => K("d"); public KeyControl eKey => K("e"); public KeyControl fKey => K("f");
-        public KeyControl gKey => K("g"); public KeyControl hKey => K("h"); public KeyControl iKey => K("i");
-        public KeyControl jKey => K("j"); public KeyControl kKey => K("k"); public KeyControl lKey => K("l");
-        public KeyControl mKey => K("m"); public KeyControl nKey => K("n"); public KeyControl oKey => K("o");
-        public KeyControl pKey => K("p"); public KeyControl qKey => K("q"); public KeyControl rKey => K("r");
-        public KeyControl sKey => K("s"); public KeyControl tKey => K("t"); public KeyControl uKey => K("u");
-        public KeyControl vKey => K("v"); public KeyControl wKey => K("w"); public KeyControl xKey => K("x");
-        public KeyControl yKey => K("y"); public KeyControl zKey => K("z");
-        public KeyControl spaceKey => K("space"); public KeyControl enterKey => K("enter"); public KeyControl numpadEnterKey => K("numpadenter");
-        public KeyControl escapeKey => K("escape"); public KeyControl tabKey => K("tab"); public KeyControl backspaceKey => K("backspace");
-        public KeyControl deleteKey => K("delete");
+        public KeyControl aKey => K("a"); public KeyControl dKey => K("d"); public KeyControl pKey => K("p");
+        public KeyControl sKey => K("s"); public KeyControl wKey => K("w"); public KeyControl yKey => K("y");
+        public KeyControl spaceKey => K("space"); public KeyControl escapeKey => K("escape");
         public KeyControl upArrowKey => K("uparrow"); public KeyControl downArrowKey => K("downarrow");
         public KeyControl leftArrowKey => K("leftarrow"); public KeyControl rightArrowKey => K("rightarrow");
-        public KeyControl f11Key => K("f11");
     }
 
     public class Gamepad : InputDevice
