@@ -41,7 +41,8 @@ public class RunTests
     [Fact]
     public void TouchingAnEnemyCostsAPip()
     {
-        using var run = new LiveRun();
+        // The gun kills most enemies before they touch the ship: three waves leave time for the hit.
+        using var run = new LiveRun(waves: 3);
         run.Send(StartRun);
         string world = run.SteerTo(w => LiveRun.Nearest(w, "enemy"), LiveRun.Hurt);
         Assert.Equal(LiveRun.Health(world), Regex.Matches(run.Screen(), "image Pip:").Count);

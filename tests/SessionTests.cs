@@ -67,8 +67,8 @@ public class SessionTests
     [Fact]
     public void ADefeatShowsTheResultsAndTheProfileKeepsThemAfterARestart()
     {
-        // The Challenger has a single pip: the first enemy it rams ends the run.
-        using var run = OnShip(SubShipType.Challenger);
+        // The Challenger has a single pip (health pickups aside): the enemies it rams end the run within three waves.
+        using var run = OnShip(SubShipType.Challenger, waves: 3);
         run.SteerTo(Collecting, w => Regex.IsMatch(w, "credits [1-9]") || Health(w) == 0);
         string world = run.SteerTo(w => Nearest(w, "enemy"), Ended);
         Assert.Equal(0, Health(world));

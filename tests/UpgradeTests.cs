@@ -124,18 +124,25 @@ public class UpgradeTests
     [Fact]
     public void SandboxRegainsHealthAfterDamage()
     {
-        using var run = OnShip(SubShipType.Sandbox);
-        // The first hit starts the regeneration: one point 15 s later (pickups and other hits aside, seen just around it).
-        float hit = Time(run.SteerTo(w => Nearest(w, "enemy"), Hurt));
-        int health = Health(run.SteerTo(Dodging(w => null), w => Time(w) > hit + 14.2f));
-        bool regained = false;
-        run.SteerTo(Dodging(w => null), w =>
+        using var run = OnShip(SubShipType.Sandbox, waves: 3);         // time for hits (see TouchingAnEnemyCostsAPip)
+        // A hit starts the regeneration: one point 15 s later, seen in the steps around it. A health pickup taken before
+        // then heals the hit first and the regeneration ends with nothing to restore: the ship takes another hit.
+        for (;;)
         {
-            regained |= Health(w) > health;
-            health = Health(w);
-            return Time(w) > hit + 15.4f;
-        });
-        Assert.True(regained);
+            float hit = Time(run.SteerTo(w => Nearest(w, "enemy"), Hurt));
+            string before = run.SteerTo(Dodging(w => null), w => Time(w) > hit + 14.2f);
+            int health = Health(before);
+            bool regained = false;
+            run.SteerTo(Dodging(w => null), w =>
+            {
+                regained |= Health(w) > health;
+                health = Health(w);
+                return Time(w) > hit + 15.4f;
+            });
+            if (!Hurt(before)) continue;
+            Assert.True(regained);
+            return;
+        }
     }
 
     [Fact]
