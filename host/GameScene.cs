@@ -43,9 +43,10 @@ public static class GameScene
         loot.Set("_spawnSpecs", LootSpecs(spawner.Waves.Length, loot));
         Go("ECSLootManager").Add<ECSLootManager>();
 
-        // Invented tuning: 6 to 8 mutations between minutes 1 and 18, at least 10 s inside their share of that time.
+        // Invented tuning: 6 to 8 mutations between 0:30 and 9:00, at least 10 s inside their share of that time, so the
+        // first comes by 1:45, in the second wave.
         Go("MutationSpawner").Add<MutationSpawner>().Set("_mutationPrefab", MutationPickup())
-            .Set("_startTimestamp", new Vector2Int(1, 0)).Set("_endTimestamp", new Vector2Int(18, 0))
+            .Set("_startTimestamp", new Vector2Int(0, 30)).Set("_endTimestamp", new Vector2Int(9, 0))
             .Set("_minNumberOfMutations", 6).Set("_maxNumberOfMutations", 8).Set("_marginOfEachSpawnSectionInSec", 10f);
 
         var music = Go("AudioSoundtrack").Add<AudioSoundtrack>();

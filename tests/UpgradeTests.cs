@@ -68,11 +68,9 @@ public class UpgradeTests
     [Fact]
     public void AMutationPickupMutatesAWeaponAndTheWarpClearsAround()
     {
-        // The pickup comes minutes into the run: the Drifter (its blast shield absorbs hits) with health, invulnerability
-        // and speed bought in the shop, and cards taken as they come.
-        // The first of 6 to 8 pickups comes between minutes 1 and 3:40 (host/GameScene.cs): four waves.
-        using var run = OnShip(SubShipType.Drifter, Shop(ShopUpgradeType.ExtraHealth, ShopUpgradeType.IncreaseInvulnerabilityDuration,
-            ShopUpgradeType.PlayerSpeedModifier), waves: 4);
+        // The first pickup comes by 1:45 (host/GameScene.cs), in two waves whose enemies all have a single hit point; the
+        // shop's extra health keeps the ship alive, and cards are taken as they come.
+        using var run = OnShip(SubShipType.Default, Shop(ShopUpgradeType.ExtraHealth), waves: 2);
         // SPACE only takes upgrade cards, so the mutation screen waits for the test's A.
         bool Shown() => run.LastScreen.Contains("text Header: \"MUTATION\"");
         run.SteerTo(Collecting, w => w.Contains("Mutation(") || Shown(), takeCards: false);
@@ -89,7 +87,7 @@ public class UpgradeTests
         world = run.Send("press space", "wait 0.1");
         var (x, z) = Position(world, "player");
         bool clear = Nearest(world, "enemy") is not { } e || Math.Abs(e.x - x) + Math.Abs(e.z - z) > 9;
-        Assert.True(clear || Number(world, "enemies (\\d+)") < enemies, world); // the warp's radius is 10.5
+        Assert.True(clear || Number(world, "enemies (\\d+)") < enemies, world); // the warp's point of damage, 10.5 around
         world = run.Send("wait 1.5");
         Assert.True(Time(world) > stopped + 0.5f);
         Assert.Matches($"kills.* {shown.Groups[3].Value}\\*=", world);     // marked mutated
