@@ -3,8 +3,9 @@ using UnityEngine;
 
 /// <summary>
 /// Ends a run that survived every wave. It mirrors the defeat path (PlayerHealth.Die and
-/// UI_Manager.ShowDefeat): the weapons are stopped and the enemies cleared before anything else, so
-/// no weapon acts on a destroyed enemy; then the session is ended and the victory screen shown.
+/// UI_Manager.ShowDefeat): the ship is made safe, its weapons stopped and the enemies cleared first, so
+/// no weapon acts on a destroyed enemy; then the session is ended (which deactivates the ship) and the
+/// victory screen shown.
 /// </summary>
 public class VictoryManager : SingletonMonoBehaviour<VictoryManager>
 {
