@@ -46,6 +46,7 @@ public class PlayerShip : SingletonMonoBehaviour<PlayerShip>
     private float[] _movementSpeedMultipliers;
     private float[] _boostSpeedOnDamageMultipliers;
     private float _currentSpeedBoostOnDamage;
+    private int _activeSpeedBoosts;
     public ECSManualEntity ManualEntityRef;
     protected override void Awake()
     {
@@ -115,12 +116,23 @@ public class PlayerShip : SingletonMonoBehaviour<PlayerShip>
     IEnumerator BoostingSpeedForTime()
     {
         MovementSpeed *= _currentSpeedBoostOnDamage;
+        _activeSpeedBoosts++;
 
         float time = GetComponent<PlayerHealth>().GetCurrentInvulnerabilityDuration();
 
         yield return new WaitForSeconds(time);
 
         MovementSpeed /= _currentSpeedBoostOnDamage;
+        _activeSpeedBoosts--;
+    }
+
+    private void OnDisable()
+    {
+        // Coroutines stop with the object, so the boosts still waiting are undone here.
+        for (; _activeSpeedBoosts > 0; _activeSpeedBoosts--)
+        {
+            MovementSpeed /= _currentSpeedBoostOnDamage;
+        }
     }
 
     private void Update()
@@ -187,6 +199,8 @@ public class PlayerShip : SingletonMonoBehaviour<PlayerShip>
     private void HandleKeyboard()
     {
         var kbd = Keyboard.current;
+        // With no keyboard connected (pad-only play) KeyboardDirection stays zero, so the pad's is used.
+        if (kbd == null) return;
         // Diagonals are normalized so they are not faster; opposite keys cancel to zero, and zero
         // stays zero.
         Vector3 finalDirection = Vector2.zero;

@@ -127,6 +127,8 @@ public class UI_Manager : SingletonMonoBehaviour<UI_Manager>
     void HandleUpgradeInput()
     {
         Keyboard currentKeyboard = Keyboard.current;
+        // With no keyboard connected (pad-only play) the pad's buttons arrive through OnButtonDown alone.
+        if (currentKeyboard == null) return;
 
         // The else-if chain handles at most one direction or reroll per frame. Confirm is checked
         // on its own and can fire in the same frame.
