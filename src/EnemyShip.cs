@@ -51,8 +51,8 @@ public class EnemyShip : HealthSystem
     public override void TakeDamage(DamageInfo dmgInfo)
     {
         // Damage is ignored until the ship is fully activated, which also keeps it from dying
-        // during spawn.
-        if (!IsFullyActivated) return;
+        // during spawn, and once it is dying, so Die runs once.
+        if (!IsFullyActivated || CurrentHealth <= 0) return;
         
         CurrentHealth -= dmgInfo.DamageAmount;
 
