@@ -14,8 +14,7 @@ public class PoolingManager : SingletonMonoBehaviour<PoolingManager
     public enum PoolId
     {
         /// <summary>
-        /// Zero is None. The lookup array is indexed by enum value and sized Pools.Length + 1, so
-        /// the ids in use must stay below that size.
+        /// Zero is None. The lookup array is indexed by enum value and sized by the enum's count.
         /// </summary>
         None,
         HolyHit_AutomAim,
@@ -77,7 +76,7 @@ public class PoolingManager : SingletonMonoBehaviour<PoolingManager
         base.Awake();
         // Lookup array indexed by the PoolId value, so Play finds a pool without searching. Two
         // pools with the same Id overwrite each other here.
-        ReorganizedPoolsByIndex = new PoolData[Pools.Length + 1];
+        ReorganizedPoolsByIndex = new PoolData[Enum.GetValues(typeof(PoolId)).Length];
 
         for (var i = 0; i < Pools.Length; i++)
         {
