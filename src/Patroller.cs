@@ -30,8 +30,8 @@ public class Patroller : Movement_Base
         _patrolMode = patrolMode;
 
         _waypointsLinear = new Vector3[waypoints.Length];
-        // The passed array is used as is, so the local mode's offset changes the caller's array
-        // too.
+        // The passed array is kept as is; Start copies it before the local mode's offset, so the
+        // caller's array is left unchanged.
         _waypointsLinear = waypoints;
 
         MovementSpeed = speed;
@@ -83,8 +83,8 @@ public class Patroller : Movement_Base
         {
             case PatrolMode.localLinear:
                 _currentWaypoints = new Vector3[_waypointsLinear.Length];
-                // The serialized array is used as is, so the offset below changes it in place.
-                _currentWaypoints = _waypointsLinear;
+                // A copy, so the offset below leaves the serialized (or spawner's) array unchanged.
+                _waypointsLinear.CopyTo(_currentWaypoints, 0);
                 OffsetWaypointsToLocalPos();
                 break;
             case PatrolMode.globalLinear:
