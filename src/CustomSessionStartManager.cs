@@ -114,7 +114,7 @@ public class CustomSessionStartManager : MonoBehaviour
         }
     }
 
-    void Awake()
+    void OnEnable()
     {
         SceneManager.sceneLoaded += OnSceneLoaded;
     }
@@ -225,8 +225,8 @@ public class CustomSessionStartManager : MonoBehaviour
             }
         }
 
-        // The handler's level is set to grants − 1, which matches the random path where level N
-        // gives N−1 grants.
+        // The handler's level is set to grants − 1: the slots include the two starter upgrades
+        // (SetDefaultUpgrades), which the random path keeps, adding N−1 grants at level N.
         upgradeHandler.CurrentLevel = numberOfTimesToUpgradePlayer - 1;
 
         //Main loop

@@ -213,6 +213,7 @@ public abstract class EnemyWave : MonoBehaviour
                 spawnPositions = GetFilledRectanglePositions(operation);
                 break;
         }
+        if (spawnPositions == null) yield break;
 
         // With tracking on, each spawn is moved by the total player movement since the batch
         // began, keeping the shape around the moving player.
@@ -312,7 +313,7 @@ public abstract class EnemyWave : MonoBehaviour
         if (operation.NumberOfEnemies % operation.NumberOfEdges != 0)
         {
             Debug.LogError("Number of enemies should be multiple of Number Of Edges, in order to maintain symmetry");
-            // Returning null makes Spawning index a null array when it places the first enemy.
+            // Null tells Spawning to place no enemy.
             return null;
         }
 

@@ -94,8 +94,8 @@ public class GridWalker : Movement_Base
     // The method overriden should be different for every movement script that overrides the main one.
     protected override void CustomLookAt()
     {
-        // Rotation follows the grid direction, not CustomTargetToLookAt, and ignores _gridAngle.
-        Quaternion newRot = Quaternion.LookRotation(GetDirectionVector(_currentDirection.Item1));
+        // Rotation follows the grid direction turned by _gridAngle, not CustomTargetToLookAt.
+        Quaternion newRot = Quaternion.LookRotation(Quaternion.AngleAxis(_gridAngle, Vector3.up) * GetDirectionVector(_currentDirection.Item1));
         transform.rotation = Quaternion.Lerp(transform.rotation, newRot, _rotationalSpeed * Time.fixedDeltaTime);
     }
 
@@ -117,7 +117,7 @@ public class GridWalker : Movement_Base
             {
                 // Each candidate is scored by the point one full leg away from the current
                 // position.
-                Vector3 finalDirVec = GetDirectionVector(dir) * _distanceToTravelBeforeChangingDirection + transform.position;
+                Vector3 finalDirVec = Quaternion.AngleAxis(_gridAngle, Vector3.up) * GetDirectionVector(dir) * _distanceToTravelBeforeChangingDirection + transform.position;
                 float distanceFromPlayerShip = Vector3.Distance(finalDirVec, playerShipPos);
                 if (distanceFromPlayerShip < bestDistanceToPlayerShip)
                 {
