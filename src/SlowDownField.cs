@@ -93,7 +93,8 @@ public class SlowDownField : MonoBehaviour
 
     public void RemoveDeadEnemy(EnemyShip deadEnemy)
     {
-        int id = deadEnemy.GetInstanceID();
+        // Entries are keyed by the ship's movement component, whose owner is the dead enemy.
+        int id = _effectedShips.FirstOrDefault(entry => entry.Value.enemyRef == deadEnemy).Key;
         if (_effectedShips.ContainsKey(id))
         {
             _effectedShips.Remove(id);
@@ -160,6 +161,10 @@ public class SlowDownField : MonoBehaviour
         // Marks the pooled effect's spawn time as long past, presumably so the pool treats it as
         // free for reuse.
         PollItemRef.TimeSpawned = float.MinValue;
+        // A mutated field stops listening for enemy deaths; the event hub may be gone first when
+        // the scene unloads.
+        if (GeometrySurvivorsEvents.Instance != null)
+            GeometrySurvivorsEvents.Instance.OnEnemyDied.Remove(RemoveDeadEnemy);
     }
 
     public void Die()
@@ -312,7 +317,12 @@ public class SlowDownField : MonoBehaviour
             return;
         if (!ECSManager.Instance.ECSManagerSystemRef.EnemyShipExists(other))
             return;
-        if (entityManager.HasComponent<ECSForceFieldShipComponentData>(other))
+        if (FindObjectsOfType<SlowDownField>().Any(field => field.EntitiesUnderMyInfluence.Contains(other)))
+        {
+            // The component is shared by overlapping fields, so a ship still inside another field
+            // stays slowed.
+        }
+        else if (entityManager.HasComponent<ECSForceFieldShipComponentData>(other))
         {
             // Ramps the ship's multiplier from the slowed value back to 1 over
             // AccelerationDuration.

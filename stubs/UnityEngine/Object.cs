@@ -65,6 +65,9 @@ namespace UnityEngine
             (T)Instantiate((Object)original, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Instantiate((Object)original, position, rotation, parent);
+
+        // FindObjectsOfType: the live objects of type T that are active, prefab assets left out.
+        public static T[] FindObjectsOfType<T>() where T : Object => System.Linq.Enumerable.ToArray(StandIn.Engine.Live<T>());
     }
 
     public class ScriptableObject : Object
