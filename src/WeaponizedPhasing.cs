@@ -104,6 +104,24 @@ public class WeaponizedPhasing : ShipUpgrades
     public override void Disable()
     {
         StopAllCoroutines();
+
+        // A phase cut short gives the ship back what the end of Phasing restores.
+        if (_isPhasing == true)
+        {
+            DOTween.Kill(gameObject.name);
+            _speedingVfx.Stop(false, ParticleSystemStopBehavior.StopEmitting);
+            PlayerShipRef.OrientationTransform.localScale = _originalScale;
+            PlayerShipRef.GetComponent<PlayerHealth>().HiddenInvulnerabilityCounter--;
+            Helpers.SetColor(PlayerShipRef.ModelRenderers, _originalColor, _originalEmmisiveColor);
+            PlayerShipRef.MovementSpeed = _originalSpeed;
+            PlayerShipRef.gameObject.layer = LayerMask.NameToLayer("Player");
+            ManualEntityForTriggerDestruction.Destroy();
+            ManualEntityForTriggerDestruction = null;
+            ManualEntityForWorldCollision.Destroy();
+            ManualEntityForWorldCollision = null;
+            PlayerShipRef.ManualEntityRef.SetCollisionFilter(SingletonMonoBehaviour<ECSManager>.Instance.PlayerShip_CollisionFilter);
+            _isPhasing = false;
+        }
     }
 
     private System.Collections.IEnumerator MainOperation()
@@ -151,7 +169,7 @@ public class WeaponizedPhasing : ShipUpgrades
         PlayerShipRef.ManualEntityRef.SetCollisionFilter(SingletonMonoBehaviour<ECSManager>.Instance.PlayerShipPhased_CollisionFilter);
         PlayerShipRef.gameObject.layer = LayerMask.NameToLayer("Phasing");
         // This is a counter rather than a flag so that overlapping invulnerability sources stack.
-        // The matching decrement is at the end of Phasing.
+        // The matching decrement is at the end of Phasing, or in Disable when a phase is cut short.
         PlayerShipRef.GetComponent<PlayerHealth>().HiddenInvulnerabilityCounter++;
         _activating2.Play();
 
@@ -211,7 +229,7 @@ public class WeaponizedPhasing : ShipUpgrades
             }
             else
             {
-                Helpers.SetColor(PlayerShipRef.ModelRenderers, _phasedColor, _phasedColor);
+                Helpers.SetColor(PlayerShipRef.ModelRenderers, t, t);
             }
 
             yield return new WaitForSeconds(_trembleInterval);
