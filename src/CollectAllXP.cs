@@ -26,7 +26,7 @@ public class CollectAllXP : Activateable
 
         sequence.SetLoops(-1, LoopType.Yoyo);
 
-        sequence.SetId("thunder");
+        sequence.SetId(GetInstanceID());
     }
 
     protected override void Update()
@@ -42,9 +42,8 @@ public class CollectAllXP : Activateable
             // requested only once per pickup.
             _manualEntityRef.Destroy();
             _manualEntityRef = null;
-            // Kills the looping pulse by its string id, so any other tween that shares the id
-            // "thunder" is stopped as well.
-            DOTween.Kill("thunder");
+            // Kills only this pickup's looping pulse, tagged with its instance id.
+            DOTween.Kill(GetInstanceID());
             OnPlayerShipActivated();
         }
         DieWithDelay();

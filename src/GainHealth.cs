@@ -30,7 +30,7 @@ public class GainHealth : Activateable
         sequence.Append(transform.DOShakeScale(animDuration * 0.4f, new Vector3(1.0f, 0, 0.9f) * 0.2f, 10, 90, true));
 
         sequence.SetLoops(-1, LoopType.Yoyo);
-        sequence.SetId("gainHealth");
+        sequence.SetId(GetInstanceID());
     }
 
     protected override void Update()
@@ -46,9 +46,8 @@ public class GainHealth : Activateable
             // DieWithDelay.
             _manualEntityRef.Destroy();
             _manualEntityRef = null;
-            // Kills by the shared id "gainHealth", so every live GainHealth pickup's idle tween
-            // stops, not only this one.
-            DOTween.Kill("gainHealth");
+            // Kills only this pickup's idle tween, tagged with its instance id.
+            DOTween.Kill(GetInstanceID());
             OnPlayerShipActivated();
         }
         DieWithDelay();

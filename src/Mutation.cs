@@ -31,7 +31,7 @@ public class Mutation : Activateable
             .SetEase(_ease));
         sequence.Append(transform.DOShakeScale(_durationShake, _shakeScaleNormal * _shakeMagnitude, 10, 90, true));
         sequence.SetLoops(-1, LoopType.Yoyo);
-        sequence.SetId("mutationIdleAnim");
+        sequence.SetId(GetInstanceID());
     }
 
     protected override void Update()
@@ -47,9 +47,8 @@ public class Mutation : Activateable
         {
             _manualEntityRef.Destroy();
             _manualEntityRef = null;
-            // Kills by the shared id, which stops the idle animation on every live Mutation, not
-            // only this one.
-            DOTween.Kill("mutationIdleAnim");
+            // Kills only this pickup's idle animation, tagged with its instance id.
+            DOTween.Kill(GetInstanceID());
             // The spawner is told before activation so it no longer tracks this pickup once the
             // choice opens.
             SingletonMonoBehaviour<MutationSpawner>.Instance.RemovePickedMutation(this);
