@@ -177,7 +177,7 @@ public class BlastShield : ShipUpgrades
         _explosionVFX.localScale = Vector3.one * _radiusExplosion*2;
         _explosionVFX.gameObject.SetActive(true);
         _explosionVFX.GetComponent<ParticleSystem>().Play();
-        _shieldVFX.gameObject.SetActive(false);
+        _shieldVFX.gameObject.SetActive(_healthCounter > 0);
         Explode();
         
         yield return new WaitForSeconds(1.5f);

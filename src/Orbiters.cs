@@ -251,6 +251,8 @@ public class Orbiters : ShipUpgrades
             {
                 _rotators[i].DOScale(0, VictoryManager.Instance.DisableUpgradeDuration).SetEase(Ease.InSine).SetId("Scaling");
             }
+            LoopSfx.Stop();
+            _isRotatingSatellites = false;
         }
     }
 

@@ -87,9 +87,10 @@ public class Projectile : HealthSystem
         AutoDestroyTimer -= Time.deltaTime;
         if (AutoDestroyTimer <= 0f)
         {
-            // Both expiry checks can pass in the same frame. Die then runs twice and ManualEntity
-            // is already null on the second call.
+            // Both expiry checks can pass in the same frame; the distance check is skipped once
+            // the timer has killed the projectile.
             Die(timerDamageToBullet);
+            return;
         }
         
         // This is straight-line distance from the spawn point, not path length, so a bouncing

@@ -240,7 +240,7 @@ public class ShootingProjectilesHandler : ShipUpgrades
     private IEnumerator HandleSplittingProjectile(Vector3 mainProjectileSpawnPos, Vector3 mainProjectileDirection)
     {
         // how long does it take for the projectile to reach the specs set for splitting
-        float timeForSplit = _splitMutatedSniperAfterDistanceTraveled / _projectileSpeed;
+        float timeForSplit = _splitMutatedSniperAfterDistanceTraveled / (_projectileSpeed * GameSpeed.Instance.GlobalGameSpeedMultiplier);
         
         yield return new WaitForSeconds(timeForSplit);
         

@@ -140,6 +140,8 @@ public class SpiralProjectile : MonoBehaviour
         _freezeMovement = true;
         _trailRenderer.time = VictoryManager.Instance.DisableUpgradeDuration;
         EndingSpiral(VictoryManager.Instance.DisableUpgradeDuration);
+        // Replaces the stopped MainOperation's end: the ending, then the last trail colliders.
+        Destroy(gameObject, VictoryManager.Instance.DisableUpgradeDuration + TrailLifespan);
     }
 
     private bool _freezeMovement = false;
