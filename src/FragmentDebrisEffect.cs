@@ -141,8 +141,9 @@ public class FragmentDebrisEffect : MonoBehaviour
             }
         }
 
-        // With no cached children the count is 0 >= 0, so the effect is freed on its first update.
-        if(CountFragmentsComplete >= ChildrenData.Count)
+        // Only a cached effect goes back to the pool; one played with Play has no cached children
+        // and destroys itself.
+        if(ChildrenData.Count > 0 && CountFragmentsComplete >= ChildrenData.Count)
         {
             SingletonMonoBehaviour<FragmentSpawnManager>.Instance.Free(this);
         }
