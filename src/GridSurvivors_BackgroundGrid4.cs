@@ -75,27 +75,28 @@ public class GridSurvivors_BackgroundGrid4 : SingletonMonoBehaviour<GridSurvivor
 	GameObject[,] SphereArray;
 
 	void UpdateCubeLines() {
-		// Stops one short on both axes so the x + 1 and y + 1 lookups stay in range.
-		for (int x = 0; x < Width - 1; x++) {
-			for (int y = 0; y < Height - 1; y++) {
-				{
+		// Each link is skipped only where its neighbour is missing, so the x + 1 and y + 1 lookups
+		// stay in range while the last column and row keep their other link.
+		for (int x = 0; x < Width; x++) {
+			for (int y = 0; y < Height; y++) {
+				if (y < Height - 1) {
 					float Dist = Vector3.Distance(SphereArray[x, y].transform.localPosition, SphereArray[x, y + 1].transform.localPosition);
 
 					GameObject Cube = CubeArray[x, y];
 					Cube.transform.localPosition = SphereArray[x, y].transform.localPosition;
 
 					Cube.transform.localScale = new Vector3(0.2f, 0.2f, Dist);
-					Cube.transform.LookAt(CubeArray[x, y + 1].transform);
+					Cube.transform.LookAt(SphereArray[x, y + 1].transform);
 				}
 
-				{
+				if (x < Width - 1) {
 					float Dist = Vector3.Distance(SphereArray[x, y].transform.localPosition, SphereArray[x + 1, y].transform.localPosition);
 
 					GameObject Cube = CubeArray2[x, y];
 					Cube.transform.localPosition = SphereArray[x, y].transform.localPosition;
 
 					Cube.transform.localScale = new Vector3(0.2f, 0.2f, Dist);
-					Cube.transform.LookAt(CubeArray2[x + 1, y].transform);
+					Cube.transform.LookAt(SphereArray[x + 1, y].transform);
 				}
 			}
 		}
