@@ -174,7 +174,9 @@ public class GridSurvivors_BackgroundGrid3 : SingletonMonoBehaviour<GridSurvivor
 	List<DisplacementEffectData> ActiveEffects = new List<DisplacementEffectData>();
 
 	private void DropEffect(float x, float z) {
-		Vector2 pos = new Vector2(x, z);
+		// The ship's world position is taken into the grid's space, where Position and the
+		// animations live.
+		Vector2 pos = new Vector2(x - transform.position.x, z - transform.position.z);
 		var displacementEffectData = new DisplacementEffectData();
 		displacementEffectData.Radius = EffectRadiusDistance;
 		displacementEffectData.AnimationInLength = AnimationLength;
@@ -186,8 +188,8 @@ public class GridSurvivors_BackgroundGrid3 : SingletonMonoBehaviour<GridSurvivor
 
 		for (int i = 0; i < Points.Count; i++) {
 			Vector2 currentPos = new Vector2(
-				Points[i].GameobjectRef.transform.position.x,
-				Points[i].GameobjectRef.transform.position.z);
+				Points[i].GameobjectRef.transform.localPosition.x,
+				Points[i].GameobjectRef.transform.localPosition.z);
 
 			float dist = Vector2.Distance(Points[i].Position, pos);
 			// No need to do anything if we're too far away
@@ -196,6 +198,8 @@ public class GridSurvivors_BackgroundGrid3 : SingletonMonoBehaviour<GridSurvivor
 			// Every increment here is matched by one decrement when this effect finishes.
 			displacementEffectData.GridPointsAffected.Add(Points[i]);
 			Points[i].Counter++;
+			// A return still easing back would overwrite this pulse every frame, so it stops here.
+			Points[i].IsInterpolating = false;
 
 			// The target is pulled toward the pulse centre in proportion. With radius 10, a point
 			// 4 away gets value 0.4 and ends 1.6 from the centre; points on the rim do not move.
