@@ -261,9 +261,9 @@ public class GridLineManager : SingletonMonoBehaviour<GridLineManager>
                 {
                     GridSurvivors_BackgroundGrid2.GridPointData point = AllLines[i].GridPoints[p];
 
-                    // This distance uses the line-local position, but the radius check below uses
-                    // the world position.
-                    float distance = Vector3.Distance(point.Position, Forces[f].Position);
+                    // Point positions are line-local, so the line's world position is added before
+                    // measuring, as in the radius check below.
+                    float distance = Vector3.Distance(point.Position + AllLines[i].transform.position, Forces[f].Position);
 
                     distance /= Forces[f].Radius;
 
@@ -275,7 +275,7 @@ public class GridLineManager : SingletonMonoBehaviour<GridLineManager>
 
                     // Pushes away from the player's current position, not from where the pulse
                     // started.
-                    Vector3 direction = (point.ModifiedPosition - PlayerShip.transform.position).normalized;
+                    Vector3 direction = (point.ModifiedPosition + AllLines[i].transform.position - PlayerShip.transform.position).normalized;
 
                     // Force and Time.deltaTime both scale the step, so it depends on the frame
                     // time squared.
