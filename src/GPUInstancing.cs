@@ -27,9 +27,9 @@ public class GPUInstancing : SingletonMonoBehaviour<GPUInstancing>
         }
         public void Add(ref Matrix4x4 matrix)
         {
-            // Stops one short of the array, so at most 1022 instances are kept; extra adds are
-            // dropped without error.
-            if (Count < MatrixPerInstance.Length - 1)
+            // At most 1023 instances, the array's length, are kept; extra adds are dropped without
+            // error.
+            if (Count < MatrixPerInstance.Length)
             {
                 MatrixPerInstance[Count] = matrix;
                 Count++;
