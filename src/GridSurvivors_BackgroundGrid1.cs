@@ -54,6 +54,8 @@ public class GridSurvivors_BackgroundGrid : SingletonMonoBehaviour<GridSurvivors
         LastUpdateJob.Complete();
         LastVertexJob.Complete();
         
+        // The mesh made in Start belongs to this grid alone.
+        Destroy(MeshFilterRef.mesh);
         colors.Dispose();
         verticesModified.Dispose();
         vertices.Dispose();
@@ -140,6 +142,8 @@ public class GridSurvivors_BackgroundGrid : SingletonMonoBehaviour<GridSurvivors
         }
 
 
+        // The default 16-bit indices reach only 65535 vertices, so a larger grid takes 32-bit ones.
+        mesh.indexFormat = vertexCount > 65535 ? IndexFormat.UInt32 : IndexFormat.UInt16;
         mesh.SetVertices(vertices);
         mesh.SetUVs(0, uvs);
         mesh.SetNormals(normals);

@@ -136,6 +136,7 @@ namespace UnityEngine
         internal override void OnCloned(Object original) { Owner = null; m_Triangles = new List<int[]>(((Mesh)original).m_Triangles); }
 
         public bool isDynamic { get; private set; }
+        public Rendering.IndexFormat indexFormat { get; set; }
         public int vertexCount => m_Vertices.Length;
         public int subMeshCount
         {
@@ -218,4 +219,9 @@ namespace UnityEngine
         /// <summary>Draws nothing: the stand-in has no screen.</summary>
         public static void RenderMeshInstanced(in RenderParams rparams, Mesh mesh, int submeshIndex, Matrix4x4[] instanceData, int instanceCount = -1, int startInstance = 0) { }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16, UInt32 }
 }
