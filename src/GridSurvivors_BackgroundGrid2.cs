@@ -28,6 +28,8 @@ public class GridSurvivors_BackgroundGrid2 : SingletonMonoBehaviour<GridSurvivor
     protected override void OnDestroy()
     {
         base.OnDestroy();
+        // The mesh made in Create belongs to this line alone.
+        Destroy(MeshFilterRef.mesh);
     }
 
     public enum SpaceLineId

@@ -67,7 +67,7 @@ public class GridSurvivors_BackgroundGrid5 : SingletonMonoBehaviour<GridSurvivor
 				AddQuadInDirection(new Vector3(0, 0, 0) + offset, LineThicknessSmall, 0.2f, SpaceLineId.Vertical, GridSquare, ref vertexCount);
 				AddQuadInDirection(new Vector3(GridSquare - LineThicknessSmall, 0, 0) + offset, LineThicknessSmall, 0.2f, SpaceLineId.Vertical, GridSquare, ref vertexCount);
 
-				AddQuadInDirection(new Vector3(0, 0, GridSquare) + offset, LineThicknessSmall, 0.2f, SpaceLineId.Horizontal, GridSquare, ref vertexCount);
+				AddQuadInDirection(new Vector3(0, 0, 0) + offset, LineThicknessSmall, 0.2f, SpaceLineId.Horizontal, GridSquare, ref vertexCount);
 				AddQuadInDirection(new Vector3(0, 0, GridSquare - LineThicknessSmall) + offset, LineThicknessSmall, 0.2f, SpaceLineId.Horizontal, GridSquare, ref vertexCount);
 			}
 		}
@@ -88,6 +88,12 @@ public class GridSurvivors_BackgroundGrid5 : SingletonMonoBehaviour<GridSurvivor
 
 	public MeshFilter MeshFilterRef;
 	public MeshRenderer MeshRendererRef;
+
+	protected override void OnDestroy() {
+		base.OnDestroy();
+		// The mesh made in Awake belongs to this grid alone.
+		Destroy(MeshFilterRef.mesh);
+	}
 
 	private void Update() {
 		MeshFilterRef.mesh.SetVertices(vertices_Copy);

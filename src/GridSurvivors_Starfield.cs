@@ -10,6 +10,12 @@ public class GridSurvivors_Starfield : SingletonMonoBehaviour<GridSurvivors_Star
 		Create();
 	}
 
+	protected override void OnDestroy() {
+		base.OnDestroy();
+		// The mesh made in Create belongs to this starfield alone.
+		Destroy(MeshFilterRef.mesh);
+	}
+
 	private List<Vector3> vertices = new List<Vector3>();
 	private List<int> triangles = new List<int>();
 	private List<Vector3> normals = new List<Vector3>();
