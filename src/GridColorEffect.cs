@@ -20,12 +20,23 @@ public class GridColorEffect
 public class GridColorEffectManager : MonoBehaviour
 {
     public GridColorEffect Data;
+    private bool IsStarted;
     // Start is called before the first frame update
     void Start()
     {
         // Adds the shared data instance by reference, so later position changes reach the grid
         // without re-adding.
         SingletonMonoBehaviour<GridSurvivors_BackgroundGrid>.Instance.ColorEffects.Add(Data);
+        IsStarted = true;
+    }
+
+    private void OnEnable()
+    {
+        // Start makes the first add; after that, each enable puts back what OnDisable removed.
+        if (IsStarted)
+        {
+            SingletonMonoBehaviour<GridSurvivors_BackgroundGrid>.Instance.ColorEffects.Add(Data);
+        }
     }
 
     private void OnDisable()
