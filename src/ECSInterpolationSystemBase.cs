@@ -2,7 +2,7 @@ using Unity.Burst;
 using UnityEngine;
 
 [BurstCompile]
-public abstract class ECSInterpolationSystemBase : Unity.Entities.SystemBase
+public abstract partial class ECSInterpolationSystemBase : Unity.Entities.SystemBase
 {
     /// <summary>
     /// Eases from startValue to endValue over timeLength, measured from timeStarted. Elapsed time
@@ -193,10 +193,7 @@ public abstract class ECSInterpolationSystemBase : Unity.Entities.SystemBase
                 }
             case InterpolationTypeId.BounceEaseIn:
                 {
-                    // Reflecting twice, here and inside BounceEaseIn, gives back
-                    // BounceEaseOut(currentTime); keep both reflections together if either one is
-                    // changed.
-                    valueToReturn = newChange - BounceEaseIn(timeLength - currentTime, timeLength, newChange);
+                    valueToReturn = BounceEaseIn(currentTime, timeLength, newChange);
 
                     valueToReturn = startValue + valueToReturn * multiplier;
                     break;

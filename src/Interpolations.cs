@@ -194,7 +194,7 @@ public static class Interpolations {
       case InterpolationTypeId.BounceEaseIn:
         // The bounce helpers expect elapsed time and length in the same units and return a
         // 0..distance offset.
-        value = distance - BounceEaseIn((timeLength - timeElapsed), timeLength, distance);
+        value = BounceEaseIn(timeElapsed, timeLength, distance);
         value = startValue + (value * directionMultiplier);
         break;
       case InterpolationTypeId.BounceEaseOut:
