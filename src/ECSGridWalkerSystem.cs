@@ -73,6 +73,7 @@ public partial class ECSGridWalkerSystem : SystemBase {
                     gridWalker.IsTravellingForDistance = true;
                     gridWalker.CanUpdateTarget = true;
                     gridWalker.DistanceTravelled = 0;
+                    gridWalker.PreviousPos = localToWorld.Position;
                 }
                 else
                 {
@@ -84,8 +85,8 @@ public partial class ECSGridWalkerSystem : SystemBase {
                     {
                         velocity.Linear = dir* gridWalker.MovementSpeed * cursedSpeedMultiplier;
 
-                        // PreviousPos is never reset at leg start, so the first step of a leg adds
-                        // the gap from wherever it was last stored.
+                        // PreviousPos is set when the leg is armed, so each leg counts only its own
+                        // movement.
                         gridWalker.DistanceTravelled += math.distance(gridWalker.PreviousPos, localToWorld.Position);
                         gridWalker.PreviousPos = localToWorld.Position;
                     }
