@@ -165,16 +165,14 @@ public class ECSManualEntity
 	{
 		LocalTransformData = CachedEntityManager.GetComponentData<LocalTransform>(EntityRef);
 		transform.position = LocalTransformData.Position;
-		// The entity position is written as a world position, while the rotation is assigned as a
-		// local rotation. The two only agree when the Transform has no rotated parent.
-		transform.localRotation = LocalTransformData.Rotation;
+		transform.rotation = LocalTransformData.Rotation;
 	}
 
 	public void GetWorldTransformFromEntity(Transform transform)
 	{
 		LocalToWorld worldTransformData = CachedEntityManager.GetComponentData<LocalToWorld>(EntityRef);
 		transform.position = worldTransformData.Position;
-		transform.localRotation = worldTransformData.Rotation;
+		transform.rotation = worldTransformData.Rotation;
 	}
 
 	public bool HelperIsEntityEnemyShip(Entity entity)
