@@ -34,6 +34,8 @@ public class ECSManualEntity
 
 	private List<GameObject> Bindings = new List<GameObject>();        // A list of created GameObjects
 
+	private BlobAssetReference<Unity.Physics.Collider> CreatedCollider; // Collider blob made by this class, disposed when replaced or destroyed
+
 	public ECSManualEntity(Entity prefab)
 	{
 		CachedEntityManager = World.DefaultGameObjectInjectionWorld.EntityManager;   // Grab EntityManager
@@ -207,6 +209,9 @@ public class ECSManualEntity
 			}
 		}
 
+		if (CreatedCollider.IsCreated)
+			CreatedCollider.Dispose();
+
 		// Bound child GameObjects are destroyed even when the world is gone.
 		for (int i = 0; i < Bindings.Count; i++)
 		{
@@ -269,6 +274,9 @@ public class ECSManualEntity
 		BlobAssetReference<Unity.Physics.Collider> sphereCollider = Unity.Physics.SphereCollider.Create(sphereGeometry, filter, CreateMaterialFromTemplate(materialTemplate));
 		PhysicsCollider colliderComponent = new PhysicsCollider { Value = sphereCollider };
 		CachedEntityManager.AddComponentData(EntityRef, colliderComponent);
+		if (CreatedCollider.IsCreated)
+			CreatedCollider.Dispose();
+		CreatedCollider = sphereCollider;
 	}
 
 	public void SetBoxCollider(float3 center, float3 size, float bevel, PhysicsMaterialTemplate materialTemplate)
@@ -285,6 +293,9 @@ public class ECSManualEntity
 		// Unlike the sphere version, this uses SetComponentData, so the entity must already have a
 		// PhysicsCollider.
 		CachedEntityManager.SetComponentData(EntityRef, colliderComponent);
+		if (CreatedCollider.IsCreated)
+			CreatedCollider.Dispose();
+		CreatedCollider = boxCollider;
 	}
 
 	/// <summary>

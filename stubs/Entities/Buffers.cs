@@ -68,11 +68,12 @@ namespace Unity.Entities
     {
         void* m_Ptr;
 
-        /// <summary>For other stand-ins: wraps memory they allocated (never freed here).</summary>
+        /// <summary>For other stand-ins: wraps memory they allocated with NativeMemory (freed by Dispose).</summary>
         internal static BlobAssetReference<T> StandInFromPointer(void* ptr) => new BlobAssetReference<T> { m_Ptr = ptr };
 
         public bool IsCreated => m_Ptr != null;
         public ref T Value => ref *(T*)m_Ptr;
         public void* GetUnsafePtr() => m_Ptr;
+        public void Dispose() { System.Runtime.InteropServices.NativeMemory.Free(m_Ptr); m_Ptr = null; }
     }
 }
