@@ -48,9 +48,9 @@ public partial class ECSFragmentDebrisSystem : SystemBase
                   t = Mathf.Clamp(t, 0.0f, 1.0f);
 
                   localTransform.Scale = (Mathf.Lerp(1.0f, 0.05f, t) * fragment.OriginalScale);
-                  // PostTransformMatrix is set to the same scale so that the rendered size matches
+                  // PostTransformMatrix is reset, so the scale is applied once, through
                   // LocalTransform.
-                  postTransform.Value = float4x4.Scale(localTransform.Scale);
+                  postTransform.Value = float4x4.identity;
 
                   if (t >= 1.0f)
                   { 

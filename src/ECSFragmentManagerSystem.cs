@@ -133,12 +133,11 @@ public class ECSFragmentManagerSystem : SystemBase
                 needModel = ecsPrefabLibrary.FragmentsDefaultLowRes;
             }
            
-            // Every root in this batch uses the same model, picked by alive count. FragmentModel
-            // on the queued entries is not read here.
-            EntityManager.Instantiate(needModel,LatestJobData.FragmentEntitiesRoot);
-           
             for (int i = 0; i < count; i++)
             {
+                // Roots of the default model use the one picked by alive count; a custom
+                // FragmentModel is used as it is.
+                LatestJobData.FragmentEntitiesRoot[i] = EntityManager.Instantiate(DeferSpawns[i].FragmentModel == ecsPrefabLibrary.FragmentsDefault ? needModel : DeferSpawns[i].FragmentModel);
                 LatestJobData.FragmentEntitiesRoot_Position[i] = DeferSpawns[i].Position ;
                 LatestJobData.FragmentEntitiesRoot_Rotation[i] = DeferSpawns[i].Rotation ;
 
