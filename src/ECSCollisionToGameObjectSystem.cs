@@ -105,7 +105,7 @@ public class ECSCollisionToGameObjectSystem : SystemBase
         {
             // Index j pairs this entity with slot j of every start and size list, because all of
             // them gain exactly one item per processed entity.
-            var g = EntityManager.GetComponentObject<TriggerCollisionBridge>(entityPerCollision[j]);
+            var g = EntityManager.HasComponent<TriggerCollisionBridge>(entityPerCollision[j]) ? EntityManager.GetComponentObject<TriggerCollisionBridge>(entityPerCollision[j]) : null;
             // Without a linked bridge the computed enters and exits for this entity are dropped.
             if (g != null)
             {
