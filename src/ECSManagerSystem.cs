@@ -106,7 +106,7 @@ public partial class ECSManagerSystem : SystemBase
         // Smoothing is turned off and the interpolation buffer starts at the spawn point.
         // Otherwise the ship would visibly slide from the prefab origin.
         EntityManager.SetComponentData<PhysicsGraphicalSmoothing>(ship, new PhysicsGraphicalSmoothing { ApplySmoothing = 0, CurrentVelocity = new PhysicsVelocity() });
-        EntityManager.SetComponentData<PhysicsGraphicalInterpolationBuffer>(ship, new PhysicsGraphicalInterpolationBuffer { PreviousVelocity = new PhysicsVelocity(), PreviousTransform = new RigidTransform(quaternion.identity, transform.Position) });
+        EntityManager.SetComponentData<PhysicsGraphicalInterpolationBuffer>(ship, new PhysicsGraphicalInterpolationBuffer { PreviousVelocity = new PhysicsVelocity(), PreviousTransform = new RigidTransform(transform.Rotation, transform.Position) });
 
         return ship;
     }
@@ -305,7 +305,7 @@ public partial class ECSManagerSystem : SystemBase
         {
             ECSSplitterComponentData splitter_data = EntityManager.GetComponentData<ECSSplitterComponentData>(entity);
 
-            var spawnPads  = EntityManager.GetBuffer<ECSSplitterTransformArray>(entity);
+            var spawnPads  = EntityManager.GetBuffer<ECSSplitterTransformArray>(entity).ToNativeArray(Allocator.Temp);
             for (int i = 0; i < spawnPads.Length; i++)
             {
                 // The explosion origin is set 2 units in front of each pad along the ship's
@@ -331,7 +331,7 @@ public partial class ECSManagerSystem : SystemBase
             var lt = EntityManager.GetComponentData<LocalTransform>(entity);
 
             var generator = EntityManager.GetComponentData<ECSGeneratorComponentData>(entity);
-            var enemyPool = EntityManager.GetBuffer<ECSGeneratorPoolBuffer>(entity);
+            var enemyPool = EntityManager.GetBuffer<ECSGeneratorPoolBuffer>(entity).ToNativeArray(Allocator.Temp);
             
             // With integer arguments, Random.Range excludes the upper bound. A range of 2..5
             // yields 2, 3 or 4 ships.

@@ -20,6 +20,7 @@ namespace Unity.Entities
         public int Add(T elem) { Data.Items.Add(elem); return Data.Items.Count - 1; }
         public void Clear() => Data.Items.Clear();
         public void RemoveAt(int index) => Data.Items.RemoveAt(index);
+        public Unity.Collections.NativeArray<T> ToNativeArray(Unity.Collections.Allocator allocator) => new Unity.Collections.NativeArray<T>(Data.Items.ToArray(), allocator);
     }
 
     /// <summary>Random access to component T of any entity; reads and writes the live store.</summary>
