@@ -24,15 +24,16 @@ public partial class ECSAutoDestroySystem: SystemBase
 		var frameCmd = EndSimulationEntityCommandBufferSystemRef.CreateCommandBuffer();
 
 		int counter = 0;
+		float deltaTime = Time.DeltaTime;
 		
 		Entities
 			.WithAll<ECSAutoDestroyComponentData>()
 			.ForEach(
 				(ref ECSAutoDestroyComponentData autoDestroy, in Entity entity) =>
 				{
-					// Time.DeltaTime is the world's scaled step; an entity expiring this frame is
+					// deltaTime is the world's scaled step; an entity expiring this frame is
 					// destroyed once, since playback happens after this loop.
-					autoDestroy.Time -= Time.DeltaTime;
+					autoDestroy.Time -= deltaTime;
 					if (autoDestroy.Time <= 0f)
 					{
 						// Counter is local and never read after the loop.

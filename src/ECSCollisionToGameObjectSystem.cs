@@ -9,7 +9,7 @@ using Unity.Physics;
 using UnityEngine;
 
 [RequireMatchingQueriesForUpdate]
-public class ECSCollisionToGameObjectSystem : SystemBase
+public partial class ECSCollisionToGameObjectSystem : SystemBase
 {
     protected override void OnCreate()
     {

@@ -11,7 +11,7 @@ using Unity.Burst;
 using Unity.Rendering;
 
 [BurstCompile]
-public class ECSEnemyShipSystem : ECSInterpolationSystemBase
+public partial class ECSEnemyShipSystem : ECSInterpolationSystemBase
 {
 
     FixedStepSimulationSystemGroup FixedStepSimulation;

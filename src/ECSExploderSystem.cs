@@ -10,7 +10,7 @@ using UnityEngine.Scripting;
 
 [BurstCompile]
 [RequireMatchingQueriesForUpdate]
-public class ECSExploderSystem : ECSInterpolationSystemBase
+public partial class ECSExploderSystem : ECSInterpolationSystemBase
 {
 	[Preserve]
 	protected override void OnCreate()

@@ -22,7 +22,7 @@ using Random = UnityEngine.Random;
 [Unity.Entities.UpdateAfter(typeof(SmoothRigidBodiesGraphicalMotion))]
 [Unity.Entities.UpdateAfter(typeof(LocalToWorldSystem))]
 [Unity.Burst.BurstCompile]
-public class ECSFragmentManagerSystem : SystemBase
+public partial class ECSFragmentManagerSystem : SystemBase
 {
     /// <summary>
     /// To achieve a smooth framerate n this build, we will limit how many frames we would finish our spawning in 

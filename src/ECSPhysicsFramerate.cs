@@ -5,7 +5,7 @@ using Unity.Mathematics;
 /// Sets the fixed physics step on every update, so any other change to Timestep is overwritten on
 /// the next update.
 /// </summary>
-public class ECSPhysicsFramerate : SystemBase
+public partial class ECSPhysicsFramerate : SystemBase
 {
 	public const float PhysicsFPS = 30.0f;
 

@@ -17,7 +17,7 @@ using UnityEngine.Scripting;
 [BurstCompile]
 [RequireMatchingQueriesForUpdate]
 [UpdateInGroup(typeof(BeforePhysicsSystemGroup))]
-public class ECSRoamerSystem : SystemBase
+public partial class ECSRoamerSystem : SystemBase
 {
     private FixedStepSimulationSystemGroup FixedStepSimulation;
 
