@@ -61,10 +61,10 @@ public partial class ECSDirectionalWalkerSystem : SystemBase
         Entities
             .ForEach((Entity entity, ref ECSDirectionalWalker_ComponentData follower, ref PhysicsVelocity velocity, ref LocalTransform localT, in ECSEnemyShip_ComponentData enemyShip) =>
             {
-                // The arena is shrunk by borderNudge on each axis, so a ship counts as outside
+                // The arena is widened by borderNudge on each axis, so a ship counts as outside
                 // once it is more than 0.3 units past the real edge; with a width of 20 that means
-                // beyond |x| 9.7.
-                bool outsideArena = IsOutsideArena(localT.Position, ArenaWidth - borderNudge, ArenaHeight - borderNudge);
+                // beyond |x| 10.3.
+                bool outsideArena = IsOutsideArena(localT.Position, ArenaWidth + borderNudge, ArenaHeight + borderNudge);
 
                 // Speed is rolled once per ship on its first update and kept, so later frames only
                 // rescale it by the session multiplier.

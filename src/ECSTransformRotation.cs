@@ -53,8 +53,8 @@ public partial class ECSTransformRotationSystem : SystemBase
 
         float deltaTime = World.Time.DeltaTime;
 
-        // Seeded from the tick count on every update. All entities in the job start from this same
-        // state.
+        // Seeded from the tick count on every update. Each entity draws from its own state, made
+        // from this one and its index.
         var randomCopy = new Unity.Mathematics.Random((uint)Environment.TickCount);
 
 
@@ -74,9 +74,10 @@ public partial class ECSTransformRotationSystem : SystemBase
                 if (rotationData.Initialized == false)
                 {
 
-                    rotationData.FinalMultipliers.x = randomCopy.NextFloat(rotationData.RandomMultiplerPerAngleMin.x, rotationData.RandomMultiplerPerAngleMax.x);
-                    rotationData.FinalMultipliers.y = randomCopy.NextFloat(rotationData.RandomMultiplerPerAngleMin.y, rotationData.RandomMultiplerPerAngleMax.y);
-                    rotationData.FinalMultipliers.z = randomCopy.NextFloat(rotationData.RandomMultiplerPerAngleMin.z, rotationData.RandomMultiplerPerAngleMax.z);
+                    var entityRandom = Unity.Mathematics.Random.CreateFromIndex(randomCopy.state ^ (uint)entity.Index);
+                    rotationData.FinalMultipliers.x = entityRandom.NextFloat(rotationData.RandomMultiplerPerAngleMin.x, rotationData.RandomMultiplerPerAngleMax.x);
+                    rotationData.FinalMultipliers.y = entityRandom.NextFloat(rotationData.RandomMultiplerPerAngleMin.y, rotationData.RandomMultiplerPerAngleMax.y);
+                    rotationData.FinalMultipliers.z = entityRandom.NextFloat(rotationData.RandomMultiplerPerAngleMin.z, rotationData.RandomMultiplerPerAngleMax.z);
 
                     rotationData.Initialized = true;
 

@@ -11,7 +11,7 @@ public class ECSTransformScale : MonoBehaviour
     void Reset()
     {
         Data.MinScale = new Vector3(1, 1, 1);
-        Data.MinScale = new Vector3(1, 1, 1);
+        Data.MaxScale = new Vector3(1, 1, 1);
         // Default speed of 1 on each axis.
         Data.Speed = new Vector3(1, 1, 1);
     }
