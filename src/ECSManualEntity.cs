@@ -34,6 +34,8 @@ public class ECSManualEntity
 
 	private List<GameObject> Bindings = new List<GameObject>();        // A list of created GameObjects
 
+	private BlobAssetReference<Unity.Physics.Collider> CreatedCollider; // Collider blob made by this class, disposed when replaced or destroyed
+
 	public ECSManualEntity(Entity prefab)
 	{
 		CachedEntityManager = World.DefaultGameObjectInjectionWorld.EntityManager;   // Grab EntityManager
@@ -165,16 +167,14 @@ public class ECSManualEntity
 	{
 		LocalTransformData = CachedEntityManager.GetComponentData<LocalTransform>(EntityRef);
 		transform.position = LocalTransformData.Position;
-		// The entity position is written as a world position, while the rotation is assigned as a
-		// local rotation. The two only agree when the Transform has no rotated parent.
-		transform.localRotation = LocalTransformData.Rotation;
+		transform.rotation = LocalTransformData.Rotation;
 	}
 
 	public void GetWorldTransformFromEntity(Transform transform)
 	{
 		LocalToWorld worldTransformData = CachedEntityManager.GetComponentData<LocalToWorld>(EntityRef);
 		transform.position = worldTransformData.Position;
-		transform.localRotation = worldTransformData.Rotation;
+		transform.rotation = worldTransformData.Rotation;
 	}
 
 	public bool HelperIsEntityEnemyShip(Entity entity)
@@ -208,6 +208,9 @@ public class ECSManualEntity
 				EntityRef = Entity.Null;
 			}
 		}
+
+		if (CreatedCollider.IsCreated)
+			CreatedCollider.Dispose();
 
 		// Bound child GameObjects are destroyed even when the world is gone.
 		for (int i = 0; i < Bindings.Count; i++)
@@ -271,6 +274,9 @@ public class ECSManualEntity
 		BlobAssetReference<Unity.Physics.Collider> sphereCollider = Unity.Physics.SphereCollider.Create(sphereGeometry, filter, CreateMaterialFromTemplate(materialTemplate));
 		PhysicsCollider colliderComponent = new PhysicsCollider { Value = sphereCollider };
 		CachedEntityManager.AddComponentData(EntityRef, colliderComponent);
+		if (CreatedCollider.IsCreated)
+			CreatedCollider.Dispose();
+		CreatedCollider = sphereCollider;
 	}
 
 	public void SetBoxCollider(float3 center, float3 size, float bevel, PhysicsMaterialTemplate materialTemplate)
@@ -287,6 +293,9 @@ public class ECSManualEntity
 		// Unlike the sphere version, this uses SetComponentData, so the entity must already have a
 		// PhysicsCollider.
 		CachedEntityManager.SetComponentData(EntityRef, colliderComponent);
+		if (CreatedCollider.IsCreated)
+			CreatedCollider.Dispose();
+		CreatedCollider = boxCollider;
 	}
 
 	/// <summary>

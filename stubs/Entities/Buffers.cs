@@ -20,6 +20,7 @@ namespace Unity.Entities
         public int Add(T elem) { Data.Items.Add(elem); return Data.Items.Count - 1; }
         public void Clear() => Data.Items.Clear();
         public void RemoveAt(int index) => Data.Items.RemoveAt(index);
+        public Unity.Collections.NativeArray<T> ToNativeArray(Unity.Collections.Allocator allocator) => new Unity.Collections.NativeArray<T>(Data.Items.ToArray(), allocator);
     }
 
     /// <summary>Random access to component T of any entity; reads and writes the live store.</summary>
@@ -68,11 +69,12 @@ namespace Unity.Entities
     {
         void* m_Ptr;
 
-        /// <summary>For other stand-ins: wraps memory they allocated (never freed here).</summary>
+        /// <summary>For other stand-ins: wraps memory they allocated with NativeMemory (freed by Dispose).</summary>
         internal static BlobAssetReference<T> StandInFromPointer(void* ptr) => new BlobAssetReference<T> { m_Ptr = ptr };
 
         public bool IsCreated => m_Ptr != null;
         public ref T Value => ref *(T*)m_Ptr;
         public void* GetUnsafePtr() => m_Ptr;
+        public void Dispose() { System.Runtime.InteropServices.NativeMemory.Free(m_Ptr); m_Ptr = null; }
     }
 }
