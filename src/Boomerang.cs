@@ -220,9 +220,9 @@ public class Boomerang : MonoBehaviour
         }
         else
         {
-            // With no target it picks a random direction on the XZ plane. The point is relative to
-            // the origin, and line 114 subtracts the current position from it.
-            target = Quaternion.AngleAxis(Random.value * 360, Vector3.up) * Vector3.right;
+            // With no target it picks a random direction on the XZ plane: a point one unit from the
+            // current position, which ControlStates subtracts again.
+            target = transform.position + Quaternion.AngleAxis(Random.value * 360, Vector3.up) * Vector3.right;
         }
 
         return target;

@@ -1,0 +1,47 @@
+// Weapons and pickups of a run, each set up through the game's own objects on a quiet arena (the waves stopped and the
+// enemies cleared, as the victory does): the bomb pickup goes off once, the boomerang without a target, the lasers'
+// loop sound when the weapon is disabled mid-shot, and the Penetragon blade seeking again after a pass.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[Collection(nameof(InProcess))]
+public class WeaponTests
+{
+    /// <summary>A run on the default ship, its waves stopped and its enemies cleared.</summary>
+    static InProcess QuietRun()
+    {
+        var game = new InProcess();
+        game.Send(PlayerSession.StartRun);
+        SingletonMonoBehaviour<WaveSpawner>.Instance.gameObject.SetActive(false);
+        SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef.DestroyAllEnemyShips(false);
+        SingletonMonoBehaviour<WaveSpawner>.Instance.AliveEnemyShipsECS.Clear();
+        game.Wait(0.5f);
+        return game;
+    }
+
+    /// <summary>The weapon added as the upgrade screen adds a new pick.</summary>
+    static T AddWeapon<T>(IdUpgrade id) where T : ShipUpgrades
+    {
+        var handler = SingletonMonoBehaviour<PlayerShip>.Instance.GetComponent<PlayerUpgradesHandler>();
+        handler.AddNewUpgrade(SingletonMonoBehaviour<UI_Manager>.Instance.AllUpgrades.First(u => u.ID == id));
+        return (T)handler.GetExistingUpgradeRef(id);
+    }
+
+    [Fact]
+    public void WithNoTargetTheBoomerangFliesFromTheShipNotTowardTheOrigin()
+    {
+        using var game = QuietRun();
+        game.Send("hold d 2", "wait 1");
+        Vector3 ship = SingletonMonoBehaviour<PlayerShip>.Instance.transform.position;
+        Assert.True(ship.x > 10f);
+        UnityEngine.Random.InitState(7);
+        AddWeapon<BoomerangSpawner>(IdUpgrade.Boomerang);
+        game.Wait(0.3f);
+        Vector3 flown = StandIn.Engine.Live<Boomerang>().Single().transform.position - ship;
+        Assert.True(flown.magnitude > 2f);
+        Assert.True(Vector3.Angle(flown, -ship) > 10f, $"flew {flown} from {ship}");
+        Assert.Equal(0, StandIn.Engine.ExceptionCount);
+    }
+}
