@@ -12,6 +12,7 @@ public class ActivatableBomb : Activateable
     private ECSManualEntity ManualEntityRef;
     float[] _radiusLevels;
     float _currentRadius;
+    bool _isActivated;
 
     private void Start()
     {
@@ -69,6 +70,10 @@ public class ActivatableBomb : Activateable
 
     public override void OnPlayerShipActivated()
     {
+        // The physics trigger's flag stays set, so the base Update calls this every frame; only
+        // the first call activates.
+        if (_isActivated) return;
+        _isActivated = true;
         base.OnPlayerShipActivated();
         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(ActivateSfx);
 

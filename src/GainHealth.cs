@@ -8,6 +8,7 @@ public class GainHealth : Activateable
 {
     [SerializeField] private bool _surpassMaxHealth = true;
     private ECSManualEntity _manualEntityRef;
+    private bool _isActivated;
 
     private void Start()
     {
@@ -56,6 +57,10 @@ public class GainHealth : Activateable
 
     public override void OnPlayerShipActivated()
     {
+        // The physics trigger's flag stays set, so the base Update calls this every frame; only
+        // the first call heals.
+        if (_isActivated) return;
+        _isActivated = true;
         base.OnPlayerShipActivated();
 
         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(ActivateSfx);

@@ -30,6 +30,27 @@ public class WeaponTests
     }
 
     [Fact]
+    public void APickupActsOnceWhenTheShipEntersItsPhysicsTrigger()
+    {
+        using var game = QuietRun();
+        var ship = SingletonMonoBehaviour<PlayerShip>.Instance;
+        var health = ship.GetComponent<PlayerHealth>();
+        var collider = ship.gameObject.AddComponent<SphereCollider>();
+        GameObject Spawn(GameObject prefab) => UnityEngine.Object.Instantiate(prefab, ship.transform.position + new Vector3(20f, 0f, 0f), Quaternion.identity);
+        var bomb = Spawn(SingletonMonoBehaviour<WaveSpawner>.Instance.BombLootPrefab);
+        var heal = Spawn(StandIn.Engine.LiveAll<GainHealth>().Except(StandIn.Engine.Live<GainHealth>()).First().gameObject);
+        int before = health.CurrentHealth;
+        game.Wait(0.1f);
+        // The engine reports the ship's collider entering each pickup's physics trigger.
+        StandIn.Engine.SendMessage(bomb, "OnTriggerEnter", collider);
+        StandIn.Engine.SendMessage(heal, "OnTriggerEnter", collider);
+        game.Wait(0.3f);
+        Assert.Equal(1, DG.Tweening.DOTween.Kill(bomb.transform)); // one shake before the blast, not one per frame
+        Assert.Equal(before + 1, health.CurrentHealth);
+        Assert.Equal(0, StandIn.Engine.ExceptionCount);
+    }
+
+    [Fact]
     public void WithNoTargetTheBoomerangFliesFromTheShipNotTowardTheOrigin()
     {
         using var game = QuietRun();
