@@ -166,9 +166,12 @@ public class FatBeam : ShipUpgrades
         if (_isShootingBeam)
         {
             // Only shrink the thickness; the coroutines that would reset the beam are stopped, so
-            // scale X and length stay where they were.
+            // scale X and length stay where they were. The stopped volume fade can't end the loop
+            // sound, so it ends here.
             _scaler.DOScaleZ(0f, _dissolveDuration * 0.8f);
             _laserInitiator.always = false;
+            LazerVolumeDynamic = 0f;
+            LazerLoopSound.Stop();
         }
     }
 

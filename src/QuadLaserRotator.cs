@@ -190,9 +190,11 @@ public class QuadLaserRotator : ShipUpgrades
         // retracting.
         DOTween.Kill("quadLaser");
 
-        // Retracts the beams only while the ship lives, so a dead ship skips the animation.
+        // Retracts the beams and fades the loop sound out only while the ship lives, so a dead
+        // ship skips the animation.
         if (_isRotatingLasers && PlayerShipRef.GetComponent<PlayerHealth>().CurrentHealth > 0)
         {
+          VolumeRoutine = StartCoroutine(VolumeDown());
           StartCoroutine(RetractingLasers(SingletonMonoBehaviour<VictoryManager>.Instance.DisableUpgradeDuration));
         }       
     }

@@ -65,4 +65,20 @@ public class WeaponTests
         Assert.True(Vector3.Angle(flown, -ship) > 10f, $"flew {flown} from {ship}");
         Assert.Equal(0, StandIn.Engine.ExceptionCount);
     }
+
+    [Fact]
+    public void DisablingTheLasersMidShotStopsTheirLoopSound()
+    {
+        using var game = QuietRun();
+        var beam = AddWeapon<FatBeam>(IdUpgrade.FatBeam);
+        var quad = AddWeapon<QuadLaserRotator>(IdUpgrade.QuadLazer);
+        game.Wait(1.3f);                                              // both past their preparation, firing
+        var loops = new[] { beam.GetComponent<AudioSource>(), quad.GetComponent<AudioSource>() };
+        Assert.All(loops, loop => Assert.True(loop.isPlaying && loop.volume > 0f));
+        beam.Disable();                                                // as the victory disables every upgrade
+        quad.Disable();
+        game.Wait(1f);
+        Assert.All(loops, loop => Assert.False(loop.isPlaying, loop.gameObject.name));
+        Assert.Equal(0, StandIn.Engine.ExceptionCount);
+    }
 }
