@@ -125,7 +125,10 @@ public class Penetragon_Autonomous : MonoBehaviour
             _lastKnownPosOfTarget = transform.forward + transform.position;
             if (_currentSpeed < _minimumSpeedToChangeState)
             {
+                // The target passed may still live; letting go of it lets the idle state seek
+                // again.
                 _currentState = State.idle;
+                _target = null;
             }
         }
 

@@ -81,4 +81,27 @@ public class WeaponTests
         Assert.All(loops, loop => Assert.False(loop.isPlaying, loop.gameObject.name));
         Assert.Equal(0, StandIn.Engine.ExceptionCount);
     }
+
+    [Fact]
+    public void ThePenetragonBladeSeeksAgainAfterPassingAnEnemyThatLives()
+    {
+        using var game = QuietRun();
+        var ecs = SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef;
+        var ship = SingletonMonoBehaviour<PlayerShip>.Instance.transform.position;
+        var enemy = ecs.SpawnEnemyShip(EnemyShipId.FollowerShip, ship + new Vector3(0f, 0f, 10f), Unity.Mathematics.quaternion.identity, false);
+        var data = ecs.EntityManager.GetComponentData<ECSEnemyShip_ComponentData>(enemy);
+        data.Health = 100;                                             // outlives every hit of the test
+        ecs.EntityManager.SetComponentData(enemy, data);
+        ecs.EntityManager.SetComponentData(enemy, new ECSFollower_ComponentData { Initialized = true }); // stands still
+        AddWeapon<Penetragon>(IdUpgrade.Penetragon);
+        game.Wait(0.1f);
+        var blade = StandIn.Engine.Live<Penetragon_Autonomous>().Single().transform;
+        float Speed() { Vector3 at = blade.position; game.Wait(0.1f); return (blade.position - at).magnitude / 0.1f; }
+        var speeds = Enumerable.Range(0, 70).Select(_ => Speed()).ToList();
+        int slowed = speeds.FindIndex(speeds.FindIndex(v => v > 15f), v => v < 4f); // rushed the enemy, passed it, slowed down
+        Assert.True(slowed > 0, string.Join(" ", speeds));
+        Assert.True(ecs.EnemyShipExists(enemy));
+        Assert.Contains(speeds.Skip(slowed), v => v > 10f);             // and rushes again
+        Assert.Equal(0, StandIn.Engine.ExceptionCount);
+    }
 }
