@@ -72,6 +72,10 @@ public class FatBeam : ShipUpgrades
     /// get extra box casts so enemies in between are hit.
     /// </summary>
     private const float MIN_ACCEPTABLE_ANGLE = 5f;
+    /// <summary>
+    /// Enemies hit by this frame's sweep casts, so overlapping casts hit each one once.
+    /// </summary>
+    private readonly HashSet<Entity> _sweptThisFrame = new HashSet<Entity>();
     private ECSManualEntity _manualEntityRef;
     
     //Boolean Flags
@@ -363,6 +367,7 @@ public class FatBeam : ShipUpgrades
                     // rotation. A 12-degree step gives 2 casts at t = 0 and 0.5; the old rotation
                     // itself (t = 1) is not cast.
                     int numberOfSweepCasts = Mathf.FloorToInt(angleDif / MIN_ACCEPTABLE_ANGLE);
+                    _sweptThisFrame.Clear();
                     for (int i = 0; i < numberOfSweepCasts; i++)
                     {
                         Quaternion newInbetweenRot = Quaternion.Lerp(newRot, _direction.rotation, i / (float)numberOfSweepCasts);
@@ -390,7 +395,7 @@ public class FatBeam : ShipUpgrades
 
         for (int i = 0; i < enemyShipEntitiesInBox.Count; i++)
         {
-            if (!ECSManagerRef.EnemyShipExists(enemyShipEntitiesInBox[i]))
+            if (!ECSManagerRef.EnemyShipExists(enemyShipEntitiesInBox[i]) || !_sweptThisFrame.Add(enemyShipEntitiesInBox[i]))
             {
                 continue;
             }
