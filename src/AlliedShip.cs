@@ -94,10 +94,12 @@ public class AlliedShip : ShipUpgrades
         base.OnUpgradedToLevel(newLevel);
 
         // Stops the running loop and tweens before restarting, so two MainOperation loops never
-        // run at once.
+        // run at once; the model's move, scale and teleport tweens stop too.
         StopAllCoroutines();
         DOTween.Kill(transform);
         DOTween.Kill(_sonar);
+        DOTween.Kill(_model);
+        _isTeleporting = false;
 
         _sonar.localScale = Vector3.zero;
 
@@ -218,6 +220,8 @@ public class AlliedShip : ShipUpgrades
                 _model.DOScale(0, 0.5f);
                 yield return new WaitForSeconds(0.5f);
                 StopAllCoroutines();
+                // The model sits under the projectile holder, so it goes with its own Destroy.
+                Destroy(_model.gameObject);
                 Destroy(gameObject);
             }
         }
@@ -375,6 +379,7 @@ public class AlliedShip : ShipUpgrades
         } );
         s.Append(_model.DOScale(1f, _teleportDeploymentDuration / 2f).SetEase(Ease.Linear));
         s.OnComplete(() => { _isTeleporting = false; } );
+        s.SetTarget(_model);
     }
 
     private void Accelerate()

@@ -36,6 +36,7 @@ namespace DG.Tweening
             return t;
         }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
+        public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static Sequence Append(this Sequence s, Tween t) { if (t != null) s.Add(t, null); return s; }
         public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { if (callback != null) s.Add(null, callback); return s; }
