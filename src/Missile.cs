@@ -116,6 +116,8 @@ public class Missile : HealthSystem
 
     public override void TakeDamage(DamageInfo dmgInfo)
     {
+        // A dying missile has already exploded and scheduled its destruction.
+        if (_isDying) return;
         CurrentHealth -= dmgInfo.DamageAmount;
         if (CurrentHealth <= 0)
         {
