@@ -66,9 +66,9 @@ public class Penetragon_Autonomous : MonoBehaviour
     public void ChangeSize(float startSize, float newSize)
     {
         _center.localScale = Vector3.one * startSize;
-        // Killing by id stops any earlier scale tween, but the id is shared, so it also stops the
-        // same tween on every other blade.
-        DOTween.Kill("ScaleUpPenetragon");
+        // Killing by target stops an earlier scale tween of this blade only, not the same tween
+        // on the other blade.
+        _center.DOKill();
         _center.DOScale(newSize, 1).SetId("ScaleUpPenetragon");
         // The collider jumps straight to the new size while the visual model tweens over one
         // second.
