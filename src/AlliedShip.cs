@@ -236,9 +236,11 @@ public class AlliedShip : ShipUpgrades
                 LocalTransform lt = ECSManagerRef.EntityManager.GetComponentData<LocalTransform>(_targetedEnemies[i]);
                 if (ECSManagerRef.EntityManager.GetComponentData<ECSEnemyShip_ComponentData>(_targetedEnemies[i]).CanBeTargeted)
                 {
+                    Entity alliedShipMark = ECSManagerRef.Spawn(ECSManagerRef.PrefabLibrarySingletonData.AlliedShipMark, Vector3.zero, Quaternion.Euler(90, 0, 0));
+                    // The buffer is read after the spawn, whose structural change would invalidate
+                    // a buffer read before it.
                     DynamicBuffer<LinkedEntityGroup> linkedEntityGroups = ECSManagerRef.EntityManager.GetBuffer<LinkedEntityGroup>(_targetedEnemies[i]);
             
-                    Entity alliedShipMark = ECSManagerRef.Spawn(ECSManagerRef.PrefabLibrarySingletonData.AlliedShipMark, Vector3.zero, Quaternion.Euler(90, 0, 0));
                     // Linking the mark into the enemy's group means it is destroyed along with the
                     // enemy.
                     linkedEntityGroups.Add(new LinkedEntityGroup() { Value = alliedShipMark });
