@@ -1,7 +1,6 @@
 // Weapons and pickups of a run, each set up through the game's own objects on a quiet arena (the waves stopped and the
 // enemies cleared, as the victory does): the bomb pickup goes off once, the boomerang without a target, the lasers'
 // loop sound when the weapon is disabled mid-shot, and the Penetragon blade seeking again after a pass.
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
