@@ -72,6 +72,10 @@ public class FatBeam : ShipUpgrades
     /// get extra box casts so enemies in between are hit.
     /// </summary>
     private const float MIN_ACCEPTABLE_ANGLE = 5f;
+    /// <summary>
+    /// Enemies hit by this frame's sweep casts, so overlapping casts hit each one once.
+    /// </summary>
+    private readonly HashSet<Entity> _sweptThisFrame = new HashSet<Entity>();
     private ECSManualEntity _manualEntityRef;
     
     //Boolean Flags
@@ -166,9 +170,12 @@ public class FatBeam : ShipUpgrades
         if (_isShootingBeam)
         {
             // Only shrink the thickness; the coroutines that would reset the beam are stopped, so
-            // scale X and length stay where they were.
+            // scale X and length stay where they were. The stopped volume fade can't end the loop
+            // sound, so it ends here.
             _scaler.DOScaleZ(0f, _dissolveDuration * 0.8f);
             _laserInitiator.always = false;
+            LazerVolumeDynamic = 0f;
+            LazerLoopSound.Stop();
         }
     }
 
@@ -360,6 +367,7 @@ public class FatBeam : ShipUpgrades
                     // rotation. A 12-degree step gives 2 casts at t = 0 and 0.5; the old rotation
                     // itself (t = 1) is not cast.
                     int numberOfSweepCasts = Mathf.FloorToInt(angleDif / MIN_ACCEPTABLE_ANGLE);
+                    _sweptThisFrame.Clear();
                     for (int i = 0; i < numberOfSweepCasts; i++)
                     {
                         Quaternion newInbetweenRot = Quaternion.Lerp(newRot, _direction.rotation, i / (float)numberOfSweepCasts);
@@ -387,7 +395,7 @@ public class FatBeam : ShipUpgrades
 
         for (int i = 0; i < enemyShipEntitiesInBox.Count; i++)
         {
-            if (!ECSManagerRef.EnemyShipExists(enemyShipEntitiesInBox[i]))
+            if (!ECSManagerRef.EnemyShipExists(enemyShipEntitiesInBox[i]) || !_sweptThisFrame.Add(enemyShipEntitiesInBox[i]))
             {
                 continue;
             }

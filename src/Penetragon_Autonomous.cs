@@ -66,9 +66,9 @@ public class Penetragon_Autonomous : MonoBehaviour
     public void ChangeSize(float startSize, float newSize)
     {
         _center.localScale = Vector3.one * startSize;
-        // Killing by id stops any earlier scale tween, but the id is shared, so it also stops the
-        // same tween on every other blade.
-        DOTween.Kill("ScaleUpPenetragon");
+        // Killing by target stops an earlier scale tween of this blade only, not the same tween
+        // on the other blade.
+        _center.DOKill();
         _center.DOScale(newSize, 1).SetId("ScaleUpPenetragon");
         // The collider jumps straight to the new size while the visual model tweens over one
         // second.
@@ -125,7 +125,10 @@ public class Penetragon_Autonomous : MonoBehaviour
             _lastKnownPosOfTarget = transform.forward + transform.position;
             if (_currentSpeed < _minimumSpeedToChangeState)
             {
+                // The target passed may still live; letting go of it lets the idle state seek
+                // again.
                 _currentState = State.idle;
+                _target = null;
             }
         }
 
