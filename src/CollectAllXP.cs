@@ -7,6 +7,7 @@ using UnityEngine.Serialization;
 public class CollectAllXP : Activateable
 {
     private ECSManualEntity _manualEntityRef;
+    private bool _isActivated;
 
     private void Start()
     {
@@ -51,6 +52,10 @@ public class CollectAllXP : Activateable
 
     public override void OnPlayerShipActivated()
     {
+        // The physics trigger's flag stays set, so the base Update calls this every frame; only
+        // the first call pulls.
+        if (_isActivated) return;
+        _isActivated = true;
         base.OnPlayerShipActivated();
 
         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(ActivateSfx);

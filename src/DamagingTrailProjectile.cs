@@ -43,7 +43,8 @@ public class DamagingTrailProjectile : Projectile
         if (enemy != null)
         {
             enemy.TakeDamage(DamageToEnemy);
-            if (EnemyDiedVFXPoolId != PoolingManager.PoolId.None)
+            // The enemy-died effect plays only for an enemy left with no health.
+            if (EnemyDiedVFXPoolId != PoolingManager.PoolId.None && enemy.CurrentHealth <= 0)
                 SingletonMonoBehaviour<PoolingManager>.Instance.Play(EnemyDiedVFXPoolId, enemy.transform.position, Quaternion.identity, Vector3.one);
         }
     }

@@ -12,6 +12,7 @@ public class Mutation : Activateable
     [SerializeField] private Ease _ease;
     [SerializeField] private Vector3 _shakeScaleNormal;
     private ECSManualEntity _manualEntityRef;
+    private bool _isActivated;
 
     private void Start()
     {
@@ -59,6 +60,10 @@ public class Mutation : Activateable
 
     public override void OnPlayerShipActivated()
     {
+        // The physics trigger's flag stays set, so the base Update calls this every frame; only
+        // the first call opens the choice.
+        if (_isActivated) return;
+        _isActivated = true;
         base.OnPlayerShipActivated();
 
         SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(ActivateSfx);
