@@ -35,12 +35,11 @@ public class AudioSoundtrack : SingletonMonoBehaviour<AudioSoundtrack>
                 if (!SingletonMonoBehaviour<AudioManager>.Instance.IsMusicTrackPlaying(LastTrack))
                 {
                     AudioClip newTrack;
-                    // This loops forever if GameTracks holds only LastTrack, or if every entry is
-                    // that track.
+                    // A track differs from the last one unless GameTracks holds no other track.
                     do
                     {
                         newTrack = GameTracks[Random.Range(0, GameTracks.Length)];
-                    } while (newTrack == LastTrack);
+                    } while (newTrack == LastTrack && System.Array.Exists(GameTracks, track => track != LastTrack));
                     LastTrack = newTrack;
                     SingletonMonoBehaviour<AudioManager>.Instance.PlayMusic(LastTrack);
                 }
