@@ -127,6 +127,11 @@ public class UI_Manager : SingletonMonoBehaviour<UI_Manager>
     void HandleUpgradeInput()
     {
         Keyboard currentKeyboard = Keyboard.current;
+        // Without a keyboard device only the pad drives the screen, through OnButtonDown.
+        if (currentKeyboard == null)
+        {
+            return;
+        }
 
         // The else-if chain handles at most one direction or reroll per frame. Confirm is checked
         // on its own and can fire in the same frame.
