@@ -35,8 +35,8 @@ public class GamepadGame : SingletonMonoBehaviour<GamepadGame>
         base.OnDestroy();
     }
     /// <summary>
-    /// Reads the left stick every frame and writes it to the player ship, overwriting any direction
-    /// set by the d-pad handler below.
+    /// Reads the left stick every frame and writes it to the player ship; while the stick rests in
+    /// the dead zone, the held d-pad direction is written instead.
     /// </summary>
     private void Update()
     {
@@ -52,6 +52,10 @@ public class GamepadGame : SingletonMonoBehaviour<GamepadGame>
             if (StickDir.y < SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold && StickDir.y > -SingletonMonoBehaviour<GameSettings>.Instance.Options.JoystickDeadZoneThreshold)
             {
                 StickDir.y = 0f;
+            }
+            if (StickDir == Vector2.zero)
+            {
+                StickDir = SingletonMonoBehaviour<GamepadManager>.Instance.PrimaryGamepad.Arrowpad;
             }
             // A push of magnitude 0.8 or more becomes a unit vector. For example, (0.6, 0.6) has
             // magnitude about 0.85 and becomes about (0.71, 0.71), so a strong diagonal moves at
@@ -171,8 +175,8 @@ public class GamepadGame : SingletonMonoBehaviour<GamepadGame>
         }
         else
         {
-            // In gameplay the d-pad sets a fixed direction. Update overwrites it on the next frame
-            // with the stick value, so it lasts one frame only.
+            // In gameplay the d-pad sets a fixed direction on its press; Update keeps writing it
+            // from the arrowpad while it is held.
             switch (buttonId)
             {
                 case GamepadButtonId.START:
