@@ -287,11 +287,12 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
                 {
                     _refreshRate.SelectedIndex = i;
 
-                    for (int j = 0; j < refreshData.AvailableResolutions.Count; j++)
+                    // The resolution carousel was built from group 0, so the entry is found there.
+                    for (int j = 0; j < AvailableRefreshRateGroups[0].AvailableResolutions.Count; j++)
                     {
-                        Resolution currentRes = refreshData.AvailableResolutions[j];
-                        if (currentRes.width == Screen.currentResolution.width &&
-                            currentRes.height == Screen.currentResolution.height)
+                        Resolution currentRes = AvailableRefreshRateGroups[0].AvailableResolutions[j];
+                        if (currentRes.width == Screen.width &&
+                            currentRes.height == Screen.height)
                         {
                             _resolution.SelectedIndex = j;
                             break;
@@ -369,16 +370,16 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 
     public void OnResolutionChanged(int newResolutionIndex)
     {
-        // The index is applied to the group for the current refresh rate, even though the carousel
-        // was built from group 0.
+        // The index picks the size from group 0, which the carousel was built from, and the group
+        // for the current refresh rate gives the rate.
         if (AvailableRefreshRateGroups.Count > 0)
         {
             for (int i = 0; i < AvailableRefreshRateGroups.Count; i++)
             {
                 if (AvailableRefreshRateGroups[i].RefreshRate == Screen.currentResolution.refreshRate)
                 {
-                    Resolution newRes = AvailableRefreshRateGroups[i].AvailableResolutions[newResolutionIndex];
-                    Screen.SetResolution(newRes.width, newRes.height, Screen.fullScreenMode, newRes.refreshRate);
+                    Resolution newRes = AvailableRefreshRateGroups[0].AvailableResolutions[newResolutionIndex];
+                    Screen.SetResolution(newRes.width, newRes.height, Screen.fullScreenMode, AvailableRefreshRateGroups[i].RefreshRate);
                     return;
                 }
             }
@@ -390,8 +391,8 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
         if (AvailableRefreshRateGroups.Count > 0)
         {
             Screen.SetResolution(
-                Screen.currentResolution.width,
-                Screen.currentResolution.height,
+                Screen.width,
+                Screen.height,
                 Screen.fullScreenMode,
                 AvailableRefreshRateGroups[newRefreshRateIndex].RefreshRate);
         }
@@ -400,7 +401,7 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
 
     public void OnDisplayModeChanged(int displayModeIndex)
     {
-        Screen.SetResolution(Screen.currentResolution.width, Screen.currentResolution.height, (FullScreenMode)displayModeIndex, Screen.currentResolution.refreshRate);
+        Screen.SetResolution(Screen.width, Screen.height, (FullScreenMode)displayModeIndex, Screen.currentResolution.refreshRate);
     }
 
     public void OnVSyncChanged(int newValue)
