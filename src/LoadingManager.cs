@@ -28,6 +28,8 @@ public class LoadingManager : SingletonMonoBehaviour<LoadingManager>
 			return;
 		}
 
+		// A new fade replaces the one still running, so the later call sets the end state.
+		StopAllCoroutines();
 		IsAnimating = true;
 		StartCoroutine(AlphaFadeBackgroundImage(0, 1, FadeInLength, FadeInInterpolation));
 	}
@@ -40,6 +42,7 @@ public class LoadingManager : SingletonMonoBehaviour<LoadingManager>
 			return;
 		}
 
+		StopAllCoroutines();
 		IsAnimating = true;
 		StartCoroutine(AlphaFadeBackgroundImage(1, 0, FadeOutLength, FadeOutInterpolation));
 	}
