@@ -108,6 +108,7 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
         if (MusicRoutine != null)
         {
             StopCoroutine(MusicRoutine);
+            MusicRoutine = null;
         }
         MusicSource.Stop();
         MusicSource.clip = null;
@@ -162,6 +163,7 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
         }
 
         // Start new clip source at volume 0;
+        LocalMusicVolume = 0;
         MusicSource.loop = loop;
         MusicSource.clip = newClip;
         MusicSource.Play();
