@@ -87,5 +87,7 @@ public class SoundFXEngineAudioClipLoopData : SoundFXEngineAudioClipData
         PoolItemRef.FadingVolume = 0f;
 
         PoolItemRef.AudioSourceRef.Stop();
+        // The stopped source goes back to the pool for other sounds, so it is no longer this one's.
+        PoolItemRef = null;
     }
 }
