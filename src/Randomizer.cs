@@ -120,7 +120,8 @@ public class Randomizer : PlayerSubShip
         _popupRef.anchoredPosition = _popupOriginalPos;
         _popupName.Clear();
         _popupLevel.Clear();
-        foreach (Image img in _popupRef.GetComponentsInChildren<Image>())
+        // The root was just deactivated, so the lookup includes inactive objects.
+        foreach (Image img in _popupRef.GetComponentsInChildren<Image>(true))
         {
             img.color = Color.white;
         }
