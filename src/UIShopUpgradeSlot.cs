@@ -64,7 +64,7 @@ public class UIShopUpgradeSlot : MonoBehaviour
         {
             PlayerProfile.ShopUpgradeData data = new PlayerProfile.ShopUpgradeData();
             data.CurrentLevel = 0;
-            data.MaxLevel = MaxLevel;
+            data.MaxLevel = SingletonMonoBehaviour<PlayerProfile>.Instance.ShopDataRef.GetShopItemSpecs(UpgradeId).CostPerUpgradeLevel.Length;
             data.ID = UpgradeId;
             SingletonMonoBehaviour<PlayerProfile>.Instance.ActiveProfile.ShopUpgrades.Add(data);
         }

@@ -379,8 +379,9 @@ public class UIStatistics : SingletonMonoBehaviour<UIStatistics>
             // from the session dictionary, as in the animated view.
             Transform slot = Instantiate(_weaponsStatsSlotPrefab, _weaponStatsLayout.transform).transform;
             slot.GetChild(0).GetComponent<TMP_Text>().text = "Activatable Bomb";
-            slot.GetChild(1).GetComponent<TMP_Text>().text = stats[WeaponId.ActivatableBomb].Damage.ToString();
-            slot.GetChild(2).GetComponent<TMP_Text>().text = "-";
+            slot.GetChild(1).GetComponent<TMP_Text>().text = stats[WeaponId.ActivatableBomb].Level.ToString();
+            slot.GetChild(2).GetComponent<TMP_Text>().text = stats[WeaponId.ActivatableBomb].Damage.ToString();
+            slot.GetChild(3).GetComponent<TMP_Text>().text = "-";
 
             stats.Remove(WeaponId.ActivatableBomb);
         }
