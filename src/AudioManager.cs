@@ -163,7 +163,6 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
         }
 
         // Start new clip source at volume 0;
-        LocalMusicVolume = 0;
         MusicSource.loop = loop;
         MusicSource.clip = newClip;
         MusicSource.Play();
