@@ -180,6 +180,9 @@ public class AudioManager : SingletonMonoBehaviour<AudioManager>
             }
             yield return null;
         }
+        // A routine that got here without yielding is still inside StartCoroutine, which stores
+        // MusicRoutine after it; one frame's wait keeps this clear from being overwritten.
+        yield return null;
         MusicRoutine = null;
         yield break;
     }

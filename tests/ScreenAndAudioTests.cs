@@ -22,6 +22,7 @@ public class ScreenAndAudioTests
     {
         using var game = new InProcess();
         game.Send(StartRun);
+        game.Wait(2f);                                              // the intro has faded in
         SingletonMonoBehaviour<AudioSoundtrack>.Instance.GameTracks = new[] { Art.Clip("OnlyTrack", 1f) };
         SingletonMonoBehaviour<AudioManager>.Instance.StopMusic(); // the intro is over: the next track is OnlyTrack
         var frames = new Thread(() => game.Wait(2.5f)) { IsBackground = true };
