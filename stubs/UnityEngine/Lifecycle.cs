@@ -92,6 +92,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            foreach (var o in Tracked)   // an earlier start's scene objects are gone (Unity null), as in a new player; assets stay
+                if ((o as GameObject ?? (o as Component)?._go) is GameObject g && !g._asset) o._destroyed = true;
             NextId = 0; Tracked.Clear(); Updates.Clear(); LateUpdates.Clear(); FixedUpdates.Clear(); PendingStart.Clear();
             Delayed.Clear(); DestroyQueue.Clear(); anyDestroyed = false;
         }
