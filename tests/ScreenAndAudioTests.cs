@@ -120,7 +120,6 @@ public class ScreenAndAudioTests
         finally
         {
             current.SetValue(null, keyboard);
-            game.Send("pad press a", "wait 1");                    // closed: the next boot's keys see no stale screen
         }
     }
 

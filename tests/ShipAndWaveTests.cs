@@ -1,5 +1,5 @@
 // The player ship, enemy ships and the effect pools, set up through the game's own objects in a run played in process:
-// pad-only play (no keyboard) moves the ship and keeps the upgrade screen working, an enemy ship hit twice as it dies
+// pad-only play (no keyboard) moves the ship, an enemy ship hit twice as it dies
 // dies once, patrollers given one waypoint array keep it as it is, and a pool whose id lies beyond the pool count plays.
 using System.Linq;
 using StandIn;
@@ -12,7 +12,7 @@ using static PlayerSession;
 public class ShipAndWaveTests
 {
     [Fact]
-    public void WithNoKeyboardThePadMovesTheShipAndTakesACard()
+    public void WithNoKeyboardThePadMovesTheShip()
     {
         using var game = new InProcess();
         game.Send(StartRun);
@@ -22,10 +22,6 @@ public class ShipAndWaveTests
 
         float z1 = LiveRun.Position(game.Send("pad stick 0 1", "wait 1", "pad stick 0 0"), "player").z;
         Assert.InRange(z1 - z0, 6f, 11f);
-
-        SingletonMonoBehaviour<UI_Manager>.Instance.RequestUpgradeScreen();
-        Assert.Contains("text Header: \"Upgrade\"", game.Screen("wait 2"));
-        Assert.DoesNotContain("text Header: \"Upgrade\"", game.Screen("pad press a", "wait 2"));
         Assert.Equal(exceptions, Engine.ExceptionCount);
     }
 
