@@ -22,19 +22,11 @@ public class FieldAndProjectileTests
         return game;
     }
 
-    /// <summary>Takes the weapon as a picked card does.</summary>
-    static ShipUpgrades Take(IdUpgrade id)
-    {
-        var handler = Ship.GetComponent<PlayerUpgradesHandler>();
-        handler.AddNewUpgrade(SingletonMonoBehaviour<UI_Manager>.Instance.AllUpgrades.First(u => u.ID == id));
-        return handler.GetExistingUpgradeRef(id);
-    }
-
     [Fact]
     public void DestroyedMutatedFieldsLeaveTheEnemyDeathEvent()
     {
         using var game = Run();
-        Take(IdUpgrade.SlowField).Mutate();
+        InProcess.Take<ShipUpgrades>(IdUpgrade.SlowField).Mutate();
         game.Wait(7.5f);                                   // the first field (dropped at 0, dead at 5) is gone, the second lives
         var listeners = SingletonMonoBehaviour<GeometrySurvivorsEvents>.Instance.OnEnemyDied.Count(l => l.Target is SlowDownField);
         Assert.Equal(Engine.Live<SlowDownField>().Count(), listeners);
@@ -44,7 +36,7 @@ public class FieldAndProjectileTests
     public void AShipInTwoFieldsStaysSlowedWhenItLeavesOne()
     {
         using var game = Run();
-        var spawner = Take(IdUpgrade.SlowField);
+        var spawner = InProcess.Take<ShipUpgrades>(IdUpgrade.SlowField);
         var at = Ship.transform.position + new Vector3(25f, 0f, 0f);    // out of the gun's reach
         spawner.transform.position = at;
         game.Wait(4.2f);                                    // a field every 4 s, each living 5 s: two overlap here
@@ -66,7 +58,7 @@ public class FieldAndProjectileTests
         int hidden = health.HiddenInvulnerabilityCounter;
         float speed = ship.MovementSpeed;
         var scale = ship.OrientationTransform.localScale;
-        var phasing = Take(IdUpgrade.Phasing);
+        var phasing = InProcess.Take<ShipUpgrades>(IdUpgrade.Phasing);
         for (int i = 0; i < 100 && health.HiddenInvulnerabilityCounter == hidden; i++) game.Wait(0.1f);   // a phase starts once the ship is not invulnerable
         game.Wait(1f);
         Assert.Equal(LayerMask.NameToLayer("Phasing"), Ship.layer);

@@ -2,6 +2,7 @@
 // game's own objects (SingletonMonoBehaviour instances, Engine.Live). The engine is one per process, so every test that
 // uses it is in the InProcess collection, which runs alone.
 using System;
+using System.Linq;
 using System.Text;
 using StandIn;
 using Xunit;
@@ -38,6 +39,14 @@ public sealed class InProcess : IDisposable
     {
         foreach (var c in commands) Player.Command(c);
         return ScreenDump.Text();
+    }
+
+    /// <summary>The upgrade added to the player's ship as a picked card adds it; its weapon object.</summary>
+    public static T Take<T>(IdUpgrade id) where T : ShipUpgrades
+    {
+        var handler = SingletonMonoBehaviour<PlayerShip>.Instance.GetComponent<PlayerUpgradesHandler>();
+        handler.AddNewUpgrade(SingletonMonoBehaviour<UI_Manager>.Instance.AllUpgrades.First(u => u.ID == id));
+        return (T)handler.GetExistingUpgradeRef(id);
     }
 
     /// <summary>Runs frames for the given simulated seconds.</summary>

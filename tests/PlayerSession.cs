@@ -61,6 +61,16 @@ public sealed class PlayerSession : IDisposable
     /// <summary>Boot, SPACE on "play", SPACE on the first ship: the Game scene is up once the fade is gone.</summary>
     public static readonly string[] StartRun = { "wait 5", "press space", "wait 1", "press space", "wait 2.5" };
 
+    /// <summary>A saved profile where every ship is unlocked.</summary>
+    public static void AllShips(PlayerProfile.ProfileData data)
+    {
+        foreach (SubShipType id in Enum.GetValues(typeof(SubShipType))) data.SubShips.Add(new PlayerProfile.SubShipData { ID = id });
+    }
+
+    /// <summary>StartRun on `ship`, picked in the ship menu (RIGHT moves along the slots) of a profile with AllShips.</summary>
+    public static string[] StartRunOn(SubShipType ship) =>
+        StartRun[..3].Concat(Enumerable.Repeat("press rightArrow", (int)ship)).Concat(StartRun[3..]).ToArray();
+
     /// <summary>The label of the highlighted row (main menu buttons).</summary>
     public static string Highlighted(string screen) =>
         Regex.Match(screen, "image Highlight: MenuButtonSelected\\s+text Label: \"([^\"]*)\"").Groups[1].Value;

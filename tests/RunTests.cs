@@ -113,10 +113,10 @@ public sealed class LiveRun : IDisposable
     {
         var run = new LiveRun(data =>
         {
-            foreach (SubShipType id in Enum.GetValues(typeof(SubShipType))) data.SubShips.Add(new PlayerProfile.SubShipData { ID = id });
+            AllShips(data);
             profile?.Invoke(data);
         }, waves);
-        run.Send(StartRun[..3].Concat(Enumerable.Repeat("press rightArrow", (int)ship)).Concat(StartRun[3..]).ToArray());
+        run.Send(StartRunOn(ship));
         return run;
     }
 

@@ -126,11 +126,8 @@ public class ScreenAndAudioTests
     [Fact]
     public void TheRandomizerPopupShowsItsImagesOnTheNextUpgrade()
     {
-        using var game = new InProcess(p =>
-        {
-            foreach (SubShipType id in Enum.GetValues(typeof(SubShipType))) p.SubShips.Add(new PlayerProfile.SubShipData { ID = id });
-        });
-        game.Send(StartRun[..3].Concat(Enumerable.Repeat("press rightArrow", (int)SubShipType.Randomizer)).Concat(StartRun[3..]).ToArray());
+        using var game = new InProcess(AllShips);
+        game.Send(StartRunOn(SubShipType.Randomizer));
         var manager = SingletonMonoBehaviour<UI_Manager>.Instance;
         manager.RequestUpgradeScreen();                             // two level-ups: two popups, one after the other
         manager.RequestUpgradeScreen();

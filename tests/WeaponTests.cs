@@ -20,14 +20,6 @@ public class WeaponTests
         return game;
     }
 
-    /// <summary>The weapon added as the upgrade screen adds a new pick.</summary>
-    static T AddWeapon<T>(IdUpgrade id) where T : ShipUpgrades
-    {
-        var handler = SingletonMonoBehaviour<PlayerShip>.Instance.GetComponent<PlayerUpgradesHandler>();
-        handler.AddNewUpgrade(SingletonMonoBehaviour<UI_Manager>.Instance.AllUpgrades.First(u => u.ID == id));
-        return (T)handler.GetExistingUpgradeRef(id);
-    }
-
     [Fact]
     public void APickupActsOnceWhenTheShipEntersItsPhysicsTrigger()
     {
@@ -57,7 +49,7 @@ public class WeaponTests
         Vector3 ship = SingletonMonoBehaviour<PlayerShip>.Instance.transform.position;
         Assert.True(ship.x > 10f);
         UnityEngine.Random.InitState(7);
-        AddWeapon<BoomerangSpawner>(IdUpgrade.Boomerang);
+        InProcess.Take<BoomerangSpawner>(IdUpgrade.Boomerang);
         game.Wait(0.3f);
         Vector3 flown = StandIn.Engine.Live<Boomerang>().Single().transform.position - ship;
         Assert.True(flown.magnitude > 2f);
@@ -69,8 +61,8 @@ public class WeaponTests
     public void DisablingTheLasersMidShotStopsTheirLoopSound()
     {
         using var game = QuietRun();
-        var beam = AddWeapon<FatBeam>(IdUpgrade.FatBeam);
-        var quad = AddWeapon<QuadLaserRotator>(IdUpgrade.QuadLazer);
+        var beam = InProcess.Take<FatBeam>(IdUpgrade.FatBeam);
+        var quad = InProcess.Take<QuadLaserRotator>(IdUpgrade.QuadLazer);
         game.Wait(1.3f);                                              // both past their preparation, firing
         var loops = new[] { beam.GetComponent<AudioSource>(), quad.GetComponent<AudioSource>() };
         Assert.All(loops, loop => Assert.True(loop.isPlaying && loop.volume > 0f));
@@ -92,7 +84,7 @@ public class WeaponTests
         data.Health = 100;                                             // outlives every hit of the test
         ecs.EntityManager.SetComponentData(enemy, data);
         ecs.EntityManager.SetComponentData(enemy, new ECSFollower_ComponentData { Initialized = true }); // stands still
-        AddWeapon<Penetragon>(IdUpgrade.Penetragon);
+        InProcess.Take<Penetragon>(IdUpgrade.Penetragon);
         game.Wait(0.1f);
         var blade = StandIn.Engine.Live<Penetragon_Autonomous>().Single().transform;
         float Speed() { Vector3 at = blade.position; game.Wait(0.1f); return (blade.position - at).magnitude / 0.1f; }
