@@ -37,7 +37,7 @@ public partial class ECSRotatorSystem : SystemBase
         // as plain values here.
         Entities.
             WithAll<ECSEnemyShip_ComponentData>().
-            ForEach((ref ECSRotator_ComponentData rotator, ref PhysicsVelocity velocity, ref LocalTransform localToWorld, in ECSEnemyShip_ComponentData enemyShip, Entity entity) =>
+            ForEach((ref ECSRotator_ComponentData rotator, ref PhysicsVelocity velocity, ref LocalTransform localTransform, in ECSEnemyShip_ComponentData enemyShip, Entity entity) =>
             {
                 // First update only: picks a speed, anchors the orbit centre at the spawn position
                 // and places the ship on its orbit.
@@ -45,7 +45,7 @@ public partial class ECSRotatorSystem : SystemBase
                 {                    
                     rotator.Initialized = true;
                     rotator.MovementSpeed = random.NextFloat(rotator.MinMovementSpeed, rotator.MaxMovementSpeed);
-                    rotator.Center = localToWorld.Position;
+                    rotator.Center = localTransform.Position;
                     // Angular speed = linear speed / radius, e.g. speed 6 and radius 3 give 2 per
                     // second, so the path speed is about the chosen movement speed.
                     rotator.RotationSpeed = rotator.MovementSpeed / rotator.Radius;
@@ -53,15 +53,15 @@ public partial class ECSRotatorSystem : SystemBase
                     rotator.CurrentRadius = rotator.FluctuationAmplitude * math.sin(rotator.FluctuationFrequency * rotator.TimePassed) + rotator.Radius;
                     // Here the angle goes through math.radians, unlike the per-frame path below,
                     // so the starting point and the later orbit use different angle scales.
-                    float3 rotationST1 = new float3(rotator.CurrentRadius * math.cos(math.radians(rotator.TimePassed * rotator.RotationSpeed)),0,
+                    float3 circleOffset = new float3(rotator.CurrentRadius * math.cos(math.radians(rotator.TimePassed * rotator.RotationSpeed)),0,
                         rotator.CurrentRadius * math.sin(math.radians(rotator.TimePassed * rotator.RotationSpeed)));
-                    rotator.TargetPos = rotationST1;
+                    rotator.TargetPos = circleOffset;
                     // Rotating the offset by the same angle again doubles the effective angle of
                     // the point on the circle.
                     rotator.TargetPos = math.mul(quaternion.AxisAngle(up, math.radians(rotator.TimePassed * rotator.RotationSpeed)),rotator.TargetPos);
                     rotator.TargetPos += rotator.Center;
                     
-                    localToWorld.Position = rotator.TargetPos;
+                    localTransform.Position = rotator.TargetPos;
                 }
                 
                 // Ships only orbit and drift once in the Ready state; before that they keep their
@@ -73,20 +73,20 @@ public partial class ECSRotatorSystem : SystemBase
                     // gives 2.5 to 3.5.
                     rotator.CurrentRadius = rotator.FluctuationAmplitude * math.sin(rotator.FluctuationFrequency * rotator.TimePassed) + rotator.Radius;
                     
-                    float3 rotationST1 = new float3(rotator.CurrentRadius * math.cos(rotator.TimePassed * rotator.RotationSpeed * cursedSpeedMultiplier),0,
+                    float3 circleOffset = new float3(rotator.CurrentRadius * math.cos(rotator.TimePassed * rotator.RotationSpeed * cursedSpeedMultiplier),0,
                         rotator.CurrentRadius * math.sin(rotator.TimePassed * rotator.RotationSpeed * cursedSpeedMultiplier));
-                    rotator.TargetPos = rotationST1;
+                    rotator.TargetPos = circleOffset;
                     rotator.TargetPos = math.mul(quaternion.AxisAngle(up, math.radians(rotator.TimePassed * rotator.RotationSpeed * cursedSpeedMultiplier)),rotator.TargetPos);
                     // The centre drifts toward the player by a fixed step per update, with no
                     // delta time, so drift speed follows the fixed-step rate.
                     rotator.Center = MoveTowards(rotator.Center, playerPosition, rotator.SpeedTowardsPlayer * rotator.MovementSpeed * cursedSpeedMultiplier);
                     rotator.TargetPos += rotator.Center;
-                    var movementVector = rotator.TargetPos - localToWorld.Position;
+                    var movementVector = rotator.TargetPos - localTransform.Position;
                     // LookRotation and normalize need a non-zero vector; when the ship already
                     // sits on its target, the rotation and velocity are left unchanged.
                     if (movementVector.Equals(float3.zero) == false)
                     {
-                        localToWorld.Rotation = quaternion.LookRotation(movementVector, up);
+                        localTransform.Rotation = quaternion.LookRotation(movementVector, up);
                         // Speed scales with the distance to the target capped at 1, so within one
                         // unit of the target the ship slows proportionally.
                         velocity.Linear = math.normalize(movementVector) * math.clamp(math.length(movementVector),0, 1) * rotator.MovementSpeed * cursedSpeedMultiplier;
@@ -104,18 +104,16 @@ public partial class ECSRotatorSystem : SystemBase
     /// </summary>
     public static float3 MoveTowards(float3 current,float3 target, float maxDistanceDelta)
     {
-        float num1 = target.x - current.x;
-        float num2 = target.y - current.y;
-        float num3 = target.z - current.z;
-        float num4 = num1 * num1 + num2 * num2 + num3 * num3;
+        float deltaX = target.x - current.x;
+        float deltaY = target.y - current.y;
+        float deltaZ = target.z - current.z;
+        float sqrDistance = deltaX * deltaX + deltaY * deltaY + deltaZ * deltaZ;
         // The zero check returns before the division by the length below.
-        if (num4 == 0f || num4 <= maxDistanceDelta * maxDistanceDelta)
+        if (sqrDistance == 0f || sqrDistance <= maxDistanceDelta * maxDistanceDelta)
         {
-            float3 t = target;
-            return t;
+            return target;
         }
-        float num5 = (float) math.sqrt(num4);
-        var resultVector = new float3(current.x + num1 / num5 * maxDistanceDelta, current.y + num2 / num5 * maxDistanceDelta, current.z + num3 / num5 * maxDistanceDelta);
-        return resultVector;
+        float distance = math.sqrt(sqrDistance);
+        return new float3(current.x + deltaX / distance * maxDistanceDelta, current.y + deltaY / distance * maxDistanceDelta, current.z + deltaZ / distance * maxDistanceDelta);
     }
 }
