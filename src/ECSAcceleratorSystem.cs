@@ -37,7 +37,7 @@ public partial class ECSAcceleratorSystem : SystemBase
                 ref ECSAccelerator_ComponentData shipMovement,
                 ref PhysicsVelocity velocity,
                 in ECSEnemyShip_ComponentData enemyShip,
-                in LocalTransform localToWorld,
+                in LocalTransform localTransform,
             Entity entity
                 ) => {
                     if (!shipMovement.Initialized)
@@ -58,7 +58,7 @@ public partial class ECSAcceleratorSystem : SystemBase
                         // building up to it.
                         if (!shipMovement.CanAccelerate && shipMovement.MovementSpeed < shipMovement.NonAccelerationMovementSpeed) { shipMovement.MovementSpeed = shipMovement.NonAccelerationMovementSpeed; }
 
-                        float3 shipToPlayerVelocity = (playerPosition) - localToWorld.Position;
+                        float3 shipToPlayerVelocity = (playerPosition) - localTransform.Position;
                         // If the ship sits exactly on the player, the direction has zero length
                         // and normalizing it gives NaN.
                         shipToPlayerVelocity = math.normalize(shipToPlayerVelocity);

@@ -36,7 +36,7 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 		var random = Helpers.CreateRandomECS();
 		Entities
 			.WithAll<ECSEnemyShip_ComponentData>()
-			.ForEach((ref ECSDasher_ComponentData follower, ref PhysicsVelocity velocity, ref LocalTransform localToWorld,
+			.ForEach((ref ECSDasher_ComponentData follower, ref PhysicsVelocity velocity, ref LocalTransform localTransform,
 				in ECSEnemyShip_ComponentData enemyShip, Entity entity) =>
 			{
 				// Each entity picks its base speed once, in [MinMovementSpeed, MaxMovementSpeed),
@@ -51,10 +51,10 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 				if (enemyShip.State != ECSEnemyShip_ComponentData.ShipStateId.Ready)
 					return;
 
-				var directionToPlayer = playerPosition - localToWorld.Position;
+				var directionToPlayer = playerPosition - localTransform.Position;
 				directionToPlayer = math.normalize(directionToPlayer);
 
-				var isPlayerWithinRange = math.distance(playerPosition, localToWorld.Position) <= follower.ActivationRange;
+				var isPlayerWithinRange = math.distance(playerPosition, localTransform.Position) <= follower.ActivationRange;
 
 				// Reset timer, if we're multi-dashing anyway.
 				// This is to ensure that if we dash, we always dash for the same amount of time.
@@ -72,7 +72,7 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 					follower.DashCounter = 0; // We reset this to zero each multi-dash time
 
 					follower.TimeDashShakeStarted = elapsedTime;
-					follower.PositionAtStartShake = localToWorld.Position;
+					follower.PositionAtStartShake = localTransform.Position;
 				}
 
 				// Normal Movement Behavior
@@ -200,7 +200,7 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 									// The next dash shakes again first, with its easing restarted
 									// from the current time.
 									follower.TimeDashShakeStarted = elapsedTime;
-									follower.PositionAtStartShake = localToWorld.Position;
+									follower.PositionAtStartShake = localTransform.Position;
 									follower.State = ECSDasher_ComponentData.DashState.BeginShake;
 								}
 							}

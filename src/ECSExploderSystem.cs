@@ -31,7 +31,7 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 		NativeList<KillData> toDestroy = new NativeList<KillData>(Allocator.TempJob);
 
 		Entities
-			.ForEach((Entity entity, ref ECSExploderComponentData follower, ref LocalTransform localToWorld, in ECSEnemyShip_ComponentData enemyShip) =>
+			.ForEach((Entity entity, ref ECSExploderComponentData follower, ref LocalTransform localTransform, in ECSEnemyShip_ComponentData enemyShip) =>
 			{
 				if (follower.HasExploded)
 				{
@@ -86,7 +86,7 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 					// instead of jumping to an edge.
 					float val = math.lerp(fromVal, toVal, localTimeMaybe);
 					
-					localToWorld.Position = follower.PositionAtShake + new float3(val, 0, 0);
+					localTransform.Position = follower.PositionAtShake + new float3(val, 0, 0);
 
 					// Once the full shake duration has passed, the ship is queued for destruction;
 					// it stays queued every frame until it is actually destroyed, so destruction

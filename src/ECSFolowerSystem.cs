@@ -42,7 +42,7 @@ public partial class ECSFolowerSystem : SystemBase
             .ForEach((ref ECSFollower_ComponentData follower, 
                 ref PhysicsVelocity velocity, 
                 in ECSEnemyShip_ComponentData enemyShip,
-                in LocalTransform localToWorld,
+                in LocalTransform localTransform,
                 Entity entity) =>
             {
 
@@ -60,7 +60,7 @@ public partial class ECSFolowerSystem : SystemBase
                 {
                     // If the enemy sits exactly on the player, this vector is zero and normalize
                     // yields NaN, which lerp then spreads into the velocity.
-                    var lookDirection = playerPosition - localToWorld.Position;
+                    var lookDirection = playerPosition - localTransform.Position;
                     lookDirection = math.normalize(lookDirection);
 
                     // Blend factor is the fixed timestep times 15, so a 0.02 s step moves velocity

@@ -35,7 +35,7 @@ public partial class ECSGridWalkerSystem : SystemBase {
         Unity.Mathematics.Random random = Helpers.CreateRandomECS();
 
         Entities
-        .ForEach((ref ECSGridWalker_ComponentData gridWalker, ref PhysicsVelocity velocity, ref LocalTransform localToWorld, in ECSEnemyShip_ComponentData enemyShip, in Entity entity) => {
+        .ForEach((ref ECSGridWalker_ComponentData gridWalker, ref PhysicsVelocity velocity, ref LocalTransform localTransform, in ECSEnemyShip_ComponentData enemyShip, in Entity entity) => {
             // One-time setup: pick a speed, then choose the best first heading by testing from a
             // virtual left leg and a virtual up leg.
             if(!gridWalker.Initialized)
@@ -44,16 +44,16 @@ public partial class ECSGridWalkerSystem : SystemBase {
                 gridWalker.MovementSpeed = random.NextFloat(gridWalker.MinMovementSpeed, gridWalker.MaxMovementSpeed);
                 // Left is only a seed so DecideNewDirection rules out left/right and compares up
                 // against down.
-                gridWalker.CurrentDirection = (ECSGridWalker_ComponentData.Direction.left, localToWorld.Position + GetDirectionVector(ECSGridWalker_ComponentData.Direction.left) * gridWalker.DistanceToTravelBeforeChangingDirection);
+                gridWalker.CurrentDirection = (ECSGridWalker_ComponentData.Direction.left, localTransform.Position + GetDirectionVector(ECSGridWalker_ComponentData.Direction.left) * gridWalker.DistanceToTravelBeforeChangingDirection);
 
                 //From Left and Right, find the direction which will be nearer to the player
-                (ECSGridWalker_ComponentData.Direction,float3) a = DecideNewDirection(playerPosition, localToWorld.Position, gridWalker.CurrentDirection.direction, gridWalker.DistanceToTravelBeforeChangingDirection);
+                (ECSGridWalker_ComponentData.Direction,float3) a = DecideNewDirection(playerPosition, localTransform.Position, gridWalker.CurrentDirection.direction, gridWalker.DistanceToTravelBeforeChangingDirection);
                 // Distance from the chosen endpoint to the player, not the travel length.
                 float lengthToTravelToMoveInStraightLeftOrRight = length(a.Item2 - playerPosition);
 
                 //From Up Position, do it again
-                gridWalker.CurrentDirection = (ECSGridWalker_ComponentData.Direction.up, localToWorld.Position + GetDirectionVector(ECSGridWalker_ComponentData.Direction.up) * gridWalker.DistanceToTravelBeforeChangingDirection);
-                (ECSGridWalker_ComponentData.Direction, float3) b = DecideNewDirection(playerPosition, localToWorld.Position, gridWalker.CurrentDirection.direction, gridWalker.DistanceToTravelBeforeChangingDirection);
+                gridWalker.CurrentDirection = (ECSGridWalker_ComponentData.Direction.up, localTransform.Position + GetDirectionVector(ECSGridWalker_ComponentData.Direction.up) * gridWalker.DistanceToTravelBeforeChangingDirection);
+                (ECSGridWalker_ComponentData.Direction, float3) b = DecideNewDirection(playerPosition, localTransform.Position, gridWalker.CurrentDirection.direction, gridWalker.DistanceToTravelBeforeChangingDirection);
                 float lengthToTravelToMoveInStraightUp = length(b.Item2 - playerPosition);
 
                 // Ties keep the up/down pick.
@@ -73,7 +73,7 @@ public partial class ECSGridWalkerSystem : SystemBase {
                     gridWalker.IsTravellingForDistance = true;
                     gridWalker.CanUpdateTarget = true;
                     gridWalker.DistanceTravelled = 0;
-                    gridWalker.PreviousPos = localToWorld.Position;
+                    gridWalker.PreviousPos = localTransform.Position;
                 }
                 else
                 {
@@ -87,8 +87,8 @@ public partial class ECSGridWalkerSystem : SystemBase {
 
                         // PreviousPos is set when the leg is armed, so each leg counts only its own
                         // movement.
-                        gridWalker.DistanceTravelled += math.distance(gridWalker.PreviousPos, localToWorld.Position);
-                        gridWalker.PreviousPos = localToWorld.Position;
+                        gridWalker.DistanceTravelled += math.distance(gridWalker.PreviousPos, localTransform.Position);
+                        gridWalker.PreviousPos = localTransform.Position;
                     }
                     else
                     {
@@ -101,13 +101,13 @@ public partial class ECSGridWalkerSystem : SystemBase {
                 if (gridWalker.DistanceTravelled > gridWalker.DistanceTravelledToStartRotation && gridWalker.CanUpdateTarget)
                 {
                     gridWalker.CanUpdateTarget = false;
-                    gridWalker.CurrentDirection = DecideNewDirection(playerPosition, localToWorld.Position, gridWalker.CurrentDirection.direction, gridWalker.DistanceToTravelBeforeChangingDirection);
+                    gridWalker.CurrentDirection = DecideNewDirection(playerPosition, localTransform.Position, gridWalker.CurrentDirection.direction, gridWalker.DistanceToTravelBeforeChangingDirection);
                 }
                 //rotate the model to look at the direction we are traveling
                 var targetRot = quaternion.LookRotation(GetDirectionVector(gridWalker.CurrentDirection.direction), new float3(0, 1, 0));
                 // nlerp factor above 1 overshoots, so RotationalSpeed times timestep should stay
                 // within 0..1.
-                localToWorld.Rotation = math.nlerp(localToWorld.Rotation, targetRot, deltaTime * gridWalker.RotationalSpeed);
+                localTransform.Rotation = math.nlerp(localTransform.Rotation, targetRot, deltaTime * gridWalker.RotationalSpeed);
             }
 
         }).Run();

@@ -48,7 +48,7 @@ public partial class ECSRoamerSystem : SystemBase
         Entities
             .WithAll<ECSEnemyShip_ComponentData, LocalTransform>()
             .WithBurst()
-            .ForEach((ref ECSRoamer_ComponentData roamer, ref PhysicsVelocity velocity, in ECSEnemyShip_ComponentData enemyShip, in LocalTransform localToWorld, Entity entity) =>
+            .ForEach((ref ECSRoamer_ComponentData roamer, ref PhysicsVelocity velocity, in ECSEnemyShip_ComponentData enemyShip, in LocalTransform localTransform, Entity entity) =>
             {
                 // initialize
                 if (roamer.Initialized == false)
@@ -67,10 +67,10 @@ public partial class ECSRoamerSystem : SystemBase
                         var randomZ = random.NextFloat(-worldSize.y * 0.5f, worldSize.y * 0.5f);
                         targetRandom = new float3(randomX, 0f, randomZ);
                     }
-                    while (math.distance(localToWorld.Position, targetRandom) <= 5f);
+                    while (math.distance(localTransform.Position, targetRandom) <= 5f);
 
                     // set the starting point
-                    roamer.CurrentDirection = targetRandom - localToWorld.Position;
+                    roamer.CurrentDirection = targetRandom - localTransform.Position;
                     roamer.CurrentDirection = math.normalize(roamer.CurrentDirection);
                     roamer.CurrentRoamingAngle = random.NextFloat(-roamer.RandomRotationAngle, roamer.RandomRotationAngle);
                 }
@@ -93,9 +93,9 @@ public partial class ECSRoamerSystem : SystemBase
 
 
                     // manaeuver on collision with world boarders
-                    if (IsTooCloseToBoarders(localToWorld.Position, 5f, worldSize) && roamer.CurrentState == ECSRoamer_ComponentData.State.Roaming)
+                    if (IsTooCloseToBoarders(localTransform.Position, 5f, worldSize) && roamer.CurrentState == ECSRoamer_ComponentData.State.Roaming)
                     {
-                        var collisionNormal = GetNormalOfClosestBoarder(localToWorld.Position, worldSize);
+                        var collisionNormal = GetNormalOfClosestBoarder(localTransform.Position, worldSize);
                         // A second hit on the same border does not restart the maneuver; the ship
                         // keeps roaming until it reaches a different border.
                         if (roamer.PreviousManeuverNormal.Equals(collisionNormal))
@@ -130,7 +130,7 @@ public partial class ECSRoamerSystem : SystemBase
 
 
                     // emergency boarder maneuver, scoot back to center if crossed border
-                    if (IsTooCloseToBoarders(localToWorld.Position, 0f, worldSize) && roamer.CurrentState != ECSRoamer_ComponentData.State.ReturningToArena)
+                    if (IsTooCloseToBoarders(localTransform.Position, 0f, worldSize) && roamer.CurrentState != ECSRoamer_ComponentData.State.ReturningToArena)
                     {
                         // get a new random behaviour so the enemy can actually escape
                         float3 targetRandom;
@@ -144,15 +144,15 @@ public partial class ECSRoamerSystem : SystemBase
                         }
                         while (math.distance(float3.zero, targetRandom) <= worldSize.y * 0.6f);
 
-                        roamer.CurrentDirection = math.normalize(targetRandom - localToWorld.Position);
+                        roamer.CurrentDirection = math.normalize(targetRandom - localTransform.Position);
                         roamer.CurrentState = ECSRoamer_ComponentData.State.ReturningToArena;
                     }
 
                     // Roaming resumes only once the ship is back inside the edge but still within
                     // 10 units of it.
                     if (roamer.CurrentState == ECSRoamer_ComponentData.State.ReturningToArena &&
-                        IsTooCloseToBoarders(localToWorld.Position, 10f, worldSize) && 
-                        !IsTooCloseToBoarders(localToWorld.Position, 0f, worldSize))
+                        IsTooCloseToBoarders(localTransform.Position, 10f, worldSize) && 
+                        !IsTooCloseToBoarders(localTransform.Position, 0f, worldSize))
                     {
                         roamer.CurrentState = ECSRoamer_ComponentData.State.Roaming;
                     }

@@ -30,7 +30,7 @@ public partial class ECSShipOrientationSystem : SystemBase
 
         Entities
           .WithAll<ECSShipOrientation_ComponentData>()
-          .ForEach((ref ECSShipOrientation_ComponentData follower, ref LocalTransform localToWorld,
+          .ForEach((ref ECSShipOrientation_ComponentData follower, ref LocalTransform localTransform,
           in LocalToWorld worldMatrix, in Entity entity) =>
           {
 
@@ -40,7 +40,7 @@ public partial class ECSShipOrientationSystem : SystemBase
 
               // A fixed world up keeps each ship upright while it yaws and pitches toward the
               // player.
-              localToWorld.Rotation = quaternion.LookRotation(targetDirection, up);
+              localTransform.Rotation = quaternion.LookRotation(targetDirection, up);
 
           }).ScheduleParallel();
 
