@@ -15,10 +15,10 @@ public partial class ECSBlackholeShipSystem : SystemBase
     /// </summary>
     protected override void OnUpdate()
     {
-        Entities.ForEach((ref PhysicsVelocity velocity, in ECSBlackholeShipComponentData forceField, Entity entity) =>
+        Entities.ForEach((ref PhysicsVelocity velocity, in ECSBlackholeShipComponentData blackhole, Entity entity) =>
         {
             // The force adds to velocity straight, without scaling by mass or frame time.
-            velocity.Linear += forceField.Force;
+            velocity.Linear += blackhole.Force;
         }).Run();
     }
 }

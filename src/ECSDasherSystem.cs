@@ -36,15 +36,15 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 		var random = Helpers.CreateRandomECS();
 		Entities
 			.WithAll<ECSEnemyShip_ComponentData>()
-			.ForEach((ref ECSDasher_ComponentData follower, ref PhysicsVelocity velocity, ref LocalTransform localTransform,
+			.ForEach((ref ECSDasher_ComponentData dasher, ref PhysicsVelocity velocity, ref LocalTransform localTransform,
 				in ECSEnemyShip_ComponentData enemyShip, Entity entity) =>
 			{
 				// Each entity picks its base speed once, in [MinMovementSpeed, MaxMovementSpeed),
 				// and keeps it for every later drift and dash.
-				if (!follower.Initialized)
+				if (!dasher.Initialized)
 				{
-					follower.Initialized = true;
-					follower.MovementSpeed = random.NextFloat(follower.MinMovementSpeed, follower.MaxMovementSpeed);
+					dasher.Initialized = true;
+					dasher.MovementSpeed = random.NextFloat(dasher.MinMovementSpeed, dasher.MaxMovementSpeed);
 				}
 
 				// Ships that aren't Ready return here with their velocity left as it was.
@@ -54,47 +54,47 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 				var directionToPlayer = playerPosition - localTransform.Position;
 				directionToPlayer = math.normalize(directionToPlayer);
 
-				var isPlayerWithinRange = math.distance(playerPosition, localTransform.Position) <= follower.ActivationRange;
+				var isPlayerWithinRange = math.distance(playerPosition, localTransform.Position) <= dasher.ActivationRange;
 
 				// Reset timer, if we're multi-dashing anyway.
 				// This is to ensure that if we dash, we always dash for the same amount of time.
-				if(follower.IsMultiDashing)
-					follower.TimePassed = 0.0f;
+				if(dasher.IsMultiDashing)
+					dasher.TimePassed = 0.0f;
 				else
-					follower.TimePassed += timeDelta;
+					dasher.TimePassed += timeDelta;
 
 				// If enough time has passed, start multi dash
-				if (isPlayerWithinRange && follower.TimePassed >= follower.MainCooldown && !follower.IsMultiDashing)
+				if (isPlayerWithinRange && dasher.TimePassed >= dasher.MainCooldown && !dasher.IsMultiDashing)
 				{
-					follower.DashTimer = 0;
-					follower.IsMultiDashing = true;
-					follower.State = ECSDasher_ComponentData.DashState.BeginShake;
-					follower.DashCounter = 0; // We reset this to zero each multi-dash time
+					dasher.DashTimer = 0;
+					dasher.IsMultiDashing = true;
+					dasher.State = ECSDasher_ComponentData.DashState.BeginShake;
+					dasher.DashCounter = 0; // We reset this to zero each multi-dash time
 
-					follower.TimeDashShakeStarted = elapsedTime;
-					follower.PositionAtStartShake = localTransform.Position;
+					dasher.TimeDashShakeStarted = elapsedTime;
+					dasher.PositionAtStartShake = localTransform.Position;
 				}
 
 				// Normal Movement Behavior
-				if (!follower.IsMultiDashing)
+				if (!dasher.IsMultiDashing)
 				{
-					velocity.Linear = directionToPlayer * follower.MovementSpeed * cursedSpeedMultiplier;
+					velocity.Linear = directionToPlayer * dasher.MovementSpeed * cursedSpeedMultiplier;
 					return;
 				}
 
 				// Deal with Multi Dashing
-				switch (follower.State)
+				switch (dasher.State)
 				{
 					case ECSDasher_ComponentData.DashState.BeginShake:
 						// Shake Effect
 						velocity.Linear = float3.zero;
-						var shakeDeltaTime = (elapsedTime - follower.TimeDashShakeStarted) / follower.ShakeDuration;
+						var shakeDeltaTime = (elapsedTime - dasher.TimeDashShakeStarted) / dasher.ShakeDuration;
 						shakeDeltaTime = math.clamp(shakeDeltaTime, 0f, 1f);
 
 						// Shake progress runs from 0 to 1 over ShakeDuration with a sine ease-in,
 						// so the sway slices go by faster towards the end.
 						shakeDeltaTime = GetValue(0,1,InterpolationTypeId.SineEaseIn,
-							follower.TimeDashShakeStarted, follower.ShakeDuration, elapsedTime);
+							dasher.TimeDashShakeStarted, dasher.ShakeDuration, elapsedTime);
 
 						var X = 1.55e+1f;
 						var X1 = -X;
@@ -142,17 +142,17 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 
 						// The shake ends when the fixed-step DashTimer reaches ShakeDuration, not
 						// from the eased elapsed-time value above.
-						follower.DashTimer += timeDelta;
-						if (follower.DashTimer >= follower.ShakeDuration)
+						dasher.DashTimer += timeDelta;
+						if (dasher.DashTimer >= dasher.ShakeDuration)
 						{
-							follower.DashTimer = 0.0f;
-							follower.State = ECSDasher_ComponentData.DashState.Dash;
+							dasher.DashTimer = 0.0f;
+							dasher.State = ECSDasher_ComponentData.DashState.Dash;
 
 							// Destination Determination, here...
-							follower.DashToPosition = playerPosition;
+							dasher.DashToPosition = playerPosition;
 							// The direction is captured once, so the dash is a straight line even
 							// if the player moves.
-							follower.DirectionToDashPosition = directionToPlayer;
+							dasher.DirectionToDashPosition = directionToPlayer;
 
 							// Reset Movement
 							velocity.Linear = float3.zero;
@@ -160,20 +160,20 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 						break;
 					case ECSDasher_ComponentData.DashState.Dash:
 							// Dash Movement
-							velocity.Linear = follower.DirectionToDashPosition * follower.MovementSpeed * follower.DashingSpeedMultiplie * cursedSpeedMultiplier;
-							follower.DashTimer += timeDelta;
-							if (follower.DashTimer >= follower.DashingDuration)
+							velocity.Linear = dasher.DirectionToDashPosition * dasher.MovementSpeed * dasher.DashingSpeedMultiplie * cursedSpeedMultiplier;
+							dasher.DashTimer += timeDelta;
+							if (dasher.DashTimer >= dasher.DashingDuration)
 							{
-								follower.DashTimer = 0.0f;
+								dasher.DashTimer = 0.0f;
 
 								// Change State
-								follower.State = ECSDasher_ComponentData.DashState.Idle;
+								dasher.State = ECSDasher_ComponentData.DashState.Idle;
 							}
 						break;
 					case ECSDasher_ComponentData.DashState.Idle:
 						
-							follower.DashTimer += timeDelta;
-							if(follower.DashTimer < follower.BetweenDashesCooldown)
+							dasher.DashTimer += timeDelta;
+							if(dasher.DashTimer < dasher.BetweenDashesCooldown)
 							{
 								// For now, we will not move at all.
 								velocity.Linear = float3.zero;
@@ -183,25 +183,25 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 								// The counter rises only after each pause. With NumberOfDashes 3
 								// the enemy dashes three times, and values of 1 or less still give
 								// one dash.
-								follower.DashCounter++;
+								dasher.DashCounter++;
 								// We're step one step closer to looping over!
-								if (follower.DashCounter >= follower.NumberOfDashes)
+								if (dasher.DashCounter >= dasher.NumberOfDashes)
 								{
 									// We're done!
-									follower.IsMultiDashing = false;
+									dasher.IsMultiDashing = false;
 									// TimePassed was held at 0 during the dashes, so MainCooldown
 									// is counted from here.
-									follower.State = ECSDasher_ComponentData.DashState.None;
+									dasher.State = ECSDasher_ComponentData.DashState.None;
 								}
 								else
 								{
 									// Here we want to perform another dash
-									follower.DashTimer = 0.0f;
+									dasher.DashTimer = 0.0f;
 									// The next dash shakes again first, with its easing restarted
 									// from the current time.
-									follower.TimeDashShakeStarted = elapsedTime;
-									follower.PositionAtStartShake = localTransform.Position;
-									follower.State = ECSDasher_ComponentData.DashState.BeginShake;
+									dasher.TimeDashShakeStarted = elapsedTime;
+									dasher.PositionAtStartShake = localTransform.Position;
+									dasher.State = ECSDasher_ComponentData.DashState.BeginShake;
 								}
 							}
 						break;

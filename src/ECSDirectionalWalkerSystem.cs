@@ -59,7 +59,7 @@ public partial class ECSDirectionalWalkerSystem : SystemBase
         //------------MOVE ALL FOLLOWERS-------------
 
         Entities
-            .ForEach((Entity entity, ref ECSDirectionalWalker_ComponentData follower, ref PhysicsVelocity velocity, ref LocalTransform localT, in ECSEnemyShip_ComponentData enemyShip) =>
+            .ForEach((Entity entity, ref ECSDirectionalWalker_ComponentData walker, ref PhysicsVelocity velocity, ref LocalTransform localT, in ECSEnemyShip_ComponentData enemyShip) =>
             {
                 // The arena is widened by borderNudge on each axis, so a ship counts as outside
                 // once it is more than 0.3 units past the real edge; with a width of 20 that means
@@ -68,11 +68,11 @@ public partial class ECSDirectionalWalkerSystem : SystemBase
 
                 // Speed is rolled once per ship on its first update and kept, so later frames only
                 // rescale it by the session multiplier.
-                if (!follower.Initialized)
+                if (!walker.Initialized)
                 {
-                    follower.Initialized = true;
-                    follower.MovementSpeed = random.NextFloat(follower.MinMovementSpeed, follower.MaxMovementSpeed);
-                    localT.Rotation = quaternion.LookRotation(follower.Direction, new float3(0f, 1f, 0f));
+                    walker.Initialized = true;
+                    walker.MovementSpeed = random.NextFloat(walker.MinMovementSpeed, walker.MaxMovementSpeed);
+                    localT.Rotation = quaternion.LookRotation(walker.Direction, new float3(0f, 1f, 0f));
                 }
 
                 if (enemyShip.State == ECSEnemyShip_ComponentData.ShipStateId.Ready)
@@ -83,7 +83,7 @@ public partial class ECSDirectionalWalkerSystem : SystemBase
                     {
                         // Ships spawn outside the arena, so only one that has been inside at least
                         // once is killed for being out.
-                        if(follower._hasEnterArenaOnce)
+                        if(walker._hasEnterArenaOnce)
                         {
                             //ship has already torn out of the arena, kill it
                             shouldSelfKill = true;
@@ -91,7 +91,7 @@ public partial class ECSDirectionalWalkerSystem : SystemBase
                     }
                     else
                     {
-                        follower._hasEnterArenaOnce = true;
+                        walker._hasEnterArenaOnce = true;
                     }
 
                     if(shouldSelfKill)
@@ -103,7 +103,7 @@ public partial class ECSDirectionalWalkerSystem : SystemBase
 
                     // Velocity is set every frame, so changes to the multiplier take effect
                     // immediately.
-                    velocity.Linear = follower.Direction * follower.MovementSpeed * cursedSpeedMultiplier; // Move forward
+                    velocity.Linear = walker.Direction * walker.MovementSpeed * cursedSpeedMultiplier; // Move forward
                 }
             })
             .WithBurst()

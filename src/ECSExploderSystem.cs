@@ -31,15 +31,15 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 		NativeList<KillData> toDestroy = new NativeList<KillData>(Allocator.TempJob);
 
 		Entities
-			.ForEach((Entity entity, ref ECSExploderComponentData follower, ref LocalTransform localTransform, in ECSEnemyShip_ComponentData enemyShip) =>
+			.ForEach((Entity entity, ref ECSExploderComponentData exploder, ref LocalTransform localTransform, in ECSEnemyShip_ComponentData enemyShip) =>
 			{
-				if (follower.HasExploded)
+				if (exploder.HasExploded)
 				{
-					var time = (elapsedTime - follower.TimeStartedShaking) / follower.ShakeDuration;
+					var time = (elapsedTime - exploder.TimeStartedShaking) / exploder.ShakeDuration;
 					time = math.clamp(time, 0, 1);
 					// Eased progress through the shake, 0 at TimeStartedShaking and 1 after
 					// ShakeDuration; this overwrites the clamped value above.
-					time = GetValue(0, 1f, InterpolationTypeId.SineEaseIn, follower.TimeStartedShaking, follower.ShakeDuration, elapsedTime);
+					time = GetValue(0, 1f, InterpolationTypeId.SineEaseIn, exploder.TimeStartedShaking, exploder.ShakeDuration, elapsedTime);
 
 					float fromVal = 0.5f;
 					float toVal = -0.5f;
@@ -86,24 +86,24 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 					// instead of jumping to an edge.
 					float val = math.lerp(fromVal, toVal, localTimeMaybe);
 					
-					localTransform.Position = follower.PositionAtShake + new float3(val, 0, 0);
+					localTransform.Position = exploder.PositionAtShake + new float3(val, 0, 0);
 
 					// Once the full shake duration has passed, the ship is queued for destruction;
 					// it stays queued every frame until it is actually destroyed, so destruction
 					// must remove the component.
-					if (elapsedTime - follower.TimeStartedShaking >= follower.ShakeDuration) // Explode
+					if (elapsedTime - exploder.TimeStartedShaking >= exploder.ShakeDuration) // Explode
 					{
-						var distance = math.distance(follower.PositionAtShake, playerPosition);
+						var distance = math.distance(exploder.PositionAtShake, playerPosition);
 						var playerYOffset = 0.6f;
 						// The player is hit when within Radius plus a 0.6 margin of the shake
 						// position; several blasts in one frame still deal only one point of
 						// damage.
-						if (distance <= follower.Radius + playerYOffset)
+						if (distance <= exploder.Radius + playerYOffset)
 						{
 							playerTookDamage = true;
 						}
 						
-						toDestroy.Add(new KillData() { Entity = entity, Position = follower.PositionAtShake, Radius = follower.Radius});
+						toDestroy.Add(new KillData() { Entity = entity, Position = exploder.PositionAtShake, Radius = exploder.Radius});
 					}
 				}
 			}).Run();

@@ -23,14 +23,14 @@ public partial class ECSInverseInertiaSystem : SystemBase {
       EntityCommandBuffer cmdBuffer = new EntityCommandBuffer(Allocator.Temp);
       // Zeroing an inverse inertia component gives infinite inertia on that local axis, so no
       // torque can rotate the body about it.
-      Entities.ForEach((ref PhysicsMass physicsMass, Entity entity, in ECSInverseInertiaComponentData velocity) => {
-         if (velocity.LockX) {
+      Entities.ForEach((ref PhysicsMass physicsMass, Entity entity, in ECSInverseInertiaComponentData inverseInertia) => {
+         if (inverseInertia.LockX) {
             physicsMass.InverseInertia.x = 0f;
          }
-         if (velocity.LockY) {
+         if (inverseInertia.LockY) {
             physicsMass.InverseInertia.y = 0f;
          }
-         if (velocity.LockZ) {
+         if (inverseInertia.LockZ) {
             physicsMass.InverseInertia.z = 0f;
          }
          cmdBuffer.RemoveComponent<ECSInverseInertiaComponentData>(entity);

@@ -30,7 +30,7 @@ public partial class ECSShipOrientationSystem : SystemBase
 
         Entities
           .WithAll<ECSShipOrientation_ComponentData>()
-          .ForEach((ref ECSShipOrientation_ComponentData follower, ref LocalTransform localTransform,
+          .ForEach((ref ECSShipOrientation_ComponentData orientation, ref LocalTransform localTransform,
           in LocalToWorld worldMatrix, in Entity entity) =>
           {
 

@@ -16,15 +16,15 @@ public partial class ECSTransformScaleSystem : SystemBase
 
         Entities
         .WithAll<ECSTransformScaleComponentData, PostTransformMatrix, LocalTransform > ()
-        .ForEach((ref ECSTransformScaleComponentData rotationData, ref PostTransformMatrix scaleMatrix, ref LocalTransform localTransform, Entity entity) =>
+        .ForEach((ref ECSTransformScaleComponentData scaleData, ref PostTransformMatrix scaleMatrix, ref LocalTransform localTransform, Entity entity) =>
         {
             // Maps sin's range of -1 to 1 onto 0 to 1, e.g. sin = -1 gives MinScale and sin = 1
             // gives MaxScale. One full cycle takes 2π/Speed seconds.
-            float3 t = math.sin(time * rotationData.Speed);
+            float3 t = math.sin(time * scaleData.Speed);
             t += new float3(1, 1, 1);
             t *= 0.5f;
 
-            float3 targetSize = math.lerp(rotationData.MinScale, rotationData.MaxScale, t);
+            float3 targetSize = math.lerp(scaleData.MinScale, scaleData.MaxScale, t);
             scaleMatrix.Value = float4x4.Scale(targetSize);
         })
         .ScheduleParallel();
