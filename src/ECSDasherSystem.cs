@@ -96,10 +96,10 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 						shakeDeltaTime = GetValue(0,1,InterpolationTypeId.SineEaseIn,
 							dasher.TimeDashShakeStarted, dasher.ShakeDuration, elapsedTime);
 
-						var X = 1.55e+1f;
-						var X1 = -X;
+						var shakeFrom = 15.5f;
+						var shakeTo = -shakeFrom;
 						// If progress matches no slice (for example when it equals 1), t stays 1
-						// and x ends at X1, which is -15.5.
+						// and x ends at shakeTo, which is -15.5.
 						var normalizedTime = 1f;
 
 						// The shake is split into 9 equal slices. The first ramps the sideways
@@ -118,18 +118,18 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 							{
 								normalizedTime = shakeDeltaTime - indexValue;
 								normalizedTime /= intervalSize;
-								X = -X;
-								X1 = -X;
+								shakeFrom = -shakeFrom;
+								shakeTo = -shakeFrom;
 								if (i % 2 == 0)
 								{
-									X = -X;
-									X1 = -X;
+									shakeFrom = -shakeFrom;
+									shakeTo = -shakeFrom;
 								}
 
 								if(i == 0)
 								{
-									X = 0.0f;
-									X1 = 1.55e+1f;
+									shakeFrom = 0.0f;
+									shakeTo = 15.5f;
 								}
 
 								break;
@@ -137,7 +137,7 @@ public partial class ECSDasherSystem : ECSInterpolationSystemBase
 							indexValue += intervalSize;
 						}
 
-						var x = math.lerp(X, X1, normalizedTime);
+						var x = math.lerp(shakeFrom, shakeTo, normalizedTime);
 						velocity.Linear = new float3(x, 0.0f, 0.0f);
 
 						// The shake ends when the fixed-step DashTimer reaches ShakeDuration, not

@@ -43,7 +43,7 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 
 					float fromVal = 0.5f;
 					float toVal = -0.5f;
-					float localTimeMaybe = 1f;
+					float localTime = 1f;
 					
 					var numberOfShakes = 11;
 					
@@ -56,9 +56,9 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 					{
 						if (time >= segmentStart && time < segmentStart + segmentTime)
 						{
-							localTimeMaybe = time - segmentStart;
+							localTime = time - segmentStart;
 							
-							localTimeMaybe /= segmentTime;
+							localTime /= segmentTime;
 
 							fromVal = -0.5f;
 							toVal = 0.5f;
@@ -84,7 +84,7 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 					
 					// Offset swings ±0.5 on x; the first segment eases out from rest (0 to 0.5)
 					// instead of jumping to an edge.
-					float val = math.lerp(fromVal, toVal, localTimeMaybe);
+					float val = math.lerp(fromVal, toVal, localTime);
 					
 					localTransform.Position = exploder.PositionAtShake + new float3(val, 0, 0);
 
@@ -94,11 +94,11 @@ public partial class ECSExploderSystem : ECSInterpolationSystemBase
 					if (elapsedTime - exploder.TimeStartedShaking >= exploder.ShakeDuration) // Explode
 					{
 						var distance = math.distance(exploder.PositionAtShake, playerPosition);
-						var playerYOffset = 0.6f;
+						var bufferRadius = 0.6f;
 						// The player is hit when within Radius plus a 0.6 margin of the shake
 						// position; several blasts in one frame still deal only one point of
 						// damage.
-						if (distance <= exploder.Radius + playerYOffset)
+						if (distance <= exploder.Radius + bufferRadius)
 						{
 							playerTookDamage = true;
 						}
