@@ -117,28 +117,28 @@ public partial struct ECSCollisionSystem : ISystem
         /// </summary>
         private void AddCollisionToBuffer(Entity bufferOwner, Entity collideWith)
         {
-            DynamicBuffer<ECSCollisionCollectorBuffer> collectionCollector = CollisionCollectorBuffer[bufferOwner];
-            bool addCollector = false;
+            DynamicBuffer<ECSCollisionCollectorBuffer> collisionCollector = CollisionCollectorBuffer[bufferOwner];
+            bool alreadyCollected = false;
             // Linear scan: a pair already in the buffer is counted once, however many events or
             // steps report it.
-            for (var j = 0; j < collectionCollector.Length; j++)
+            for (var j = 0; j < collisionCollector.Length; j++)
             {
-                if (collectionCollector[j].EntityRef == collideWith)
+                if (collisionCollector[j].EntityRef == collideWith)
                 {
-                    addCollector = true;
+                    alreadyCollected = true;
                     break;
                 }
             }
             // Version rises only on a new entry, so a reader can compare Version with its last
             // value to spot new contacts; e.g. 3 events with B, then 1 with C, raise it by 2.
-            if (!addCollector)
+            if (!alreadyCollected)
             {
-                ECSCollisionComponentData updateCollisionDate = CollisionEventImpulseData[bufferOwner];
+                ECSCollisionComponentData updateCollisionData = CollisionEventImpulseData[bufferOwner];
                 // Version is a plain increment with no wrap handling.
-                updateCollisionDate.Version++;
-                CollisionEventImpulseData[bufferOwner] = updateCollisionDate;
+                updateCollisionData.Version++;
+                CollisionEventImpulseData[bufferOwner] = updateCollisionData;
 
-                collectionCollector.Add(new ECSCollisionCollectorBuffer { EntityRef = collideWith });
+                collisionCollector.Add(new ECSCollisionCollectorBuffer { EntityRef = collideWith });
             }
         }
     }
@@ -174,21 +174,21 @@ public partial struct ECSCollisionSystem : ISystem
         private void AddCollisionToBuffer(Entity bufferOwner, Entity collideWith)
         {
             DynamicBuffer<ECSTriggerCollectorBuffer> triggerCollector = TriggerCollectorBuffer[bufferOwner];
-            bool addCollector = false;
+            bool alreadyCollected = false;
             // Repeated overlaps with the same entity add nothing and leave Version unchanged.
             for (var j = 0; j < triggerCollector.Length; j++)
             {
                 if (triggerCollector[j].EntityRef == collideWith)
                 {
-                    addCollector = true;
+                    alreadyCollected = true;
                     break;
                 }
             }
-            if (!addCollector)
+            if (!alreadyCollected)
             {
-                ECSTriggerComponentData updateTriggerDate = TriggerEventImpulseData[bufferOwner];
-                updateTriggerDate.Version++;
-                TriggerEventImpulseData[bufferOwner] = updateTriggerDate;
+                ECSTriggerComponentData updateTriggerData = TriggerEventImpulseData[bufferOwner];
+                updateTriggerData.Version++;
+                TriggerEventImpulseData[bufferOwner] = updateTriggerData;
 
                 triggerCollector.Add(new ECSTriggerCollectorBuffer { EntityRef = collideWith });
             }

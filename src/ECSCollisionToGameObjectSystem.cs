@@ -44,18 +44,18 @@ public partial class ECSCollisionToGameObjectSystem : SystemBase
             previousFrameCollisions.Clear();
             for (int i = 0; i < temporaryCollisions.Length; i++)
             {
-                var d = new ECSCollisionPreviousFrameCollectorBuffer();
-                d.EntityRef = temporaryCollisions[i].EntityRef;
-                previousFrameCollisions.Add(d);
+                var previousFrameCollision = new ECSCollisionPreviousFrameCollectorBuffer();
+                previousFrameCollision.EntityRef = temporaryCollisions[i].EntityRef;
+                previousFrameCollisions.Add(previousFrameCollision);
             }
             temporaryCollisions.Clear();
 
             //Move all collisions to temporaryFrame
             for (int i = 0; i < Collisions.Length; i++)
             {
-                var d = new ECSCollisionTemporaryFrameCollectorBuffer();
-                d.EntityRef = Collisions[i].EntityRef;
-                temporaryCollisions.Add(d);
+                var temporaryCollision = new ECSCollisionTemporaryFrameCollectorBuffer();
+                temporaryCollision.EntityRef = Collisions[i].EntityRef;
+                temporaryCollisions.Add(temporaryCollision);
             }
             // Collisions is emptied so its next contents can be compared against what was just
             // moved into temporary.
@@ -105,9 +105,9 @@ public partial class ECSCollisionToGameObjectSystem : SystemBase
         {
             // Index j pairs this entity with slot j of every start and size list, because all of
             // them gain exactly one item per processed entity.
-            var g = EntityManager.HasComponent<TriggerCollisionBridge>(entityPerCollision[j]) ? EntityManager.GetComponentObject<TriggerCollisionBridge>(entityPerCollision[j]) : null;
+            var bridge = EntityManager.HasComponent<TriggerCollisionBridge>(entityPerCollision[j]) ? EntityManager.GetComponentObject<TriggerCollisionBridge>(entityPerCollision[j]) : null;
             // Without a linked bridge the computed enters and exits for this entity are dropped.
-            if (g != null)
+            if (bridge != null)
             {
                 //OnCollisionEnter
                 {
@@ -116,7 +116,7 @@ public partial class ECSCollisionToGameObjectSystem : SystemBase
                     for (int i = 0; i < indexSize; i++)
                     {
                         var entity = entityCollisionEnter_MegaList[indexStart + i];
-                        g.OnCollisionEnter?.Invoke(entity);
+                        bridge.OnCollisionEnter?.Invoke(entity);
                     }
                 }
                 //OnCollisionExit
@@ -126,7 +126,7 @@ public partial class ECSCollisionToGameObjectSystem : SystemBase
                     for (int i = 0; i < indexSize; i++)
                     {
                         var entity = entityCollisionExit_MegaList[indexStart + i];
-                        g.OnCollisionExit?.Invoke(entity);
+                        bridge.OnCollisionExit?.Invoke(entity);
                     }
                 }
             }

@@ -54,9 +54,9 @@ public partial class ECSTriggerToGameObjectSystem : SystemBase{
                 temporaryTriggers.Clear();
                 for (int i = 0; i < triggers.Length; i++)
                 {
-                    ECSTriggerTemporaryFrameCollectorBuffer c = new ECSTriggerTemporaryFrameCollectorBuffer();
-                    c.EntityRef = triggers[i].EntityRef;
-                    temporaryTriggers.Add(c);
+                    ECSTriggerTemporaryFrameCollectorBuffer temporaryTrigger = new ECSTriggerTemporaryFrameCollectorBuffer();
+                    temporaryTrigger.EntityRef = triggers[i].EntityRef;
+                    temporaryTriggers.Add(temporaryTrigger);
                 }
                 
                 //Clear the collected triggers
