@@ -33,7 +33,7 @@ public partial class ECSEnemyShipSystem : ECSInterpolationSystemBase
                                 
 
         float deltaTime = CheckedStateRef.WorldUnmanaged.Time.DeltaTime;
-        float elaspedTime = (float)CheckedStateRef.WorldUnmanaged.Time.ElapsedTime;
+        float elapsedTime = (float)CheckedStateRef.WorldUnmanaged.Time.ElapsedTime;
         Entities.WithAll<ECSEnemyShipMeshBuffer>().ForEach((Entity entity, ref ECSEnemyShip_ComponentData ship,  ref PhysicsVelocity velocity, ref LocalTransform localTransform, ref LocalToWorld localWorld, in DynamicBuffer<ECSEnemyShipMeshBuffer> meshBuffer) =>
         {
             switch (ship.State)
@@ -43,19 +43,19 @@ public partial class ECSEnemyShipSystem : ECSInterpolationSystemBase
                 case ECSEnemyShip_ComponentData.ShipStateId.Spawning:
                     SetColorOnBuffers(meshBuffer,ECSEnemyShip_ComponentData.SpawnColor,ECSEnemyShip_ComponentData.SpawnColor, ref frameCmd);
                     ship.State = ECSEnemyShip_ComponentData.ShipStateId.SpawnAnimation;
-                    ship.TimeSpawned = elaspedTime;
+                    ship.TimeSpawned = elapsedTime;
                     break;
 
                 case ECSEnemyShip_ComponentData.ShipStateId.SpawnAnimation:
 
 
-                    float step = (elaspedTime - ship.TimeSpawned) / ship.StandStillOnSpawnDuration;  
+                    float step = (elapsedTime - ship.TimeSpawned) / ship.StandStillOnSpawnDuration;  
                     step = math.clamp(step, 0f, 1f);
                  
 
                     // This overwrites the clamped linear step above with a sine-eased value over
                     // the same duration.
-                    step =  ECSInterpolationSystemBase.GetValue(0.0f, 1.0f, InterpolationTypeId.SineEaseIn, ship.TimeSpawned, ship.StandStillOnSpawnDuration, elaspedTime);
+                    step =  ECSInterpolationSystemBase.GetValue(0.0f, 1.0f, InterpolationTypeId.SineEaseIn, ship.TimeSpawned, ship.StandStillOnSpawnDuration, elapsedTime);
 
                     float scaleStart = 1.5f;
                     float scaleEnd = 1.0f;
@@ -102,7 +102,7 @@ public partial class ECSEnemyShipSystem : ECSInterpolationSystemBase
 
                     }
 
-                    var scale = (float)(math.lerp(scaleStart, scaleEnd, scaleStep));
+                    var scale = math.lerp(scaleStart, scaleEnd, scaleStep);
 
 
                     localTransform.Scale = scale;
