@@ -152,8 +152,8 @@ public abstract partial class ECSInterpolationSystemBase : Unity.Entities.System
                         // period; both scale with timeLength because currentTime is multiplied
                         // back by it.
                         float period = timeLength * 0.3f;
-                        float deceleration = period / 4;
-                        valueToReturn = -(newChange * Mathf.Pow(2, 10 * (currentTime -= 1)) * Mathf.Sin((currentTime * timeLength - deceleration) * 2 * Mathf.PI / period));
+                        float phaseShift = period / 4;
+                        valueToReturn = -(newChange * Mathf.Pow(2, 10 * (currentTime -= 1)) * Mathf.Sin((currentTime * timeLength - phaseShift) * 2 * Mathf.PI / period));
                     }
 
                     valueToReturn = startValue + valueToReturn * multiplier;
@@ -166,8 +166,8 @@ public abstract partial class ECSInterpolationSystemBase : Unity.Entities.System
                     else
                     {
                         float period = timeLength * 0.3f;
-                        float deceleration = period / 4;
-                        valueToReturn = newChange * Mathf.Pow(2, -10 * currentTime) * Mathf.Sin((currentTime * timeLength - deceleration) * 2 * Mathf.PI / period) + newChange;
+                        float phaseShift = period / 4;
+                        valueToReturn = newChange * Mathf.Pow(2, -10 * currentTime) * Mathf.Sin((currentTime * timeLength - phaseShift) * 2 * Mathf.PI / period) + newChange;
                     }
 
                     valueToReturn = startValue + valueToReturn * multiplier;
@@ -181,11 +181,11 @@ public abstract partial class ECSInterpolationSystemBase : Unity.Entities.System
                         valueToReturn = newChange;
                     } else {
                         float period = timeLength * 0.45f;
-                        float deceleration = period / 4;
+                        float phaseShift = period / 4;
                         if (currentTime < 1)
-                            valueToReturn = -.5f * (newChange * Mathf.Pow(2, 10 * (currentTime -= 1)) * Mathf.Sin((currentTime * timeLength - deceleration) * 2 * Mathf.PI / period));
+                            valueToReturn = -.5f * (newChange * Mathf.Pow(2, 10 * (currentTime -= 1)) * Mathf.Sin((currentTime * timeLength - phaseShift) * 2 * Mathf.PI / period));
                         else
-                            valueToReturn = newChange * Mathf.Pow(2, -10 * (currentTime -= 1)) * Mathf.Sin((currentTime * timeLength - deceleration) * 2 * Mathf.PI / period) * .5f + newChange;
+                            valueToReturn = newChange * Mathf.Pow(2, -10 * (currentTime -= 1)) * Mathf.Sin((currentTime * timeLength - phaseShift) * 2 * Mathf.PI / period) * .5f + newChange;
                     }
 
                     valueToReturn = startValue + valueToReturn * multiplier;
@@ -219,21 +219,21 @@ public abstract partial class ECSInterpolationSystemBase : Unity.Entities.System
                 }
             case InterpolationTypeId.SineEaseIn:
                 {
-                    valueToReturn = -newChange * (float)Mathf.Cos(currentTime / timeLength * (Mathf.PI / 2)) + newChange;
+                    valueToReturn = -newChange * Mathf.Cos(currentTime / timeLength * (Mathf.PI / 2)) + newChange;
 
                     valueToReturn = startValue + valueToReturn * multiplier;
                     break;
                 }
             case InterpolationTypeId.SineEaseOut:
                 {
-                    valueToReturn = newChange * (float)Mathf.Sin(currentTime / timeLength * (Mathf.PI / 2));
+                    valueToReturn = newChange * Mathf.Sin(currentTime / timeLength * (Mathf.PI / 2));
 
                     valueToReturn = startValue + valueToReturn * multiplier;
                     break;
                 }
             case InterpolationTypeId.SineEaseInOut:
                 {
-                    valueToReturn = -newChange / 2 * ((float)Mathf.Cos(Mathf.PI * currentTime / timeLength) - 1);
+                    valueToReturn = -newChange / 2 * (Mathf.Cos(Mathf.PI * currentTime / timeLength) - 1);
 
                     valueToReturn = startValue + valueToReturn * multiplier;
                     break;

@@ -210,15 +210,15 @@ public static class Interpolations {
         value = startValue + (value * directionMultiplier);
         break;
       case InterpolationTypeId.SineEaseIn:
-        value = -distance * (float)Mathf.Cos(timeElapsed / timeLength * (Mathf.PI / 2)) + distance;
+        value = -distance * Mathf.Cos(timeElapsed / timeLength * (Mathf.PI / 2)) + distance;
         value = startValue + (value * directionMultiplier);
         break;
       case InterpolationTypeId.SineEaseOut:
-        value = distance * (float)Mathf.Sin(timeElapsed / timeLength * (Mathf.PI / 2));
+        value = distance * Mathf.Sin(timeElapsed / timeLength * (Mathf.PI / 2));
         value = startValue + (value * directionMultiplier);
         break;
       case InterpolationTypeId.SineEaseInOut:
-        value = -distance / 2 * ((float)Mathf.Cos(Mathf.PI * timeElapsed / timeLength) - 1);
+        value = -distance / 2 * (Mathf.Cos(Mathf.PI * timeElapsed / timeLength) - 1);
         value = startValue + (value * directionMultiplier);
         break;
       case InterpolationTypeId.CircularEaseIn:
