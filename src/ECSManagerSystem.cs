@@ -123,18 +123,18 @@ public partial class ECSManagerSystem : SystemBase
         };
         // The cast runs as a job so the frame is not blocked. Its handle is registered with the
         // manager so that other physics work can wait on it before the collision world changes.
-        var sphereCastWithLayerMask = sphereColliderCastJob.Schedule(default);
-        SingletonMonoBehaviour<ECSManager>.Instance.ECSPhysicsJobsRef.Handles.Add(sphereCastWithLayerMask);
+        var sphereCastHandle = sphereColliderCastJob.Schedule(default);
+        SingletonMonoBehaviour<ECSManager>.Instance.ECSPhysicsJobsRef.Handles.Add(sphereCastHandle);
 
         // This waits across frames until the job finishes. Ships hit by the cast may be destroyed
         // in the meantime, so every hit is checked again below.
-        while (!sphereCastWithLayerMask.IsCompleted)
+        while (!sphereCastHandle.IsCompleted)
         {
             yield return null;
         }
         // Complete is still needed after IsCompleted turns true. Without it, the job system does
         // not release the Hits list for reading on the main thread.
-        sphereCastWithLayerMask.Complete();
+        sphereCastHandle.Complete();
         for (int i = 0; i < sphereColliderCastJob.Hits.Length; i++)
         {
 
@@ -322,7 +322,7 @@ public partial class ECSManagerSystem : SystemBase
                 EntityManager.SetComponentData(spawnedEntity, spawnedEntity_data);
 
              
-                ApplyExplosionForce(spawnedEntity, ltw_transformPad.Position + (float3)ltw_orientationCenter.Forward * 2, splitter_data.ExplosionRadius, UnityEngine.Random.Range(splitter_data.ExplosionForceMin, splitter_data.ExplosionForceMax));
+                ApplyExplosionForce(spawnedEntity, ltw_transformPad.Position + ltw_orientationCenter.Forward * 2, splitter_data.ExplosionRadius, UnityEngine.Random.Range(splitter_data.ExplosionForceMin, splitter_data.ExplosionForceMax));
             }
         }
 
@@ -397,7 +397,7 @@ public partial class ECSManagerSystem : SystemBase
 
         // The push stays on the horizontal plane. If the ship sits exactly on fromPosition, the
         // direction is zero and normalize yields NaN.
-        float3 dir = (float3)lt.Position - (float3)fromPosition;
+        float3 dir = lt.Position - fromPosition;
         dir.y = 0;
         dir = math.normalize(dir);
         // The 0.030 factor scales force units down into a velocity change.
@@ -596,13 +596,13 @@ public partial class ECSManagerSystem : SystemBase
 
     public void DestroyProjectiles()
     {
-        EntityQueryDesc enemyShipQuery = new EntityQueryDesc
+        EntityQueryDesc projectileQuery = new EntityQueryDesc
         {
             All = new ComponentType[] { typeof(ECSProjectile_ComponentData), typeof(LocalToWorld) },
             Options = EntityQueryOptions.IncludeDisabledEntities
         };
 
-        var query = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(enemyShipQuery);
+        var query = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(projectileQuery);
         var entities = query.ToEntityArray(Allocator.Temp);
 
         EntityManager.DestroyEntity(entities);
@@ -611,13 +611,13 @@ public partial class ECSManagerSystem : SystemBase
 
     public void DestroyLoot()
     {
-        EntityQueryDesc enemyShipQuery = new EntityQueryDesc
+        EntityQueryDesc lootQuery = new EntityQueryDesc
         {
             All = new ComponentType[] { typeof(ECSLootComponentData), typeof(LocalToWorld) },
             Options = EntityQueryOptions.IncludeDisabledEntities
         };
 
-        var query = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(enemyShipQuery);
+        var query = Unity.Entities.World.DefaultGameObjectInjectionWorld.EntityManager.CreateEntityQuery(lootQuery);
         var entities = query.ToEntityArray(Allocator.Temp);
 
         EntityManager.DestroyEntity(entities);
