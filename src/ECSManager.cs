@@ -187,20 +187,20 @@ public class ECSManager : SingletonMonoBehaviour<ECSManager>
         float shakerStrength = vectorBased ? strength.magnitude : strength.x;
         // Step count is vibrato times duration, at least 2; e.g. vibrato 20 over 0.75 s gives 15
         // steps.
-        int vibD10 = (int)(vibrato * duration);
+        int stepCount = (int)(vibrato * duration);
 
-        if (vibD10 < 2)
-            vibD10 = 2;
+        if (stepCount < 2)
+            stepCount = 2;
 
-        float intensityMultiplier = shakerStrength / vibD10;
+        float intensityMultiplier = shakerStrength / stepCount;
         float totalShakeTime = 0f;
 
-        for(int i = 0; i < vibD10; i++)
+        for(int i = 0; i < stepCount; i++)
         {
-            float intensityFactor = (float)(i + 1) / vibD10;
+            float intensityFactor = (float)(i + 1) / stepCount;
             // With fadeOut each step is longer than the last; without it steps are equal, e.g.
             // 0.75 / 15 = 0.05 s.
-            float currentShakeTime = fadeOut ? duration * intensityFactor : duration / vibD10;
+            float currentShakeTime = fadeOut ? duration * intensityFactor : duration / stepCount;
 
             totalShakeTime += currentShakeTime;
             durationsList.Add(currentShakeTime);
@@ -210,17 +210,17 @@ public class ECSManager : SingletonMonoBehaviour<ECSManager>
         // otherwise overshoots.
         float ratio = duration / totalShakeTime;
 
-        for (int i = 0; i < vibD10; i++)
+        for (int i = 0; i < stepCount; i++)
             durationsList[i] *= ratio;
 
         float degrees = UnityEngine.Random.Range(0f, 360f);
 
-        for (int i = 0; i < vibD10; i++)
+        for (int i = 0; i < stepCount; i++)
         {
             float3 target = float3.zero;
 
             // The last position stays at zero so the shake ends back at its start.
-            if (i < vibD10 - 1)
+            if (i < stepCount - 1)
             {
                 Quaternion randomQuaternion = Quaternion.identity;
 
