@@ -22,8 +22,8 @@ public class ECSRoamer_Baker : Baker<ECSRoamer>
         // No transform usage: the entity gets only the settings component, no transform data.
         Entity entity = GetEntity(TransformUsageFlags.None);
 
-        var bla = authoring.Data;
+        var data = authoring.Data;
         // The serialized struct is copied into the entity as is.
-        AddComponent(entity,bla);
+        AddComponent(entity,data);
     }
 }

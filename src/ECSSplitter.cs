@@ -23,11 +23,11 @@ public class ECSSplitterBaker : Baker<ECSSplitter>
 
 
 
-        var ItemData = authoring.Data;
+        var data = authoring.Data;
         // Dynamic usage keeps transform components on the referenced spawn prefab so it can be
         // positioned when instantiated.
-        ItemData.Spawn = GetEntity(authoring.Spawn, TransformUsageFlags.Dynamic);
-        AddComponent(entity, ItemData);
+        data.Spawn = GetEntity(authoring.Spawn, TransformUsageFlags.Dynamic);
+        AddComponent(entity, data);
 
         DynamicBuffer<ECSSplitterTransformArray> buffer = AddBuffer<ECSSplitterTransformArray>(entity);
 
@@ -37,12 +37,12 @@ public class ECSSplitterBaker : Baker<ECSSplitter>
         for (int i = 0; i < authoring.TransformArray.Length; i++)
         {
 
-            var Item = GetEntity(authoring.TransformArray[i], TransformUsageFlags.Dynamic);
+            var transformEntity = GetEntity(authoring.TransformArray[i], TransformUsageFlags.Dynamic);
 
             buffer.Add(
             new ECSSplitterTransformArray
             {
-                EntityRef = Item,
+                EntityRef = transformEntity,
             });
 
         }
