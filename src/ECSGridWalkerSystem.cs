@@ -124,7 +124,7 @@ public partial class ECSGridWalkerSystem : SystemBase {
     public static (ECSGridWalker_ComponentData.Direction, float3) DecideNewDirection(float3 playerPos, float3 currentPos, ECSGridWalker_ComponentData.Direction currentDir, float  distanceToTravel)
     {
         float distanceToPlayer = float.MaxValue;
-        (ECSGridWalker_ComponentData.Direction, float3) nextRandomDirection = (ECSGridWalker_ComponentData.Direction.left, float3.zero);
+        (ECSGridWalker_ComponentData.Direction, float3) closestDirection = (ECSGridWalker_ComponentData.Direction.left, float3.zero);
 
         // Casts 0..3 to Direction, so the enum is expected to hold exactly these four values in
         // that range.
@@ -150,13 +150,13 @@ public partial class ECSGridWalkerSystem : SystemBase {
                 {
                     //found the new closest position to the player, accept this direction
                     distanceToPlayer = distToPlayer;
-                    nextRandomDirection.Item1 = direction;
-                    nextRandomDirection.Item2 = position;
+                    closestDirection.Item1 = direction;
+                    closestDirection.Item2 = position;
                 }
             }
         }
 
-        return nextRandomDirection;
+        return closestDirection;
     }
 
     public static float GetAngle(float3 a, float3 b)

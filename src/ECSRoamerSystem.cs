@@ -33,7 +33,7 @@ public partial class ECSRoamerSystem : SystemBase
     {
         // The buffer records no commands here; it is played back and disposed each update so
         // nothing leaks.
-        var ecbParallel = new EntityCommandBuffer(Allocator.Temp, PlaybackPolicy.SinglePlayback);
+        var ecb = new EntityCommandBuffer(Allocator.Temp, PlaybackPolicy.SinglePlayback);
 
         var cursedSpeedMultiplier = SessionManager.Instance.CursedSpeed;
         // Uses the fixed physics step, not the frame delta, since velocity is consumed by the
@@ -163,8 +163,8 @@ public partial class ECSRoamerSystem : SystemBase
             })
             .Run();
 
-        ecbParallel.Playback(EntityManager);
-        ecbParallel.Dispose();
+        ecb.Playback(EntityManager);
+        ecb.Dispose();
     }
 
     /// <summary>
