@@ -381,7 +381,7 @@ public partial class ECSFragmentManagerSystem : SystemBase
             // Index 0 of the linked group is the root itself, which is why the loop starts at 1.
             var debrisRootEntityLinkedEntityGroup = LinkEntityGroupLookup[debrisRootEntity];
 
-            var explosionRotation = new 
+            var explosionTransform = new 
                 RigidTransform(rotation, position);
     
             // A fixed 60 Hz step is passed to the explosion impulse whatever the real frame time
@@ -389,21 +389,21 @@ public partial class ECSFragmentManagerSystem : SystemBase
             float deltaTime = (1f / 60f);
             for (int i = 1; i < debrisRootEntityLinkedEntityGroup.Length; i++)
             {
-                var debrisFragments = debrisRootEntityLinkedEntityGroup[i].Value;
+                var debrisFragment = debrisRootEntityLinkedEntityGroup[i].Value;
 
                 float tweakForceMultiplier = random.NextFloat(0.8f, 1.2f);
 
-                URPMaterialPropertyBaseColor baseColorRef = URPMaterialPropertyBaseColorRef[debrisFragments]; 
+                URPMaterialPropertyBaseColor baseColorRef = URPMaterialPropertyBaseColorRef[debrisFragment]; 
                 // The material properties take linear-space values, so the gamma Color is
                 // converted first.
                 baseColorRef.Value = new float4(color.linear.r, color.linear.g, color.linear.b, color.linear.a);
-                URPMaterialPropertyBaseColorRef[debrisFragments] = baseColorRef;
+                URPMaterialPropertyBaseColorRef[debrisFragment] = baseColorRef;
                 
-                URPMaterialPropertyEmissionColor emissionColor = URPMaterialPropertyEmissionColorRef[debrisFragments]; 
+                URPMaterialPropertyEmissionColor emissionColor = URPMaterialPropertyEmissionColorRef[debrisFragment]; 
                 emissionColor.Value = new float4(emissive.linear.r, emissive.linear.g, emissive.linear.b, emissive.linear.a);
-                URPMaterialPropertyEmissionColorRef[debrisFragments] = emissionColor;
+                URPMaterialPropertyEmissionColorRef[debrisFragment] = emissionColor;
 
-                LocalTransform localTransform = LocalTransformLookUp[debrisFragments];
+                LocalTransform localTransform = LocalTransformLookUp[debrisFragment];
         
             
                 var debrisLocalTransform = new 
@@ -411,17 +411,17 @@ public partial class ECSFragmentManagerSystem : SystemBase
             
                 // The prefab's local child offsets are turned into world placement around the
                 // spawn point and rotation.
-                var fragmentWorldTransform = math.mul(explosionRotation, debrisLocalTransform);
+                var fragmentWorldTransform = math.mul(explosionTransform, debrisLocalTransform);
 
                 localTransform.Position = fragmentWorldTransform.pos;
                 localTransform.Rotation = fragmentWorldTransform.rot;
-                LocalTransformLookUp[debrisFragments] = localTransform;
+                LocalTransformLookUp[debrisFragment] = localTransform;
 
-                var localToWorld = LocalToWorldLookUp[debrisFragments];
+                var localToWorld = LocalToWorldLookUp[debrisFragment];
                 
 
-                var mass = PhysicsMassLookup[debrisFragments];
-                var collider = ColliderLookup[debrisFragments];
+                var mass = PhysicsMassLookup[debrisFragment];
+                var collider = ColliderLookup[debrisFragment];
 
                 var fragmentVelocity = default(PhysicsVelocity);
                 
@@ -439,31 +439,31 @@ public partial class ECSFragmentManagerSystem : SystemBase
                         explosionForce * tweakForceMultiplier * 1.5f, weaponPosition, weaponRadius*1.5f, deltaTime,Vector3.up, CollisionFilter.Default,random.NextFloat(0f, 0f));
                 }
 
-                VelocityLookup[debrisFragments] = fragmentVelocity;
+                VelocityLookup[debrisFragment] = fragmentVelocity;
 
-                ECSECSFragmentComponentData fragData = ECSECSFragmentComponentDataLookup[debrisFragments];
+                ECSECSFragmentComponentData fragData = ECSECSFragmentComponentDataLookup[debrisFragment];
                 fragData.TimeBeginFadeAt = random.NextFloat(fragData.MinTimeToStartScaleFade, fragData.MaxTimeToStartScaleFade);
                 fragData.TimeEndFadeAt = random.NextFloat(fragData.FadeScaleMinLength,fragData.FadeScaleMaxLength);
                 fragData.Timer = 0;
                 fragData.OriginalScale = localTransform.Scale;
-                ECSECSFragmentComponentDataLookup[debrisFragments] = fragData;
+                ECSECSFragmentComponentDataLookup[debrisFragment] = fragData;
 
                 // LocalToWorld is written straight away, so the fragment draws in the right place
                 // this frame without waiting for the transform system.
-                LocalToWorldLookUp[debrisFragments] = new LocalToWorld
+                LocalToWorldLookUp[debrisFragment] = new LocalToWorld
                 {
                     Value = float4x4.TRS(localTransform.Position, localTransform.Rotation, localTransform.Scale)
                 };
 
                 // Smoothing is turned off and the interpolation buffer is seeded with the spawn
                 // pose. Otherwise the first rendered frames would blend from the prefab's origin.
-                PhysicsGraphicalSmoothingLookup[debrisFragments] = new PhysicsGraphicalSmoothing
+                PhysicsGraphicalSmoothingLookup[debrisFragment] = new PhysicsGraphicalSmoothing
                 {
                     ApplySmoothing = 0,
                     CurrentVelocity = fragmentVelocity,
                 };
 
-                PhysicsGraphicalInterpolationBufferLookup[debrisFragments] = new PhysicsGraphicalInterpolationBuffer
+                PhysicsGraphicalInterpolationBufferLookup[debrisFragment] = new PhysicsGraphicalInterpolationBuffer
                 {
                     PreviousTransform = fragmentWorldTransform,
                     PreviousVelocity = fragmentVelocity,
