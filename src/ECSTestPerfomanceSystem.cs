@@ -80,28 +80,28 @@ public partial class ECSTestPerfomanceSystem : SystemBase
             if (Timer <= 0)
             {
 
-                List<Entity> l = new List<Entity>();
+                List<Entity> prefabs = new List<Entity>();
 
-                l.Add(PrefabsLibrary.FollowerShip);
-                l.Add(PrefabsLibrary.FastFollowerShip);
-                l.Add(PrefabsLibrary.AcceleratorShip);
-                l.Add(PrefabsLibrary.DasherShip);
-                l.Add(PrefabsLibrary.DirectionalWalkerShip);
-                l.Add(PrefabsLibrary.ExploderLargeShip);
-                l.Add(PrefabsLibrary.ExploderShip);
-                l.Add(PrefabsLibrary.GeneratorShip);
-                l.Add(PrefabsLibrary.GridWalkerFranticShip);
-                l.Add(PrefabsLibrary.GridWalkerShip);
-                l.Add(PrefabsLibrary.HopperShip);
-                l.Add(PrefabsLibrary.MultiDasherShip);
-                l.Add(PrefabsLibrary.RoamerPurpleStarShip);
-                l.Add(PrefabsLibrary.RotatorShip);
-                l.Add(PrefabsLibrary.SplitterAcceleratorShip);
+                prefabs.Add(PrefabsLibrary.FollowerShip);
+                prefabs.Add(PrefabsLibrary.FastFollowerShip);
+                prefabs.Add(PrefabsLibrary.AcceleratorShip);
+                prefabs.Add(PrefabsLibrary.DasherShip);
+                prefabs.Add(PrefabsLibrary.DirectionalWalkerShip);
+                prefabs.Add(PrefabsLibrary.ExploderLargeShip);
+                prefabs.Add(PrefabsLibrary.ExploderShip);
+                prefabs.Add(PrefabsLibrary.GeneratorShip);
+                prefabs.Add(PrefabsLibrary.GridWalkerFranticShip);
+                prefabs.Add(PrefabsLibrary.GridWalkerShip);
+                prefabs.Add(PrefabsLibrary.HopperShip);
+                prefabs.Add(PrefabsLibrary.MultiDasherShip);
+                prefabs.Add(PrefabsLibrary.RoamerPurpleStarShip);
+                prefabs.Add(PrefabsLibrary.RotatorShip);
+                prefabs.Add(PrefabsLibrary.SplitterAcceleratorShip);
 
 
                 // The int overload excludes the maximum, so the index always falls within
                 // 0..Count-1.
-                Entity prefab = l[UnityEngine.Random.Range(0, l.Count)];
+                Entity prefab = prefabs[UnityEngine.Random.Range(0, prefabs.Count)];
 
                 // Flatten the random direction onto the XZ plane and renormalise, giving a point
                 // on a ring around the origin. The int Range gives a radius from 20 to 29.
