@@ -490,65 +490,65 @@ public struct VertexManipulationJob : IJob
             return;
         }
 
-        float c;
-        float z;
-        float h;
-        float l;
-        float m;
-        float n;
-        float q;
-        float r;
-        float s;
+        float z1;
+        float zb;
+        float z2;
+        float omegaZeta;
+        float alpha;
+        float expTerm;
+        float cosTerm;
+        float sinTerm;
+        float invAlpha;
         
         // The small band around 1 goes to the critically damped branch, avoiding division by a
-        // near-zero z or m.
+        // near-zero zb or alpha.
         if (dampingRatio > 1.0001f) 
         {
             float za = -angularFrequency * dampingRatio;
-            z  = angularFrequency * Mathf.Sqrt(dampingRatio * dampingRatio - 1.0f);
-            c = za - z;
-            h = za + z;
-            float m10= Mathf.Exp(c * deltaTime);
-            float m11= Mathf.Exp(h * deltaTime);
-            float m12     = 1.0f / (2.0f * z);
-            float m1     = m10 * m12;
-            float m2     = m11 * m12;
-            float m3     = c * m1;
-            float m4     = h * m2;
+            zb  = angularFrequency * Mathf.Sqrt(dampingRatio * dampingRatio - 1.0f);
+            z1 = za - zb;
+            z2 = za + zb;
+            float e1= Mathf.Exp(z1 * deltaTime);
+            float e2= Mathf.Exp(z2 * deltaTime);
+            float invTwoZb     = 1.0f / (2.0f * zb);
+            float e1_Over_TwoZb     = e1 * invTwoZb;
+            float e2_Over_TwoZb     = e2 * invTwoZb;
+            float z1e1_Over_TwoZb     = z1 * e1_Over_TwoZb;
+            float z2e2_Over_TwoZb     = z2 * e2_Over_TwoZb;
 
-            springParams.m_posPosCoef= m1 * h - m4 + m11;
-            springParams.m_posVelCoef=-m1 + m2;
-            springParams.m_velPosCoef=(m3 - m4 + m11) * h;
-            springParams.m_velVelCoef=-m3 + m4;
+            springParams.m_posPosCoef= e1_Over_TwoZb * z2 - z2e2_Over_TwoZb + e2;
+            springParams.m_posVelCoef=-e1_Over_TwoZb + e2_Over_TwoZb;
+            springParams.m_velPosCoef=(z1e1_Over_TwoZb - z2e2_Over_TwoZb + e2) * z2;
+            springParams.m_velVelCoef=-z1e1_Over_TwoZb + z2e2_Over_TwoZb;
         }
         else if (dampingRatio < 0.9999f)
         {
-            l	= angularFrequency*dampingRatio;
-            m	= angularFrequency*Mathf.Sqrt(1.0f - dampingRatio*dampingRatio);
-            n    = Mathf.Exp(-l*deltaTime);
-            q	= Mathf.Cos(m*deltaTime);
-            r	= Mathf.Sin(m*deltaTime);
+            omegaZeta	= angularFrequency*dampingRatio;
+            alpha	= angularFrequency*Mathf.Sqrt(1.0f - dampingRatio*dampingRatio);
+            expTerm    = Mathf.Exp(-omegaZeta*deltaTime);
+            cosTerm	= Mathf.Cos(alpha*deltaTime);
+            sinTerm	= Mathf.Sin(alpha*deltaTime);
 			
-            s	= 1.0f/m;
-            float d = n*r;
-            float t = n*q;
-            float e = n*l*r*s;
+            invAlpha	= 1.0f/alpha;
+            float expSin = expTerm*sinTerm;
+            float expCos = expTerm*cosTerm;
+            float expOmegaZetaSin_Over_Alpha = expTerm*omegaZeta*sinTerm*invAlpha;
 
-            springParams.m_posPosCoef= t + e;
-            springParams.m_posVelCoef= d*s;
-            springParams.m_velPosCoef=-d*m - l*e;
-            springParams.m_velVelCoef=t - e;
+            springParams.m_posPosCoef= expCos + expOmegaZetaSin_Over_Alpha;
+            springParams.m_posVelCoef= expSin*invAlpha;
+            springParams.m_velPosCoef=-expSin*alpha - omegaZeta*expOmegaZetaSin_Over_Alpha;
+            springParams.m_velVelCoef=expCos - expOmegaZetaSin_Over_Alpha;
         }
         else
         {
-            float twoTo= Mathf.Exp(-angularFrequency*deltaTime);
-            float k = deltaTime*twoTo;
-            float mk = k*angularFrequency;
+            float expFreqTerm= Mathf.Exp(-angularFrequency*deltaTime);
+            float timeExp = deltaTime*expFreqTerm;
+            float timeExpFreq = timeExp*angularFrequency;
 			
-            springParams.m_posPosCoef= mk + twoTo;
-            springParams.m_posVelCoef= k;
-            springParams.m_velPosCoef=-angularFrequency*mk;
-            springParams.m_velVelCoef=-mk + twoTo;
+            springParams.m_posPosCoef= timeExpFreq + expFreqTerm;
+            springParams.m_posVelCoef= timeExp;
+            springParams.m_velPosCoef=-angularFrequency*timeExpFreq;
+            springParams.m_velVelCoef=-timeExpFreq + expFreqTerm;
         }
     }
     /// <summary>
