@@ -112,10 +112,10 @@ public class GridSurvivors_BackgroundGrid : SingletonMonoBehaviour<GridSurvivors
                 
                 // UVs run from 0 to 1 only when WorldSize is an exact multiple of the spacing;
                 // otherwise the last column stays below 1.
-                float uv_i = j * (float)DistanceBetweenVertices.x / WorldSize.x;
-                float uv_j = i * (float)DistanceBetweenVertices.y / WorldSize.y;
+                float u = j * DistanceBetweenVertices.x / WorldSize.x;
+                float v = i * DistanceBetweenVertices.y / WorldSize.y;
                 
-                uvs.Add(new Vector2(uv_i, uv_j));
+                uvs.Add(new Vector2(u, v));
                 normals.Add(Vector3.up);
                 
                 colors[count]     = GridStartColor;
@@ -371,7 +371,7 @@ public struct GridColorsJob : IJob
                     x : Vertices[i].x + GridPositionToCenterIt.x,
                     y : 0,
                     z : Vertices[i].z + GridPositionToCenterIt.z);
-                float maxAlphaB                   = 0;
+                float maxAlpha                   = 0;
                 
                 
                 for (int j = 0; j < ColorEffect_Position.Length; j++)
@@ -412,7 +412,7 @@ public struct GridColorsJob : IJob
                     
                                 alpha = Mathf.Clamp(alpha, 0, 1);
                     
-                                maxAlphaB = Mathf.Max(maxAlphaB, alpha);
+                                maxAlpha = Mathf.Max(maxAlpha, alpha);
                     
                                     
                                 maxColor  = math.lerp(maxColor, ColorEffect_Color[j], alpha);
@@ -430,7 +430,7 @@ public struct GridColorsJob : IJob
                                 float alpha = math.clamp(distance / (maxRadius - minRadius), 0, 1);
                                 
                                 maxColor = ColorEffect_Color[j];
-                                maxAlphaB = alpha;
+                                maxAlpha = alpha;
                             }
                             break;
                         }
@@ -442,7 +442,7 @@ public struct GridColorsJob : IJob
                 MeshColor.b = maxColor.z;
                 // Alpha moves a fraction DeltaTime * 4 towards the target each run: at 60 fps that
                 // is about 6.7% of the gap.
-                MeshColor.a = Mathf.Lerp(MeshColor.a, maxAlphaB, DeltaTime * 4);
+                MeshColor.a = Mathf.Lerp(MeshColor.a, maxAlpha, DeltaTime * 4);
             }
             else MeshColor.a = 1;
 
