@@ -53,10 +53,10 @@ public class GridSurvivors_BackgroundGrid2 : SingletonMonoBehaviour<GridSurvivor
         
         // Number of segments, truncated: worldSize 10 with spacing 3 gives 3 segments and 4 point
         // pairs, ending at 9.
-        int vertexCount = (int)(worldSize / distanceBetweenVertices);
+        int segmentCount = (int)(worldSize / distanceBetweenVertices);
         int count = 0;
         
-        for (int i = 0; i <= vertexCount; i++)
+        for (int i = 0; i <= segmentCount; i++)
         {
             if (LineDirection == SpaceLineId.Vertical)
             {
@@ -110,7 +110,7 @@ public class GridSurvivors_BackgroundGrid2 : SingletonMonoBehaviour<GridSurvivor
 
         // Vertex pair i sits at indices 2i and 2i + 1; the horizontal case swaps the winding so
         // both orientations face the same way.
-        for (int i = 0; i < vertexCount; i++)
+        for (int i = 0; i < segmentCount; i++)
         {
             int Line1         = i*2;
             int Line2        = (i+1)*2;
