@@ -32,15 +32,15 @@ public class GridSurvivors_BackgroundGrid3 : SingletonMonoBehaviour<GridSurvivor
 	private void Start() {
 		for (int x = 0; x < Width; x++) {
 			for (int y = 0; y < Height; y++) {
-				GameObject gridLine = Instantiate(GridPointPrefab);
-				gridLine.transform.SetParent(transform);
-				gridLine.transform.localPosition = new Vector3(x * DistanceBetweenGridPoints.x, 0, y * DistanceBetweenGridPoints.y);
+				GameObject gridPoint = Instantiate(GridPointPrefab);
+				gridPoint.transform.SetParent(transform);
+				gridPoint.transform.localPosition = new Vector3(x * DistanceBetweenGridPoints.x, 0, y * DistanceBetweenGridPoints.y);
 
 				var newGirdPointData = new GridPointData();
 				newGirdPointData.X = x;
 				newGirdPointData.Y = y;
-				newGirdPointData.GameobjectRef = gridLine;
-				newGirdPointData.Position = new Vector2(gridLine.transform.localPosition.x, gridLine.transform.localPosition.z);
+				newGirdPointData.GameobjectRef = gridPoint;
+				newGirdPointData.Position = new Vector2(gridPoint.transform.localPosition.x, gridPoint.transform.localPosition.z);
 
 				Points.Add(newGirdPointData);
 			}
@@ -206,10 +206,10 @@ public class GridSurvivors_BackgroundGrid3 : SingletonMonoBehaviour<GridSurvivor
 			float value = dist / EffectRadiusDistance;
 			value = Mathf.Clamp(value, 0, 1);
 
-			Vector2 From = Vector2.Lerp(pos, Points[i].Position, (value));
+			Vector2 target = Vector2.Lerp(pos, Points[i].Position, (value));
 			// The From and To lists stay index-aligned with GridPointsAffected.
 			displacementEffectData.GridAnimateFrom.Add(currentPos);
-			displacementEffectData.GridAnimateTo.Add(From);
+			displacementEffectData.GridAnimateTo.Add(target);
 		}
 	}
 
