@@ -39,31 +39,31 @@ public class GridSurvivors_BackgroundGrid4 : SingletonMonoBehaviour<GridSurvivor
 
 		for (int x = 0; x < Width; x++) {
 			for (int y = 0; y < Height; y++) {
-				GameObject gridLine = Instantiate(GridPointPrefab);
-				gridLine.transform.SetParent(transform);
-				gridLine.transform.localPosition = new Vector3(x * DistanceBetweenGridPoints.x, 0, y * DistanceBetweenGridPoints.y);
+				GameObject gridPoint = Instantiate(GridPointPrefab);
+				gridPoint.transform.SetParent(transform);
+				gridPoint.transform.localPosition = new Vector3(x * DistanceBetweenGridPoints.x, 0, y * DistanceBetweenGridPoints.y);
 
 				var newGirdPointData = new GridPointData();
 				newGirdPointData.X = x;
 				newGirdPointData.Y = y;
-				newGirdPointData.GameobjectRef = gridLine;
-				newGirdPointData.Position = new Vector3(gridLine.transform.localPosition.x, gridLine.transform.localPosition.y, gridLine.transform.localPosition.z);
+				newGirdPointData.GameobjectRef = gridPoint;
+				newGirdPointData.Position = new Vector3(gridPoint.transform.localPosition.x, gridPoint.transform.localPosition.y, gridPoint.transform.localPosition.z);
 
 				Points.Add(newGirdPointData);
 
-				SphereArray[x, y] = gridLine;
+				SphereArray[x, y] = gridPoint;
 
 				// Two link cubes per point: CubeArray reaches the +y neighbour and CubeArray2 the
 				// +x neighbour.
 				GameObject CubeGo = GameObject.CreatePrimitive(PrimitiveType.Cube);
 				CubeGo.transform.SetParent(transform);
-				CubeGo.transform.localPosition = gridLine.transform.localPosition;
+				CubeGo.transform.localPosition = gridPoint.transform.localPosition;
 				CubeGo.transform.localScale = new Vector3(0.2f, 0.2f, 2.0f);
 				CubeArray[x, y] = CubeGo;
 
 				GameObject CubeGo2 = GameObject.CreatePrimitive(PrimitiveType.Cube);
 				CubeGo2.transform.SetParent(transform);
-				CubeGo2.transform.localPosition = gridLine.transform.localPosition;
+				CubeGo2.transform.localPosition = gridPoint.transform.localPosition;
 				CubeGo2.transform.localScale = new Vector3(0.2f, 0.2f, 2.0f);
 				CubeArray2[x, y] = CubeGo2;
 			}
@@ -164,8 +164,8 @@ public class GridSurvivors_BackgroundGrid4 : SingletonMonoBehaviour<GridSurvivor
 
 		// The coefficients depend only on frame time, Frequence and DampingRatio, so they are
 		// computed once and shared by every point and axis.
-		var TT = new SpringUtils.tDampedSpringMotionParams();
-		SpringUtils.CalcDampedSpringMotionParams(ref TT, Time.deltaTime, Frequence, DampingRatio);
+		var springParams = new SpringUtils.tDampedSpringMotionParams();
+		SpringUtils.CalcDampedSpringMotionParams(ref springParams, Time.deltaTime, Frequence, DampingRatio);
 
 		for (int i = 0; i < Points.Count; i++) {
 			float valueX = Points[i].GameobjectRef.transform.localPosition.x;
@@ -175,9 +175,9 @@ public class GridSurvivors_BackgroundGrid4 : SingletonMonoBehaviour<GridSurvivor
 			// The Velocity fields carry spring state between frames, and the rest Position is the
 			// target. Springs run after forces, so this frame's push is already partly pulled
 			// back.
-			SpringUtils.UpdateDampedSpringMotion(ref valueX, ref Points[i].VelocityX, Points[i].Position.x, TT);
-			SpringUtils.UpdateDampedSpringMotion(ref valueY, ref Points[i].VelocityY, Points[i].Position.y, TT);
-			SpringUtils.UpdateDampedSpringMotion(ref valueZ, ref Points[i].VelocityZ, Points[i].Position.z, TT);
+			SpringUtils.UpdateDampedSpringMotion(ref valueX, ref Points[i].VelocityX, Points[i].Position.x, springParams);
+			SpringUtils.UpdateDampedSpringMotion(ref valueY, ref Points[i].VelocityY, Points[i].Position.y, springParams);
+			SpringUtils.UpdateDampedSpringMotion(ref valueZ, ref Points[i].VelocityZ, Points[i].Position.z, springParams);
 
 			Points[i].GameobjectRef.transform.localPosition = new Vector3(valueX, valueY, valueZ);
 		}
