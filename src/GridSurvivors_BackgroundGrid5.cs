@@ -100,26 +100,26 @@ public class GridSurvivors_BackgroundGrid5 : SingletonMonoBehaviour<GridSurvivor
 	}
 
 	private void AddQuadInDirection(Vector3 startPosition, float lineThickness, float alpha,
-		SpaceLineId LineDirection, float verticalSize,
+		SpaceLineId LineDirection, float lineLength,
 		ref int vertexCount) {
 		for (int i = 0; i < 2; i++) {
 			Color color = Color.white;
 			color.a = alpha;
 			// Value 0 is Vertical, whose line runs along z; Horizontal runs along x.
-			if (LineDirection == 0) {
-				vertices.Add(new Vector3(-lineThickness / 2, 0, (verticalSize) * (i)) + startPosition);
+			if (LineDirection == SpaceLineId.Vertical) {
+				vertices.Add(new Vector3(-lineThickness / 2, 0, (lineLength) * (i)) + startPosition);
 			} else {
-				vertices.Add(new Vector3((verticalSize) * (i), 0, -lineThickness / 2) + startPosition);
+				vertices.Add(new Vector3((lineLength) * (i), 0, -lineThickness / 2) + startPosition);
 			}
 			uvs.Add(new Vector2(0, 0));
 			normals.Add(Vector3.up);
 			colors.Add(color);
 			vertexCount++;
 
-			if (LineDirection == 0) {
-				vertices.Add(new Vector3(lineThickness / 2, 0, (verticalSize) * (i)) + startPosition);
+			if (LineDirection == SpaceLineId.Vertical) {
+				vertices.Add(new Vector3(lineThickness / 2, 0, (lineLength) * (i)) + startPosition);
 			} else {
-				vertices.Add(new Vector3((verticalSize) * (i), 0, lineThickness / 2) + startPosition);
+				vertices.Add(new Vector3((lineLength) * (i), 0, lineThickness / 2) + startPosition);
 			}
 			uvs.Add(new Vector2(0, 0));
 			normals.Add(Vector3.up);
@@ -129,10 +129,10 @@ public class GridSurvivors_BackgroundGrid5 : SingletonMonoBehaviour<GridSurvivor
 			// Save position
 			{
 				var gridPointData = new GridPointData();
-				if (LineDirection == 0) {
-					gridPointData.Position = new Vector3(lineThickness / 2, 0, (verticalSize) * (i)) + startPosition;
+				if (LineDirection == SpaceLineId.Vertical) {
+					gridPointData.Position = new Vector3(lineThickness / 2, 0, (lineLength) * (i)) + startPosition;
 				} else {
-					gridPointData.Position = new Vector3((verticalSize) * (i), 0, lineThickness / 2) + startPosition;
+					gridPointData.Position = new Vector3((lineLength) * (i), 0, lineThickness / 2) + startPosition;
 				}
 
 				gridPointData.VertexIndices.Add(vertices.Count - 2);
@@ -141,29 +141,29 @@ public class GridSurvivors_BackgroundGrid5 : SingletonMonoBehaviour<GridSurvivor
 			}
 		}
 
-		// index is the first of the four vertices just added and iiii the first of the far pair.
+		// index is the first of the four vertices just added and farIndex the first of the far pair.
 		// vertexCount must equal vertices.Count.
 		int index = vertexCount - 4;
-		int iiii = index + 2;
+		int farIndex = index + 2;
 
 		// The winding differs because the ends lie along different axes. Both orders are clockwise
 		// seen from above, so both quads face up.
-		if (LineDirection == 0) {
+		if (LineDirection == SpaceLineId.Vertical) {
 			triangles.Add(index + 0);
-			triangles.Add(iiii + 0);
-			triangles.Add(iiii + 1);
+			triangles.Add(farIndex + 0);
+			triangles.Add(farIndex + 1);
 
 			triangles.Add(index + 0);
-			triangles.Add(iiii + 1);
+			triangles.Add(farIndex + 1);
 			triangles.Add(index + 1);
 		} else {
 			triangles.Add(index + 0);
-			triangles.Add(iiii + 1);
-			triangles.Add(iiii + 0);
+			triangles.Add(farIndex + 1);
+			triangles.Add(farIndex + 0);
 
 			triangles.Add(index + 0);
 			triangles.Add(index + 1);
-			triangles.Add(iiii + 1);
+			triangles.Add(farIndex + 1);
 		}
 	}
 }
