@@ -75,10 +75,10 @@ public class GridLineManager : SingletonMonoBehaviour<GridLineManager>
             {
                 // Point positions are line-local, so the line's world position is added before
                 // measuring.
-                if (Unity.Mathematics.math.distance((Vector3)(GridPoints[i].Position + worldPosition), player) <= maxRadius)
+                if (Unity.Mathematics.math.distance(GridPoints[i].Position + worldPosition, player) <= maxRadius)
                 {
                     GridPointIndexList.Add(i);
-                    GridPointDistanceList.Add(Unity.Mathematics.math.distance((Vector3)(GridPoints[i].Position + worldPosition), player));
+                    GridPointDistanceList.Add(Unity.Mathematics.math.distance(GridPoints[i].Position + worldPosition, player));
                 }
             }
 
