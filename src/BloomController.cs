@@ -18,9 +18,9 @@ public class BloomController : SingletonMonoBehaviour<BloomController>
         //Enable Subscription
         SceneManager.activeSceneChanged += OnSceneLoaded;
         //High Quality
-        if (_bloomGame.profile.TryGet<Bloom>(out var profile))
+        if (_bloomGame.profile.TryGet<Bloom>(out var bloom))
         {
-            profile.highQualityFiltering.value = true;
+            bloom.highQualityFiltering.value = true;
         }
     }
     public void ToggleVolumeWeights(ToggleOption currentOption)
