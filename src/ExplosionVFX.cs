@@ -12,7 +12,7 @@ public class ExplosionVFX : MonoBehaviour
     [SerializeField]
     Renderer _rend;
     Vector3 _targetScale;
-    Vector3 _defaultParentScale = new Vector3(1, 0.2f, 1);
+    Vector3 _defaultParentScale = new Vector3(1, SCALE_Y, 1);
 
     const float SCALE_Y = 0.2f;
     const float DURATION = 0.37f;
