@@ -112,10 +112,10 @@ public class GridSurvivors_BackgroundGrid : SingletonMonoBehaviour<GridSurvivors
                 
                 // UVs run from 0 to 1 only when WorldSize is an exact multiple of the spacing;
                 // otherwise the last column stays below 1.
-                float uv_i = j * (float)DistanceBetweenVertices.x / WorldSize.x;
-                float uv_j = i * (float)DistanceBetweenVertices.y / WorldSize.y;
+                float u = j * DistanceBetweenVertices.x / WorldSize.x;
+                float v = i * DistanceBetweenVertices.y / WorldSize.y;
                 
-                uvs.Add(new Vector2(uv_i, uv_j));
+                uvs.Add(new Vector2(u, v));
                 normals.Add(Vector3.up);
                 
                 colors[count]     = GridStartColor;
@@ -371,7 +371,7 @@ public struct GridColorsJob : IJob
                     x : Vertices[i].x + GridPositionToCenterIt.x,
                     y : 0,
                     z : Vertices[i].z + GridPositionToCenterIt.z);
-                float maxAlphaB                   = 0;
+                float maxAlpha                   = 0;
                 
                 
                 for (int j = 0; j < ColorEffect_Position.Length; j++)
@@ -412,7 +412,7 @@ public struct GridColorsJob : IJob
                     
                                 alpha = Mathf.Clamp(alpha, 0, 1);
                     
-                                maxAlphaB = Mathf.Max(maxAlphaB, alpha);
+                                maxAlpha = Mathf.Max(maxAlpha, alpha);
                     
                                     
                                 maxColor  = math.lerp(maxColor, ColorEffect_Color[j], alpha);
@@ -430,7 +430,7 @@ public struct GridColorsJob : IJob
                                 float alpha = math.clamp(distance / (maxRadius - minRadius), 0, 1);
                                 
                                 maxColor = ColorEffect_Color[j];
-                                maxAlphaB = alpha;
+                                maxAlpha = alpha;
                             }
                             break;
                         }
@@ -442,7 +442,7 @@ public struct GridColorsJob : IJob
                 MeshColor.b = maxColor.z;
                 // Alpha moves a fraction DeltaTime * 4 towards the target each run: at 60 fps that
                 // is about 6.7% of the gap.
-                MeshColor.a = Mathf.Lerp(MeshColor.a, maxAlphaB, DeltaTime * 4);
+                MeshColor.a = Mathf.Lerp(MeshColor.a, maxAlpha, DeltaTime * 4);
             }
             else MeshColor.a = 1;
 
@@ -490,65 +490,65 @@ public struct VertexManipulationJob : IJob
             return;
         }
 
-        float c;
-        float z;
-        float h;
-        float l;
-        float m;
-        float n;
-        float q;
-        float r;
-        float s;
+        float z1;
+        float zb;
+        float z2;
+        float omegaZeta;
+        float alpha;
+        float expTerm;
+        float cosTerm;
+        float sinTerm;
+        float invAlpha;
         
         // The small band around 1 goes to the critically damped branch, avoiding division by a
-        // near-zero z or m.
+        // near-zero zb or alpha.
         if (dampingRatio > 1.0001f) 
         {
             float za = -angularFrequency * dampingRatio;
-            z  = angularFrequency * Mathf.Sqrt(dampingRatio * dampingRatio - 1.0f);
-            c = za - z;
-            h = za + z;
-            float m10= Mathf.Exp(c * deltaTime);
-            float m11= Mathf.Exp(h * deltaTime);
-            float m12     = 1.0f / (2.0f * z);
-            float m1     = m10 * m12;
-            float m2     = m11 * m12;
-            float m3     = c * m1;
-            float m4     = h * m2;
+            zb  = angularFrequency * Mathf.Sqrt(dampingRatio * dampingRatio - 1.0f);
+            z1 = za - zb;
+            z2 = za + zb;
+            float e1= Mathf.Exp(z1 * deltaTime);
+            float e2= Mathf.Exp(z2 * deltaTime);
+            float invTwoZb     = 1.0f / (2.0f * zb);
+            float e1_Over_TwoZb     = e1 * invTwoZb;
+            float e2_Over_TwoZb     = e2 * invTwoZb;
+            float z1e1_Over_TwoZb     = z1 * e1_Over_TwoZb;
+            float z2e2_Over_TwoZb     = z2 * e2_Over_TwoZb;
 
-            springParams.m_posPosCoef= m1 * h - m4 + m11;
-            springParams.m_posVelCoef=-m1 + m2;
-            springParams.m_velPosCoef=(m3 - m4 + m11) * h;
-            springParams.m_velVelCoef=-m3 + m4;
+            springParams.m_posPosCoef= e1_Over_TwoZb * z2 - z2e2_Over_TwoZb + e2;
+            springParams.m_posVelCoef=-e1_Over_TwoZb + e2_Over_TwoZb;
+            springParams.m_velPosCoef=(z1e1_Over_TwoZb - z2e2_Over_TwoZb + e2) * z2;
+            springParams.m_velVelCoef=-z1e1_Over_TwoZb + z2e2_Over_TwoZb;
         }
         else if (dampingRatio < 0.9999f)
         {
-            l	= angularFrequency*dampingRatio;
-            m	= angularFrequency*Mathf.Sqrt(1.0f - dampingRatio*dampingRatio);
-            n    = Mathf.Exp(-l*deltaTime);
-            q	= Mathf.Cos(m*deltaTime);
-            r	= Mathf.Sin(m*deltaTime);
+            omegaZeta	= angularFrequency*dampingRatio;
+            alpha	= angularFrequency*Mathf.Sqrt(1.0f - dampingRatio*dampingRatio);
+            expTerm    = Mathf.Exp(-omegaZeta*deltaTime);
+            cosTerm	= Mathf.Cos(alpha*deltaTime);
+            sinTerm	= Mathf.Sin(alpha*deltaTime);
 			
-            s	= 1.0f/m;
-            float d = n*r;
-            float t = n*q;
-            float e = n*l*r*s;
+            invAlpha	= 1.0f/alpha;
+            float expSin = expTerm*sinTerm;
+            float expCos = expTerm*cosTerm;
+            float expOmegaZetaSin_Over_Alpha = expTerm*omegaZeta*sinTerm*invAlpha;
 
-            springParams.m_posPosCoef= t + e;
-            springParams.m_posVelCoef= d*s;
-            springParams.m_velPosCoef=-d*m - l*e;
-            springParams.m_velVelCoef=t - e;
+            springParams.m_posPosCoef= expCos + expOmegaZetaSin_Over_Alpha;
+            springParams.m_posVelCoef= expSin*invAlpha;
+            springParams.m_velPosCoef=-expSin*alpha - omegaZeta*expOmegaZetaSin_Over_Alpha;
+            springParams.m_velVelCoef=expCos - expOmegaZetaSin_Over_Alpha;
         }
         else
         {
-            float twoTo= Mathf.Exp(-angularFrequency*deltaTime);
-            float k = deltaTime*twoTo;
-            float mk = k*angularFrequency;
+            float expFreqTerm= Mathf.Exp(-angularFrequency*deltaTime);
+            float timeExp = deltaTime*expFreqTerm;
+            float timeExpFreq = timeExp*angularFrequency;
 			
-            springParams.m_posPosCoef= mk + twoTo;
-            springParams.m_posVelCoef= k;
-            springParams.m_velPosCoef=-angularFrequency*mk;
-            springParams.m_velVelCoef=-mk + twoTo;
+            springParams.m_posPosCoef= timeExpFreq + expFreqTerm;
+            springParams.m_posVelCoef= timeExp;
+            springParams.m_velPosCoef=-angularFrequency*timeExpFreq;
+            springParams.m_velVelCoef=-timeExpFreq + expFreqTerm;
         }
     }
     /// <summary>
