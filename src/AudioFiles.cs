@@ -42,7 +42,7 @@ public class AudioFiles : SingletonMonoBehaviour<AudioFiles>
         base.Awake();
         // The lookup is indexed by the enum value, so every SoundFxId value must be below 4. If
         // ids repeat, the last entry wins.
-        SortedSoundClips = new SoundFXData[4];
+        SortedSoundClips = new SoundFXData[(int)SoundFxId.Count];
         for (var i = 0; i < SoundClips.Length; i++)
         {
             SortedSoundClips[(int)SoundClips[i].Id] = SoundClips[i];
