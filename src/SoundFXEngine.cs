@@ -57,24 +57,22 @@ public class SoundFXEngine : SingletonMonoBehaviour<SoundFXEngine>
         }
     }
 
-    public AudioSourcePoolItemData Play(AudioClip[] clip, float minPitch, float maxPitch, float desiredVolume, bool loop)
+    public AudioSourcePoolItemData Play(AudioClip[] clips, float minPitch, float maxPitch, float desiredVolume, bool loop)
     {
-        if (clip == null || clip.Length == 0)
+        if (clips == null || clips.Length == 0)
         {
             return null;
         }
 
-        List<AudioSourcePoolItemData> poolAvailable = Available;
-        List<AudioSourcePoolItemData> poolUsed = Used;
-        if (poolAvailable.Count > 0)
+        if (Available.Count > 0)
         {
             // Sources are taken from the end of Available, so removing one never shifts the list.
             // When the pool is empty the sound is dropped and null is returned.
-            var item = poolAvailable[poolAvailable.Count - 1];
-            poolAvailable.RemoveAt(poolAvailable.Count - 1);
-            poolUsed.Add(item);
+            var item = Available[Available.Count - 1];
+            Available.RemoveAt(Available.Count - 1);
+            Used.Add(item);
             item.AudioSourceRef.enabled = true;
-            item.AudioSourceRef.clip = clip[UnityEngine.Random.Range(0, clip.Length)];
+            item.AudioSourceRef.clip = clips[UnityEngine.Random.Range(0, clips.Length)];
             item.AudioSourceRef.pitch = UnityEngine.Random.Range(minPitch, maxPitch);
             item.TimeSpawned = Time.time;
             item.AudioSourceRef.loop = loop;
