@@ -138,6 +138,6 @@ public class UIGeneralHUD : SingletonMonoBehaviour<UIGeneralHUD>
     {
         // Compares the visual bar width with the root width, not the Image fill that Update
         // drives.
-        return (float)ExperienceBarVisual.sizeDelta.x / (float)ExperienceBarRoot.rect.width >= 0.99f;
+        return ExperienceBarVisual.sizeDelta.x / ExperienceBarRoot.rect.width >= 0.99f;
     }
 }
