@@ -160,7 +160,7 @@ public class UIMutation : SingletonMonoBehaviour<UIMutation>
 
         // Damages enemies slightly beyond the warp visual's radius of 10, so anything touching its
         // edge is hit too.
-        SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef.DealDamageToAllEnemyShipsInRadius((float3)SingletonMonoBehaviour<PlayerShip>.Instance.transform.position, radius + 0.5f, 1, true, WeaponId.ActivatableBomb);
+        SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef.DealDamageToAllEnemyShipsInRadius(SingletonMonoBehaviour<PlayerShip>.Instance.transform.position, radius + 0.5f, 1, true, WeaponId.ActivatableBomb);
 
         if (_camIsZoomIn)
         {
