@@ -32,13 +32,13 @@ public class GamepadManager : SingletonMonoBehaviour<GamepadManager>
         // skips the loop and only stops the motors.
         while (timer  > 0)
         {
-            float rumbleHack= 1 - timer  /timeLength;
+            float ramp= 1 - timer  /timeLength;
 
-            float lerpVal = Mathf.Lerp(0, lowFrequeny,rumbleHack);
+            float lowSpeed = Mathf.Lerp(0, lowFrequeny,ramp);
 
-            float lerpVal2 = Mathf.Lerp(0, highFrequeny, rumbleHack);
+            float highSpeed = Mathf.Lerp(0, highFrequeny, ramp);
 
-            gamepad.SetMotorSpeeds(lerpVal, lerpVal2);
+            gamepad.SetMotorSpeeds(lowSpeed, highSpeed);
 
             timer -=  Time.deltaTime;
             yield return null;
