@@ -516,17 +516,17 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
                     _selectedIndex--;
                     // False when already at the top, so pressing up there does not scroll the
                     // list.
-                    bool _cachedWasMovingUp = true;
+                    bool wasMovingUp = true;
                     if (_selectedIndex < 0)
                     {
                         _selectedIndex = 0;
-                        _cachedWasMovingUp = false;
+                        wasMovingUp = false;
                     }
 
                     bool canMoveTopScrollDown = _visibleUIOptionsIndex_top > 0;
                     // Scrolls only when the selection reaches the top visible row and more rows
                     // exist above it.
-                    if (_selectedIndex == _visibleUIOptionsIndex_top && canMoveTopScrollDown && _cachedWasMovingUp)
+                    if (_selectedIndex == _visibleUIOptionsIndex_top && canMoveTopScrollDown && wasMovingUp)
                     {
                         _visibleUIOptionsIndex_bottom--;
                         _visibleUIOptionsIndex_top--;
@@ -546,17 +546,17 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
                     SingletonMonoBehaviour<AudioManager>.Instance.PlaySfx(SingletonMonoBehaviour<AudioFiles>.Instance.UISelectorMoveClip);
                     _selectedIndex++;
 
-                    bool _cachedWasMovingDown = true;
+                    bool wasMovingDown = true;
                     if (_selectedIndex > _activeOptions.Count - 1)
                     {
-                        _cachedWasMovingDown = false;
+                        wasMovingDown = false;
                         _selectedIndex = _activeOptions.Count - 1;
                     }
 
                     // Scrolls only when the selection reaches the bottom visible row and more rows
                     // exist below it.
                     bool canMoveBottomScrollDown = _visibleUIOptionsIndex_bottom < _activeOptions.Count - 1;
-                    if (_selectedIndex == _visibleUIOptionsIndex_bottom && canMoveBottomScrollDown && _cachedWasMovingDown)
+                    if (_selectedIndex == _visibleUIOptionsIndex_bottom && canMoveBottomScrollDown && wasMovingDown)
                     {
                         _visibleUIOptionsIndex_top++;
                         _visibleUIOptionsIndex_bottom++;
@@ -600,16 +600,16 @@ public class OptionsManager : SingletonMonoBehaviour<OptionsManager>
     /// </summary>
     public static string AddSpaceAfterCapitalLetter(string words)
     {
-        string _returnValue = string.Empty;
-        _returnValue += words[0].ToString();
+        string result = string.Empty;
+        result += words[0].ToString();
         for (int i = 1; i < words.Length; i++)
         {
             if (char.IsUpper(words[i]))
             {
-                _returnValue += " ";
+                result += " ";
             }
-            _returnValue += words[i].ToString();
+            result += words[i].ToString();
         }
-        return _returnValue;
+        return result;
     }
 }
