@@ -510,13 +510,13 @@ public class UI_Manager : SingletonMonoBehaviour<UI_Manager>
         if (_healthRef.CurrentHealth <= 0) { return; }
 
         //Check if there's a randomizer
-        Randomizer biasedRandomizerRef = SingletonMonoBehaviour<PlayerShip>.Instance.SubShipRef.GetComponent<Randomizer>();
+        Randomizer randomizerRef = SingletonMonoBehaviour<PlayerShip>.Instance.SubShipRef.GetComponent<Randomizer>();
 
         // With a Randomizer on the sub-ship, a level-up is applied at once and no screen is shown.
         // This request is consumed here, and a short invulnerability covers the skipped screen.
-        if (biasedRandomizerRef != null)
+        if (randomizerRef != null)
         {
-            biasedRandomizerRef.UpgradePlayerInstantly();
+            randomizerRef.UpgradePlayerInstantly();
             _healthRef.StartCoroutine(_healthRef.BeingInvulnerableForTime(_healthRef.GetUpgradeScreenInvulDuration(), false));
             _numberOfRequestsForUpgradeScreen--;
             return;
