@@ -111,8 +111,8 @@ public class StatisticsMenu : SingletonMonoBehaviour<StatisticsMenu>
                     }
 
                     // Rebuilt from the key alone so the value uses the secondary font.
-                    TextData upgDescSpsFav = new TextData(finalNameValue.TextKey, FontType.Secondary);
-                    allStatisticsSlots[i].ValueTextRef.UpdateTextAndApply(upgDescSpsFav);
+                    TextData favouriteName = new TextData(finalNameValue.TextKey, FontType.Secondary);
+                    allStatisticsSlots[i].ValueTextRef.UpdateTextAndApply(favouriteName);
                     break;
 
                 case MenuStatsId.LeastFavouriteWeapon:
@@ -128,8 +128,8 @@ public class StatisticsMenu : SingletonMonoBehaviour<StatisticsMenu>
                         finalNameValueLeast = FindUpgradeRef(upgLeastStatsId).Title;
                     }
 
-                    TextData upgDescSpsLeastFav = new TextData(finalNameValueLeast.TextKey, FontType.Secondary);
-                    allStatisticsSlots[i].ValueTextRef.UpdateTextAndApply(upgDescSpsLeastFav);
+                    TextData leastFavouriteName = new TextData(finalNameValueLeast.TextKey, FontType.Secondary);
+                    allStatisticsSlots[i].ValueTextRef.UpdateTextAndApply(leastFavouriteName);
                     break;
 
                 case MenuStatsId.TotalTimeSurvived:
