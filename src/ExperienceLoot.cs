@@ -18,19 +18,19 @@ public class ExperienceLoot : Loot
 
     public override void PickUp()
     {
-        PlayerUpgradesHandler playerShip = SingletonMonoBehaviour<WaveSpawner>.Instance.PlayerShip
+        PlayerUpgradesHandler upgradesHandler = SingletonMonoBehaviour<WaveSpawner>.Instance.PlayerShip
             .GetComponent<PlayerUpgradesHandler>();
 
         // The running total is read back from the ship's PlayerUpgradesHandler on every pickup,
         // not from this loot.
-        playerShip.CurrentXP += GainedXP;
+        upgradesHandler.CurrentXP += GainedXP;
 
         // Any XP beyond the threshold is dropped when CurrentXP resets to 0, and one pickup raises
         // the level by one at most.
-        if (playerShip.CurrentXP >= playerShip.GetNextLevelExperienceThreshold())
+        if (upgradesHandler.CurrentXP >= upgradesHandler.GetNextLevelExperienceThreshold())
         {
-            playerShip.CurrentXP = 0;
-            playerShip.CurrentLevel++;
+            upgradesHandler.CurrentXP = 0;
+            upgradesHandler.CurrentLevel++;
 
             SingletonMonoBehaviour<UI_Manager>.Instance.RequestUpgradeScreen();
         }

@@ -31,8 +31,8 @@ public abstract class Loot : MonoBehaviour
             Vector3 directionFromLootToShip = (PlayerShipRef.transform.position - transform.position);
             // The pull speed follows the ship's MovementSpeed, so a faster ship still catches up
             // with pulled loot.
-            float movementSpeed = PlayerShipRef.MovementSpeed * PullSpeedMultiplier;
-            transform.position += directionFromLootToShip.normalized * movementSpeed *
+            float pullSpeed = PlayerShipRef.MovementSpeed * PullSpeedMultiplier;
+            transform.position += directionFromLootToShip.normalized * pullSpeed *
                                           Time.deltaTime * SingletonMonoBehaviour<GameSpeed>.Instance.GlobalGameSpeedMultiplier;
 
 
