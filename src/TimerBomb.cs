@@ -56,9 +56,9 @@ public class TimerBomb : MonoBehaviour
                                       _timeUntilDetonation, RotateMode.FastBeyond360)
                             .SetEase(Ease.InBack);
 
-        var mainModule = _radiusVFX.shape;
+        var shapeModule = _radiusVFX.shape;
         // Ring VFX sits half a unit inside the blast edge.
-        mainModule.radius = _explosionRadius - 0.5f;
+        shapeModule.radius = _explosionRadius - 0.5f;
 
         // Mutated bombs explode 0.4 s early and then again when the rotation completes, so they
         // deal damage twice.
