@@ -31,7 +31,7 @@ public class MutationSpawner : SingletonMonoBehaviour<MutationSpawner>
     [SerializeField] float _spawnSectionDuration;
     
     PlayerUpgradesHandler _upgradesHandler;
-    int i;
+    int _spawnCount;
 
     /// <summary>
     /// Editor-only preview: with a custom count the timestamps are worked out here, otherwise they
@@ -175,8 +175,8 @@ public class MutationSpawner : SingletonMonoBehaviour<MutationSpawner>
         GameObject newMutation = Instantiate(_mutationPrefab, mutationSpawnPos, Quaternion.identity);
         newMutation.transform.SetParent(SingletonMonoBehaviour<LootManager>.Instance.LootHolder);
         // A running counter makes each spawned pickup's name unique in the hierarchy.
-        newMutation.name += " " + i.ToString();
-        i++;
+        newMutation.name += " " + _spawnCount.ToString();
+        _spawnCount++;
         _unpickedMutations.Add(newMutation);
     }
 
