@@ -30,18 +30,17 @@ public class Target
         HealthRef = targetHealth;
         IsTargeted = alreadyTargeted;
     }
-    public Target(string name, Entity targetHealth, bool alreadyTargeted)
+    public Target(string name, Entity targetEntity, bool alreadyTargeted)
     {
         this.name = name;
-        EntityRef = targetHealth;
+        EntityRef = targetEntity;
         IsTargeted = alreadyTargeted;
     }
     public Vector3 GetTargetPosition()
     {
         // CachedEntityManagerRef must be set before this call; the entity constructor does not set
         // it.
-        var pos = CachedEntityManagerRef.GetComponentData<LocalToWorld>(EntityRef).Position;
-        return pos;
+        return CachedEntityManagerRef.GetComponentData<LocalToWorld>(EntityRef).Position;
     }
 }
 
@@ -189,9 +188,9 @@ public class AutoAimTargetingSystem : MonoBehaviour
                     var enemyPos = ManualEntityRef.CachedEntityManager.GetComponentData<LocalToWorld>(PossibleTargets[i].EntityRef);
                     if (returnClosest == true)
                     {
-                        bool closestVector = Vector3.Distance(enemyPos.Position, transform.position) < Vector3.Distance(resultPosCache, transform.position);
+                        bool isCloser = Vector3.Distance(enemyPos.Position, transform.position) < Vector3.Distance(resultPosCache, transform.position);
                         bool notTargeted = PossibleTargets[i].IsTargeted == false;
-                        if (closestVector && notTargeted)
+                        if (isCloser && notTargeted)
                         {
                             result = PossibleTargets[i];
                             resultPosCache = enemyPos.Position;
@@ -200,9 +199,9 @@ public class AutoAimTargetingSystem : MonoBehaviour
                     else
                     {
                         // Uses >=, so at equal distance the later entry wins.
-                        bool closestVector = Vector3.Distance(enemyPos.Position, transform.position) >= Vector3.Distance(resultPosCache, transform.position);
+                        bool isFarther = Vector3.Distance(enemyPos.Position, transform.position) >= Vector3.Distance(resultPosCache, transform.position);
                         bool notTargeted = PossibleTargets[i].IsTargeted == false;
-                        if (closestVector && notTargeted)
+                        if (isFarther && notTargeted)
                         {
                             result = PossibleTargets[i];
                             resultPosCache = enemyPos.Position;
