@@ -213,10 +213,10 @@ public class Boomerang : MonoBehaviour
     {
         Vector3 target = Vector3.zero;
 
-        Target availablePosition = _targetingSystem.GetAvailableTarget(true);
-        if (availablePosition != null)
+        Target availableTarget = _targetingSystem.GetAvailableTarget(true);
+        if (availableTarget != null)
         {
-            target = availablePosition.GetTargetPosition();
+            target = availableTarget.GetTargetPosition();
         }
         else
         {
