@@ -188,11 +188,11 @@ public class ShootingProjectilesHandler : ShipUpgrades
     {
         // Spawn point sits on a circle of radius _launchRadius around the ship along the firing
         // direction.
-        Vector3 firSpawnPos = _launchRadius * direction;
+        Vector3 spawnOffset = _launchRadius * direction;
 
         if (_aimingStyle == AimingStyle.Missile)// if missile, do it this way
         {
-            GameObject proj = Instantiate(DestroyerRef.GetMissilePrefab(), transform.position + firSpawnPos, Quaternion.identity);
+            GameObject proj = Instantiate(DestroyerRef.GetMissilePrefab(), transform.position + spawnOffset, Quaternion.identity);
             // The missile reads its target from the fields set by the latest GetNewDirection, so
             // that call must come before Shoot.
             Missile.TargetData ecsTarget = new Missile.TargetData(_currentMissileTarget, true, 2);
@@ -205,15 +205,15 @@ public class ShootingProjectilesHandler : ShipUpgrades
             Quaternion rotation = Quaternion.LookRotation(direction);
             // Sniper and mutation choose the entity prefab; any other ID uses the auto-aim
             // projectile or its mutation.
-            Unity.Entities.Entity priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.AutomAimProjectile;
+            Unity.Entities.Entity prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.AutomAimProjectile;
             bool isMutatedOfSniper = false;
             if (ID == IdUpgrade.Sniper)
             {
-                priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SniperProjectile;
+                prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SniperProjectile;
 
                 if (IsMutated)
                 {
-                    priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SniperProjectileMutation;
+                    prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SniperProjectileMutation;
                     isMutatedOfSniper = true;
                 }
             }
@@ -221,11 +221,11 @@ public class ShootingProjectilesHandler : ShipUpgrades
             {
                 if (IsMutated)
                 {
-                    priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.AutomAimProjectileMutation;
+                    prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.AutomAimProjectileMutation;
                 }
             }
             
-            Unity.Entities.Entity proj = ECSManagerRef.Spawn(priToSpawn, transform.position + firSpawnPos, rotation);
+            Unity.Entities.Entity proj = ECSManagerRef.Spawn(prefabToSpawn, transform.position + spawnOffset, rotation);
             // Velocity is scaled by the global game speed at spawn time, so later changes in game
             // speed do not affect projectiles already in flight.
             ECSManager.Instance.ECSManagerSystemRef.SetVelocity(proj, direction * _projectileSpeed * GameSpeed.Instance.GlobalGameSpeedMultiplier);
@@ -233,7 +233,7 @@ public class ShootingProjectilesHandler : ShipUpgrades
             // Only the mutated sniper schedules a split, and the split is timed from spawn, not
             // tracked from the live projectile.
             if(isMutatedOfSniper)
-                StartCoroutine(HandleSplittingProjectile(transform.position + firSpawnPos, direction));
+                StartCoroutine(HandleSplittingProjectile(transform.position + spawnOffset, direction));
         }
     }
     
@@ -263,8 +263,8 @@ public class ShootingProjectilesHandler : ShipUpgrades
             }
             
             // Spawn prefab then apply the velocity
-            Unity.Entities.Entity priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SniperProjectileMutation;
-            Unity.Entities.Entity proj = ECSManagerRef.Spawn(priToSpawn, posWhenSplit, Quaternion.LookRotation(directionAfterSplit));
+            Unity.Entities.Entity prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SniperProjectileMutation;
+            Unity.Entities.Entity proj = ECSManagerRef.Spawn(prefabToSpawn, posWhenSplit, Quaternion.LookRotation(directionAfterSplit));
             ECSManager.Instance.ECSManagerSystemRef.SetVelocity(proj, directionAfterSplit * _projectileSpeed * GameSpeed.Instance.GlobalGameSpeedMultiplier);
         }
         

@@ -150,15 +150,15 @@ public class SlingshotGun : ShipUpgrades
         _isSlingForming = true;
         
         // Instantiate projectiles
-        Unity.Entities.Entity priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SlingshotProjectile;
+        Unity.Entities.Entity prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SlingshotProjectile;
         // Mutation is detected by the prefab swap done in Mutate, not by IsMutated.
         if (_penetratingProjectilePrefab == _mutationProjectilePrefab)
         {
-            priToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SlingshotProjectileMutation;
+            prefabToSpawn = ECSManagerRef.PrefabLibrarySingletonData.SlingshotProjectileMutation;
         }
         
         // Spawn Projectiles And & adjust component data values
-        _currentProjectileEntity = ECSManagerRef.Spawn(priToSpawn, transform.position, Quaternion.identity);
+        _currentProjectileEntity = ECSManagerRef.Spawn(prefabToSpawn, transform.position, Quaternion.identity);
         // Kept out of the physics simulation while aiming, so the projectile stays where it
         // spawned while the ship moves away.
         ECSManagerRef.RemovePhysicsFromSimulation(_currentProjectileEntity);
@@ -209,10 +209,10 @@ public class SlingshotGun : ShipUpgrades
         _lineRenderer.colorGradient = IsMutated? _mutationHoldingGradient : _holdingGradient;
         while (timePassed < _holdingDuration)
         {
-            var ppManual = ECSManagerRef.EntityManager.GetComponentData<Unity.Physics.PhysicsVelocity>(PlayerShipRef.ManualEntityRef.EntityRef);
+            var playerVelocity = ECSManagerRef.EntityManager.GetComponentData<Unity.Physics.PhysicsVelocity>(PlayerShipRef.ManualEntityRef.EntityRef);
 
             // Copies the ship velocity so the held projectile keeps its offset from the ship.
-            ECSManagerRef.SetVelocity(_currentProjectileEntity, ppManual.Linear);
+            ECSManagerRef.SetVelocity(_currentProjectileEntity, playerVelocity.Linear);
             
             yield return null;
             
