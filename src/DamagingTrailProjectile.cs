@@ -16,8 +16,8 @@ public class DamagingTrailProjectile : Projectile
     protected override void Start()
     {
         base.Start();
-        ParticleSystem.MainModule ps = _particleSystem.main;
-        ps.startLifetime = _trailLifespan;
+        ParticleSystem.MainModule mainModule = _particleSystem.main;
+        mainModule.startLifetime = _trailLifespan;
         // Particle lifetime and trail time both come from _trailLifespan, so the damage area and
         // the visible trail fade together.
         _trailRenderer.time = _trailLifespan;

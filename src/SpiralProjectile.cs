@@ -72,10 +72,10 @@ public class SpiralProjectile : MonoBehaviour
         }
 
         //  Set trail correctly.
-        var main1 = _particleSystem.main;
+        var mainModule = _particleSystem.main;
         // Particles die slightly before the trail, e.g. TrailLifespan 2 gives particles 1.8 s, so
         // none linger past the trail.
-        main1.startLifetime = TrailLifespan * 0.9f;
+        mainModule.startLifetime = TrailLifespan * 0.9f;
         _trailRenderer.time = TrailLifespan;
 
         // Trail stays off until MainOperation enables it after 5% of Lifespan.
