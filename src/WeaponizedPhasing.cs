@@ -173,8 +173,8 @@ public class WeaponizedPhasing : ShipUpgrades
         PlayerShipRef.GetComponent<PlayerHealth>().HiddenInvulnerabilityCounter++;
         _activating2.Play();
 
-        var t = IsMutated ? _phasedMutatedColor : _phasedColor;
-        yield return StartCoroutine(PlayerShipBecomingPhased(_becamingPhasedDuration, t));
+        var phasedColor = IsMutated ? _phasedMutatedColor : _phasedColor;
+        yield return StartCoroutine(PlayerShipBecomingPhased(_becamingPhasedDuration, phasedColor));
 
         // Full-size time is what remains after the blend-in and pre-expire phases. 5 s total, 1 s
         // pre-expire and 0.5 s blend-in give 3.5 s. Values below 0 skip this phase.
@@ -219,9 +219,9 @@ public class WeaponizedPhasing : ShipUpgrades
         PlayerShipRef.OrientationTransform.DOScale(_originalScale, _preExpireDuration).SetEase(Ease.InSine).SetId(gameObject.name);
         DOTween.To(() => _phaseColliderRadius, x => _phaseColliderRadius = x, _startingPhasingColliderRadius, _preExpireDuration).SetId(gameObject.name);
 
-        float timePassed2 = 0;
+        float preExpireTimePassed = 0;
         bool trembleFlag = false;
-        while (timePassed2 < _preExpireDuration)
+        while (preExpireTimePassed < _preExpireDuration)
         {
             if (trembleFlag == true)
             {
@@ -229,13 +229,13 @@ public class WeaponizedPhasing : ShipUpgrades
             }
             else
             {
-                Helpers.SetColor(PlayerShipRef.ModelRenderers, t, t);
+                Helpers.SetColor(PlayerShipRef.ModelRenderers, phasedColor, phasedColor);
             }
 
             yield return new WaitForSeconds(_trembleInterval);
 
             trembleFlag = !trembleFlag;
-            timePassed2 += _trembleInterval;
+            preExpireTimePassed += _trembleInterval;
         }
 
         // The scale is snapped at the end in case the tween has not quite finished when the loop
@@ -308,13 +308,11 @@ public class WeaponizedPhasing : ShipUpgrades
             var c = Interpolations.GetValue(_originalColor, endingColor, InterpolationTypeId.Linear, 0, duration, timePassed);
             Helpers.SetColor(PlayerShipRef.ModelRenderers, c, c);
 
-            var s = Interpolations.GetValue(_originalSpeed, targetSpeed, InterpolationTypeId.Linear, 0, duration, timePassed);
-            PlayerShipRef.MovementSpeed = s;
+            PlayerShipRef.MovementSpeed = Interpolations.GetValue(_originalSpeed, targetSpeed, InterpolationTypeId.Linear, 0, duration, timePassed);
 
             // The collider radius scales with the ship size. A starting radius of 1 and size 2
             // give 2 at full phase.
-            var r = Interpolations.GetValue(_startingPhasingColliderRadius, _startingPhasingColliderRadius * _playerShipSizeWhilePhased, InterpolationTypeId.Linear, 0, duration, timePassed);
-            _phaseColliderRadius = r;
+            _phaseColliderRadius = Interpolations.GetValue(_startingPhasingColliderRadius, _startingPhasingColliderRadius * _playerShipSizeWhilePhased, InterpolationTypeId.Linear, 0, duration, timePassed);
 
             yield return null;
             timePassed += Time.deltaTime;
