@@ -298,8 +298,8 @@ public class SlowDownField : MonoBehaviour
 
         if(ForceFieldRef!=null)
         { 
-            LocalTransform transformTag = entityManager.GetComponentData<LocalTransform>(other);
-            ForceFieldRef.controlParticleSystem.transform.position = transformTag.Position;
+            LocalTransform enemyTransform = entityManager.GetComponentData<LocalTransform>(other);
+            ForceFieldRef.controlParticleSystem.transform.position = enemyTransform.Position;
             ForceFieldRef.controlParticleSystem.Emit(1);
         }
         // Added even when the component already existed, so one entity can be listed more than
@@ -343,8 +343,8 @@ public class SlowDownField : MonoBehaviour
 
         if(ForceFieldRef!=null)
         {
-            LocalTransform transformTag = entityManager.GetComponentData<LocalTransform>(other);
-            ForceFieldRef.controlParticleSystem.transform.position = transformTag.Position;
+            LocalTransform enemyTransform = entityManager.GetComponentData<LocalTransform>(other);
+            ForceFieldRef.controlParticleSystem.transform.position = enemyTransform.Position;
             ForceFieldRef.controlParticleSystem.Emit(1);
         }
     }
