@@ -290,13 +290,13 @@ public class QuadLaserRotator : ShipUpgrades
 
         VolumeRoutine = StartCoroutine(VolumeUp());
 
-        float dissolveDuration = 0.2f;
+        float extendDuration = 0.2f;
         for (int i = 0; i < _lightSabers.Length; i++)
         {
             var targetScale = new Vector3(_currentRange, 1, _thickness);
-            _beamScalers[i].DOScale(targetScale, dissolveDuration).SetId("quadLaser");
+            _beamScalers[i].DOScale(targetScale, extendDuration).SetId("quadLaser");
      
-            StartCoroutine(ScaleLightSaber(_lightSabers[i], _currentRange, dissolveDuration));
+            StartCoroutine(ScaleLightSaber(_lightSabers[i], _currentRange, extendDuration));
         }
 
         var tweener = _rotator.DORotate(_targetRotation, _rotatingDuration, mode: RotateMode.FastBeyond360).SetEase(Ease.InOutSine).SetId("quadLaser");
