@@ -85,8 +85,8 @@ public class AlliedShip : ShipUpgrades
     {
         base.Mutate();
 
-        Renderer[] weapon = _model.GetComponentsInChildren<MeshRenderer>();
-        Helpers.SetColor(weapon, PlayerShipRef.PrimaryMutatedColor, PlayerShipRef.EmmissiveMutatedColor *0.1f);
+        Renderer[] renderers = _model.GetComponentsInChildren<MeshRenderer>();
+        Helpers.SetColor(renderers, PlayerShipRef.PrimaryMutatedColor, PlayerShipRef.EmmissiveMutatedColor *0.1f);
     }
 
     public override void OnUpgradedToLevel(int newLevel)
