@@ -124,13 +124,13 @@ public class ClockGun : ShipUpgrades
         YieldInstruction currentFirerate = new WaitForSeconds(_firerate);
         // Evenly spaced angles, e.g. 12 projectiles gives a step of 30 degrees; a count of zero
         // fires nothing.
-        var _stepAngle = 2 * Mathf.PI / _numberOfProjectiles;
+        var stepAngle = 2 * Mathf.PI / _numberOfProjectiles;
 
         StartCoroutine(PlaySfx());
         for (int i = 0; i < _numberOfProjectiles; i++)
         {
             // Sine on x and cosine on z starts at +z and steps clockwise seen from above.
-            Vector3 circlePosition = new Vector3(_spawnPositionOffset * Mathf.Sin(i * _stepAngle), 0f, _spawnPositionOffset * Mathf.Cos(i * _stepAngle));
+            Vector3 circlePosition = new Vector3(_spawnPositionOffset * Mathf.Sin(i * stepAngle), 0f, _spawnPositionOffset * Mathf.Cos(i * stepAngle));
             circlePosition += transform.position;
             // The direction has length _spawnPositionOffset, so actual speed is that offset times
             // _projectileSpeed times the game speed multiplier.
@@ -145,7 +145,7 @@ public class ClockGun : ShipUpgrades
                 projectilePrefab = ECSManagerRef.PrefabLibrarySingletonData.ClockgunProjectileMutation;
             }
             
-            var entity = ECSManagerRef.Spawn(projectilePrefab, (float3)circlePosition, (quaternion)rotation);
+            var entity = ECSManagerRef.Spawn(projectilePrefab, circlePosition, rotation);
             SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef.SetVelocity(entity, (float3)(direction * _projectileSpeed * SingletonMonoBehaviour<GameSpeed>.Instance.GlobalGameSpeedMultiplier));
 
             if (_projectilePrefab == _mutationProjectile)
