@@ -186,6 +186,6 @@ public class BlastShield : ShipUpgrades
 
     private void Explode()
     {
-        ECSManager.Instance.ECSManagerSystemRef.DealDamageToAllEnemyShipsInRadius((float3)transform.position, _radiusExplosion, 1, true, WeaponId.BlastShield);
+        ECSManager.Instance.ECSManagerSystemRef.DealDamageToAllEnemyShipsInRadius(transform.position, _radiusExplosion, 1, true, WeaponId.BlastShield);
     }
 }

@@ -85,7 +85,7 @@ public class LootManager : SingletonMonoBehaviour<LootManager>
                 }
                 else
                 {
-                    waveLoot.loots[i].Probability = ((float)waveLoot.loots[i].Weight / (float)waveLoot.TotalAccumulatedWeight);
+                    waveLoot.loots[i].Probability = (waveLoot.loots[i].Weight / waveLoot.TotalAccumulatedWeight);
                 }
             }
         }
