@@ -44,15 +44,15 @@ public class GeometrySurvivor_LazerBeam : ShipUpgrades
                 // Shots spawn LaunchRadius units out along their diagonal so they start clear of
                 // the ship.
                 Vector3 launchDir = LaunchRadius * (norDir);
-                GameObject iP = Instantiate(ProjectilePrefab, transform.position + launchDir, Quaternion.identity);
+                GameObject projectile = Instantiate(ProjectilePrefab, transform.position + launchDir, Quaternion.identity);
                 // Speed is scaled by the global game speed, but only when the shot is fired; shots
                 // already flying keep their speed.
-                iP.GetComponent<Rigidbody>().velocity = (norDir) * Speed[UpgradeLevel] * SingletonMonoBehaviour<GameSpeed>.Instance.GlobalGameSpeedMultiplier;
-                iP.GetComponent<Projectile>().RootCenter.transform.LookAt(transform.position + (launchDir));
+                projectile.GetComponent<Rigidbody>().velocity = (norDir) * Speed[UpgradeLevel] * SingletonMonoBehaviour<GameSpeed>.Instance.GlobalGameSpeedMultiplier;
+                projectile.GetComponent<Projectile>().RootCenter.transform.LookAt(transform.position + (launchDir));
                 float angle = Vector3.SignedAngle(Vector3.forward, launchDir, Vector3.up);
                 // Overrides the LookAt above: the visual is turned about Y to face the launch
                 // direction measured from +Z.
-                iP.GetComponent<Projectile>().RootCenter.transform.localRotation = Quaternion.Euler(0f, angle, 0f);
+                projectile.GetComponent<Projectile>().RootCenter.transform.localRotation = Quaternion.Euler(0f, angle, 0f);
             }
         }
     }

@@ -31,13 +31,13 @@ public class GeometrySurvivor_QuatrogonalGun : ShipUpgrades
             for (int i = 0; i < directions.Count; i++)
             {
                 Vector3 launchDir = LaunchRadius * (directions[i]);
-                GameObject iP = Instantiate(ProjectilePrefab, transform.position + launchDir, Quaternion.identity);
+                GameObject projectile = Instantiate(ProjectilePrefab, transform.position + launchDir, Quaternion.identity);
                 // The global speed multiplier is read once per shot, so later changes don't affect
                 // shots in flight.
-                iP.GetComponent<Rigidbody>().velocity = (directions[i]) * Speed[UpgradeLevel] * SingletonMonoBehaviour<GameSpeed>.Instance.GlobalGameSpeedMultiplier;
-                iP.GetComponent<Projectile>().RootCenter.transform.LookAt(transform.position + (launchDir));
+                projectile.GetComponent<Rigidbody>().velocity = (directions[i]) * Speed[UpgradeLevel] * SingletonMonoBehaviour<GameSpeed>.Instance.GlobalGameSpeedMultiplier;
+                projectile.GetComponent<Projectile>().RootCenter.transform.LookAt(transform.position + (launchDir));
                 float angle = Vector3.SignedAngle(Vector3.forward, launchDir, Vector3.up);
-                iP.GetComponent<Projectile>().RootCenter.transform.localRotation = Quaternion.Euler(0f, angle, 0f);
+                projectile.GetComponent<Projectile>().RootCenter.transform.localRotation = Quaternion.Euler(0f, angle, 0f);
             }
         }
     }

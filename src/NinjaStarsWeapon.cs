@@ -29,12 +29,12 @@ public class NinjaStarsWeapon : ShipUpgrades
             float z = UnityEngine.Random.Range(-1f, 1f);
             Vector3 dir = new Vector3(x, 0f, z);
             Vector3 launchDir = LaunchRadius * (dir.normalized);
-            GameObject iP = Instantiate(ProjectilePrefab, transform.position+ launchDir, Quaternion.identity);
+            GameObject projectile = Instantiate(ProjectilePrefab, transform.position+ launchDir, Quaternion.identity);
             // Unlike the other guns, this ignores the global game speed multiplier.
-            iP.GetComponent<Rigidbody>().velocity = (dir.normalized) * Speed;
-            iP.GetComponent<Projectile>().RootCenter.transform.LookAt( transform.position + (launchDir));
+            projectile.GetComponent<Rigidbody>().velocity = (dir.normalized) * Speed;
+            projectile.GetComponent<Projectile>().RootCenter.transform.LookAt( transform.position + (launchDir));
             float angle = Vector3.SignedAngle(Vector3.forward, launchDir, Vector3.up);
-            iP.GetComponent<Projectile>().RootCenter.transform.localRotation = Quaternion.Euler(0f, angle, 0f);
+            projectile.GetComponent<Projectile>().RootCenter.transform.localRotation = Quaternion.Euler(0f, angle, 0f);
         }
 
     }
