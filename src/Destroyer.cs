@@ -11,11 +11,11 @@ public class Destroyer : PlayerSubShip
     /// </summary>
     void Start()
     {
-        var subShipSelector =  SingletonMonoBehaviour<PlayerShip>.Instance.GetComponentInChildren<ShootingProjectilesHandler>();
+        var shootingHandler =  SingletonMonoBehaviour<PlayerShip>.Instance.GetComponentInChildren<ShootingProjectilesHandler>();
         
-        subShipSelector.DestroyerRef = this;
-        subShipSelector.SetAimingStyle(ShootingProjectilesHandler.AimingStyle.Missile);
-        subShipSelector.CanEvolve = false;
+        shootingHandler.DestroyerRef = this;
+        shootingHandler.SetAimingStyle(ShootingProjectilesHandler.AimingStyle.Missile);
+        shootingHandler.CanEvolve = false;
     }
 
     public GameObject GetMissilePrefab()
