@@ -16,14 +16,12 @@ public class GameSpeed : SingletonMonoBehaviour<GameSpeed>
     {
         get
         {
-            // Despite the name this is seconds: 60 * 20 = 1200, i.e. twenty minutes.
-            float minutesForMax = 60 * 20;
-            float normalizedTime = (Time.time - GameTimeStarted) / minutesForMax;
+            // 60 * 20 = 1200 seconds, i.e. twenty minutes.
+            float secondsForMax = 60 * 20;
+            float normalizedTime = (Time.time - GameTimeStarted) / secondsForMax;
             // Mathf.Lerp clamps, so the multiplier stays at the max after 1200 seconds; with
             // defaults 1 and 2, at 600 seconds it is 1.5.
-            float result = Mathf.Lerp(GlobalGameSpeedMin, GlobalGameSpeedMax, normalizedTime);
-
-            return result;
+            return Mathf.Lerp(GlobalGameSpeedMin, GlobalGameSpeedMax, normalizedTime);
         }
     }
 
