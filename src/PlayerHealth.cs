@@ -327,7 +327,7 @@ public class PlayerHealth : HealthSystem
         SingletonMonoBehaviour<UIGeneralHUD>.Instance.UpdateHealthUI(CurrentHealth, MaxHealth);
     }
 
-    private void OnCollisionECS(Unity.Entities.Entity collision)
+    private void OnCollisionECS(Unity.Entities.Entity otherEntity)
     {
 
         if (!gameObject.activeSelf)
@@ -335,11 +335,11 @@ public class PlayerHealth : HealthSystem
             return;
         }
 
-        if (PlayerShipRef.ManualEntityRef.HelperIsEntityEnemyShip(collision))
+        if (PlayerShipRef.ManualEntityRef.HelperIsEntityEnemyShip(otherEntity))
         {
             // An ECS enemy contact costs the player one point and deals one to the enemy, whatever
             // the enemy's own damage value.
-            SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef.DealDamageToShip(collision, new DamageInfo(1, true, string.Empty));
+            SingletonMonoBehaviour<ECSManager>.Instance.ECSManagerSystemRef.DealDamageToShip(otherEntity, new DamageInfo(1, true, string.Empty));
             TakeDamage(new DamageInfo(1, false, string.Empty));
         }
     }
@@ -350,14 +350,13 @@ public class PlayerHealth : HealthSystem
     /// </summary>
     private void OnCollisionEnter(Collision collision)
     {
-        EnemyShip otherCollider = collision.collider.GetComponentInParent<EnemyShip>();
+        EnemyShip enemyShip = collision.collider.GetComponentInParent<EnemyShip>();
 
-        if (otherCollider != null)
+        if (enemyShip != null)
         {
 
-            DamageInfo a = otherCollider.SubshipRef.Damage;
-            TakeDamage(a);
-            otherCollider.TakeDamage(damageToEnemyOnImpact);
+            TakeDamage(enemyShip.SubshipRef.Damage);
+            enemyShip.TakeDamage(damageToEnemyOnImpact);
         }
     }
 
