@@ -76,9 +76,7 @@ public abstract class EnemyWave : MonoBehaviour
         float distance = UnityEngine.Random.Range(minDistanceFromPlayer, maxDistanceFromPlayer);
 
         Vector3 direction = new Vector3(x, 0, z).normalized;
-        Vector3 spawnPos = playerPos + (direction * distance);
-
-        return spawnPos;
+        return playerPos + (direction * distance);
     }
 
     /// <summary>
@@ -362,8 +360,8 @@ public abstract class EnemyWave : MonoBehaviour
             for (int j = 0; j < numberOfIntermidiaryPositions; j++)
             {
                 Vector3 spawnPosOnLine = directionTowardsNextEdgePos * lengthBetweenIntermidiaryEdgePos * (j + 1);
-                Vector3 position2 = edgePositions[i] + spawnPosOnLine;
-                Vector3 finalPosition = Quaternion.AngleAxis(finalRelativeOffsetAngle, Vector3.up) * position2 + centerPosition;
+                Vector3 intermediaryPosition = edgePositions[i] + spawnPosOnLine;
+                Vector3 finalPosition = Quaternion.AngleAxis(finalRelativeOffsetAngle, Vector3.up) * intermediaryPosition + centerPosition;
                 spawnPositions[spawnIndex] = finalPosition;
                 spawnIndex++;
             }
