@@ -63,7 +63,7 @@ public class WaveOperation_WeightedOps : EnemyWave
     {
         // Draws 1 to 100, then finds the weight band that contains it. Example: weights 30 and 70
         // cover 1-30 and 31-100.
-        int r = Random.Range(1, 101);
+        int randomValue = Random.Range(1, 101);
 
         int leftBound = 1;
 
@@ -71,7 +71,7 @@ public class WaveOperation_WeightedOps : EnemyWave
         {
             for (int j = leftBound; j < leftBound + weightedOps[i].Weight; j++)
             {
-                if (j == r)
+                if (j == randomValue)
                 {
                     return weightedOps[i].Op;
                 }
@@ -80,7 +80,7 @@ public class WaveOperation_WeightedOps : EnemyWave
         }
         // If the weights add up to less than 100, a high roll matches no band and the method
         // returns null.
-        Debug.LogError("Weights on Weighted ops pool should always sum to 100 (in order to ensure that an operation will get picked)" + r);
+        Debug.LogError("Weights on Weighted ops pool should always sum to 100 (in order to ensure that an operation will get picked)" + randomValue);
         return null;
     }
 }
