@@ -188,14 +188,14 @@ public class WaveOperation_Directional : EnemyWave
     void DirectionalSpawning(DirectionalOperation dirOp)
     {
 
-        (Vector3[], Vector3) ValuesToDirectional = CalculateSpawnPositions(dirOp);
+        (Vector3[], Vector3) positionsAndWalkDir = CalculateSpawnPositions(dirOp);
 
         for (int i = 0; i < dirOp.NumberOfEnemies; i++)
         {
             // Each walker gets the same walk direction and stand-still time.
-            Entity guy = ECSManager.Instance.ECSManagerSystemRef.
-                SpawnEnemyShip(EnemyShipId.DirectionalWalkerShip, ValuesToDirectional.Item1[i], Quaternion.identity, true);
-            ECSManager.Instance.ECSManagerSystemRef.SetDirectionalWalkerSpecs(guy, ValuesToDirectional.Item2, dirOp.StandingStillOnSpawnDuration);
+            Entity walker = ECSManager.Instance.ECSManagerSystemRef.
+                SpawnEnemyShip(EnemyShipId.DirectionalWalkerShip, positionsAndWalkDir.Item1[i], Quaternion.identity, true);
+            ECSManager.Instance.ECSManagerSystemRef.SetDirectionalWalkerSpecs(walker, positionsAndWalkDir.Item2, dirOp.StandingStillOnSpawnDuration);
         }
 
     }
