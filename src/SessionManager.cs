@@ -126,17 +126,17 @@ public class SessionManager : SingletonMonoBehaviour<SessionManager>
             {
                 // True means no existing pick entry was found, so a new one starting at 1 is
                 // added.
-                bool match = true;
+                bool isNewPick = true;
                 for (int i = 0; i < weapons.Count; i++)
                 {
                     if (weapons[i].id == pair.Key)
                     {
-                        match = false;
+                        isNewPick = false;
                         weapons[i].numberOfTimesPicked += 1;
                         break;
                     }
                 }
-                if (match)
+                if (isNewPick)
                 {
                     weapons.Add(new PlayerProfile.WeaponPicks(pair.Key, 1));
                 }
