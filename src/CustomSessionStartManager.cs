@@ -119,7 +119,7 @@ public class CustomSessionStartManager : MonoBehaviour
         SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
-    void OnSceneLoaded(Scene scene, LoadSceneMode arg1)
+    void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         // This only runs when the "Game" scene loads. The subscription lives for as long as this
         // component is enabled.
@@ -245,17 +245,16 @@ public class CustomSessionStartManager : MonoBehaviour
             }
             // Always taking index 0 fills the slots in list order. Each slot reaches its desired
             // level before the next one starts.
-            var randomIndex = 0;
-            var randomUpgrade = upgradesList[randomIndex];
+            var nextUpgrade = upgradesList[0];
 
             //Give the upgrade to the player
-            if (!randomUpgrade.IsCreated)
+            if (!nextUpgrade.IsCreated)
             {
-                upgradeHandler.AddNewUpgrade(randomUpgrade);
+                upgradeHandler.AddNewUpgrade(nextUpgrade);
             }
             else
             {
-                upgradeHandler.LevelUpExistingUpgrade(randomUpgrade, randomUpgrade.UpgradeLevel + 1);
+                upgradeHandler.LevelUpExistingUpgrade(nextUpgrade, nextUpgrade.UpgradeLevel + 1);
             }
 
             //Mutate if its required
@@ -263,11 +262,11 @@ public class CustomSessionStartManager : MonoBehaviour
             {
                 // Only weapons mutate, and only once, on the first grant after which the flag
                 // applies.
-                if(randomUpgrade.UpgType == TypeUpgrade.Weapon && _startingUpgrades[u].Id == randomUpgrade.ID)
+                if(nextUpgrade.UpgType == TypeUpgrade.Weapon && _startingUpgrades[u].Id == nextUpgrade.ID)
                 {
-                    if (_startingUpgrades[u].StartMutated && !randomUpgrade.IsMutated)
+                    if (_startingUpgrades[u].StartMutated && !nextUpgrade.IsMutated)
                     {
-                        upgradeHandler.GetExistingUpgradeRef(randomUpgrade.ID).Mutate();
+                        upgradeHandler.GetExistingUpgradeRef(nextUpgrade.ID).Mutate();
                     }
                 }
             }
