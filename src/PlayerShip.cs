@@ -65,13 +65,13 @@ public class PlayerShip : SingletonMonoBehaviour<PlayerShip>
 
         _movementSpeedMultipliers = SingletonMonoBehaviour<PlayerProfile>.Instance.ShopDataRef.GetShopItemSpecs(ShopUpgradeType.PlayerSpeedModifier).Values;
 
-        var currentLevelSpeed = SingletonMonoBehaviour<PlayerProfile>.Instance.ActiveProfile.
+        var speedUpgradeData = SingletonMonoBehaviour<PlayerProfile>.Instance.ActiveProfile.
             GetShopUpgradeData(ShopUpgradeType.PlayerSpeedModifier);
-        if (currentLevelSpeed != null)
+        if (speedUpgradeData != null)
         {
             // The speed multiplier is applied once to the inspector value here, so later changes
             // compound on top of it.
-            MovementSpeed *= _movementSpeedMultipliers[currentLevelSpeed.CurrentLevel];
+            MovementSpeed *= _movementSpeedMultipliers[speedUpgradeData.CurrentLevel];
         }
         else
         {
