@@ -30,7 +30,7 @@ public class Exploder : SpecialProperty
         GetComponentInParent<EnemyShip>().RigidBodyRef.constraints = RigidbodyConstraints.FreezeAll;
         GetComponentInChildren<Collider>().enabled = false;
 
-        float shakeAmnt = 0.5f;
+        float shakeDuration = 0.5f;
 
         if (_vfxPoolId != PoolingManager.PoolId.None)
         {
@@ -38,9 +38,9 @@ public class Exploder : SpecialProperty
             PoolingManager.Instance.Play(_vfxPoolId, transform.position, Quaternion.identity, Vector3.one * _radius * 2);
         }
 
-        transform.DOShakePosition(shakeAmnt, 0.7f, 30, 60f, false);
+        transform.DOShakePosition(shakeDuration, 0.7f, 30, 60f, false);
         // The wait matches the shake duration, so the animation ends when the shake does.
-        yield return new WaitForSeconds(shakeAmnt);
+        yield return new WaitForSeconds(shakeDuration);
 
     }
 

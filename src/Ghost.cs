@@ -33,10 +33,10 @@ public class Ghost : SpecialProperty
         GetComponentInParent<EnemyShip>().RigidBodyRef.constraints = RigidbodyConstraints.FreezeAll;
         GetComponentInChildren<Collider>().enabled = false;
 
-        float shakeAmnt = 0.5f;
+        float shakeDuration = 0.5f;
 
-        transform.DOShakePosition(shakeAmnt, 0.5f, 30, 60f, false);
-        yield return new WaitForSeconds(shakeAmnt);
+        transform.DOShakePosition(shakeDuration, 0.5f, 30, 60f, false);
+        yield return new WaitForSeconds(shakeDuration);
 
     }
 }
