@@ -52,18 +52,18 @@ public class GridWalker : Movement_Base
         // Start probes two headings, left and up, and keeps the next turn that ends closer to the
         // player.
         _currentDirection = (Direction.left, transform.position + GetDirectionVector(Direction.left) * _distanceToTravelBeforeChangingDirection);
-        (Direction, Vector3) tuple1 = DecideNewDirection();
-        float distanceFromBestCurrentDirectionToPlayerShip = Vector3.Distance(tuple1.Item2, playerShipPos);
+        (Direction, Vector3) bestTurnFromLeft = DecideNewDirection();
+        float distanceFromBestCurrentDirectionToPlayerShip = Vector3.Distance(bestTurnFromLeft.Item2, playerShipPos);
         // Second direction check
         _currentDirection = (Direction.up, transform.position + GetDirectionVector(Direction.up) * _distanceToTravelBeforeChangingDirection);
-        (Direction, Vector3) tuple2 = DecideNewDirection();
-        if (Vector3.Distance(tuple2.Item2, playerShipPos) < distanceFromBestCurrentDirectionToPlayerShip)
+        (Direction, Vector3) bestTurnFromUp = DecideNewDirection();
+        if (Vector3.Distance(bestTurnFromUp.Item2, playerShipPos) < distanceFromBestCurrentDirectionToPlayerShip)
         {
-            _currentDirection = tuple2;
+            _currentDirection = bestTurnFromUp;
         }
         else
         {
-            _currentDirection = tuple1;
+            _currentDirection = bestTurnFromLeft;
         }
 
         CustomTargetToLookAt = _currentDirection.Item2;
@@ -117,13 +117,13 @@ public class GridWalker : Movement_Base
             {
                 // Each candidate is scored by the point one full leg away from the current
                 // position.
-                Vector3 finalDirVec = Quaternion.AngleAxis(_gridAngle, Vector3.up) * GetDirectionVector(dir) * _distanceToTravelBeforeChangingDirection + transform.position;
-                float distanceFromPlayerShip = Vector3.Distance(finalDirVec, playerShipPos);
+                Vector3 legEndPos = Quaternion.AngleAxis(_gridAngle, Vector3.up) * GetDirectionVector(dir) * _distanceToTravelBeforeChangingDirection + transform.position;
+                float distanceFromPlayerShip = Vector3.Distance(legEndPos, playerShipPos);
                 if (distanceFromPlayerShip < bestDistanceToPlayerShip)
                 {
                     bestDistanceToPlayerShip = distanceFromPlayerShip;
                     returnVal.Item1 = dir;
-                    returnVal.Item2 = finalDirVec;
+                    returnVal.Item2 = legEndPos;
                 }
             }
         }
