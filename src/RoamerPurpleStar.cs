@@ -75,7 +75,7 @@ public class RoamerPurpleStar : Movement_Base
             // Check new direction for walls
             Ray ray = new Ray(transform.position, ShipOwnerRef.RigidBodyRef.velocity.normalized);
             // Raycasts along the actual velocity, which includes external forces.
-            if (Physics.Raycast(ray, out RaycastHit hitInfo, _raycastDistanceWallCheck, (int)_raycastInteractions))
+            if (Physics.Raycast(ray, out RaycastHit hitInfo, _raycastDistanceWallCheck, _raycastInteractions))
             {
                 Debug.DrawRay(ray.origin, ray.direction * hitInfo.distance, Color.red, 1);
                 Vector3 normal = hitInfo.normal;
