@@ -110,17 +110,7 @@ public class WeaponizedPhasing : ShipUpgrades
         {
             DOTween.Kill(gameObject.name);
             _speedingVfx.Stop(false, ParticleSystemStopBehavior.StopEmitting);
-            PlayerShipRef.OrientationTransform.localScale = _originalScale;
-            PlayerShipRef.GetComponent<PlayerHealth>().HiddenInvulnerabilityCounter--;
-            Helpers.SetColor(PlayerShipRef.ModelRenderers, _originalColor, _originalEmmisiveColor);
-            PlayerShipRef.MovementSpeed = _originalSpeed;
-            PlayerShipRef.gameObject.layer = LayerMask.NameToLayer("Player");
-            ManualEntityForTriggerDestruction.Destroy();
-            ManualEntityForTriggerDestruction = null;
-            ManualEntityForWorldCollision.Destroy();
-            ManualEntityForWorldCollision = null;
-            PlayerShipRef.ManualEntityRef.SetCollisionFilter(SingletonMonoBehaviour<ECSManager>.Instance.PlayerShip_CollisionFilter);
-            _isPhasing = false;
+            EndPhase();
         }
     }
 
@@ -238,6 +228,15 @@ public class WeaponizedPhasing : ShipUpgrades
             preExpireTimePassed += _trembleInterval;
         }
 
+        EndPhase();
+    }
+
+    /// <summary>
+    /// Gives the ship back what a phase took: scale, vulnerability, colours, speed, layer and
+    /// collision filter, and destroys the phase's two helper entities.
+    /// </summary>
+    private void EndPhase()
+    {
         // The scale is snapped at the end in case the tween has not quite finished when the loop
         // exits.
         PlayerShipRef.OrientationTransform.localScale = _originalScale;
